@@ -698,7 +698,7 @@ public class Editor : MonoBehaviour
         }
         else
         {
-            Main.ShowCursor(true);
+            Main.ShowCursor(true, false);
             cursorBrick.gameObject.SetActive(false);
         }
 

@@ -102,7 +102,7 @@ public class Explosion : MonoBehaviour {
     for (var i = 0; i < newSize; i++) {
       shockPool[i] = Instantiate(explosionPrefab, new Vector3(0, -20, 0), Quaternion.identity);
       shockPool[i].workingBounds = new Bounds();
-      shockPool[i].isIce = true;
+      shockPool[i].isShock = true;
       shockPool[i].gameObject.SetActive(false);
     }
   }

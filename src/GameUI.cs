@@ -2421,7 +2421,7 @@ public class GameUI: MonoBehaviour {
     }
 
     if (nameForNeverClicked != "") {
-      SecurePrefs.SetInt("buttonClicked_" + action, 1);
+      SecurePrefs.SetInt("buttonClicked_" + nameForNeverClicked, 1);
       SecurePrefs.Save();
     }
 

@@ -134,6 +134,7 @@ public class Main : MonoBehaviour
     private float targetTimeScale, targetTimeScaleRate, unpauseTimeScale, targetTimeDuration;
     public static float gameTimeScale;
 
+    public static class GameStates { public const int playing = 0, levelTimerOver = 6; }
     public int gameState = 0;
     private float ttGameOver = 0;
 

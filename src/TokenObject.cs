@@ -40,6 +40,8 @@ public class TokenObject
         }
     }
 
+    public void UpdateToken() { UpdateToken("{}"); }
+
     public void UpdateToken (string incomingJSON)
     {
         try

@@ -1,0 +1,5 @@
+public enum ProgressBarTargets {
+	targetLives,
+	targetScore,
+	targetTime
+}

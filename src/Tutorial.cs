@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public static class Tutorial {
+	public static AssetBundle tutorialBundle;
+	public static GameObject[] tutorialObjects;
+}

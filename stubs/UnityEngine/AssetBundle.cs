@@ -1,0 +1,709 @@
+// Stand-in for Unity's asset bundles and async operations (Unity is not available here): a bundle is a text descriptor.
+/*
+Asset-bundle descriptor format
+==============================
+A bundle is the UTF-8 text file Assets/StreamingAssets/gameassets/<bundle> (no extension); LoadFromFile(Async)
+reads the path it is given. One declaration a line; blank lines and lines whose first non-blank character is `#`
+are comments; indentation is 2 spaces a level (no tabs). NAME is a bare word or "quoted" (for spaces).
+
+Top level (column 0):
+  sprite NAME [W H]        blank Sprite of W×H pixels (default 64 64), 100 pixels per unit, with a Texture2D
+  clip NAME [SECONDS]      silent AudioClip (default 1)
+  font NAME                TMP_FontAsset
+  material NAME            Material
+  manifest NAME            the AssetBundleManifest asset NAME (the gameassets bundle)
+  depends BUNDLE [DEP...]  BUNDLE's direct dependencies, for this file's manifest (GetAllDependencies is transitive)
+  include FILE             the declarations of FILE (same folder) as if written here
+  object NAME [tag=T] [layer=L] [inactive]   a GameObject asset (prefab or menu canvas); its tree follows
+Inside an object (indent = its indent + 2):
+  + TYPE                   add component TYPE (short class name, any loaded assembly); `+ RectTransform`
+                           replaces the Transform; `+ Transform` only sets transform members
+  - NAME [tag=T] [layer=L] [inactive]   a child GameObject, its own content indented below it
+Inside a component (indent = its indent + 2):
+  MEMBER = VALUE           a field (public or not) or settable property
+  MEMBER -> [&PATH] TYPE.METHOD([ARG])   persistent listener on the UnityEvent MEMBER; target = component TYPE
+                           (or GameObject) on the object at PATH (default: this object); ARG a constant
+VALUE, converted by the member's type:
+  5, -1.5, true, false     number / bool; a bare word is an enum member (an enum also takes a number)
+  "text"                   string (escapes \" \\ \n); any bare token is also a string for a string member
+  (x, y[, z[, w]])         Vector2/3/4, Quaternion, Rect... (the type's constructor with that many numbers)
+  #RRGGBB[AA]              Color / Color32
+  @NAME                    asset by the member's type: Sprite, AudioClip, TMP_FontAsset, Material (one instance
+                           per name across all bundles; one used before its declaration is made then, with the
+                           size/length declared anywhere in the folder), or GameObject / a component on it
+                           (the object asset NAME of this bundle, else of any bundle, resolved at the end of
+                           this bundle or of the first later bundle that declares it)
+  &PATH                    object of the same tree, path from the root (`&` = root, `&a/b`, `&"a b/c"`), as
+                           GameObject, Transform or the first such component on it; resolved once the tree is built
+  [v, v, ...]              array or List<T>
+  null                     null reference
+LoadAllAssets<T> returns the bundle's own top-level declarations of type T in order. Errors: FormatException
+"file:line: message".
+*/
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using TMPro;
+using UnityEngine.Events;
+
+namespace UnityEngine
+{
+    public class AsyncOperation
+    {
+        bool done;
+        Action<AsyncOperation> onCompleted;
+
+        public AsyncOperation() { done = true; }
+        internal AsyncOperation(bool pending) { done = !pending; }
+
+        public bool isDone => done;
+        public float progress => done ? 1f : 0f;
+
+        public event Action<AsyncOperation> completed
+        {
+            add { if (done) value?.Invoke(this); else onCompleted += value; }
+            remove { onCompleted -= value; }
+        }
+
+        internal virtual bool Ready() => true;
+
+        internal void Complete(bool raise)
+        {
+            if (done) return;
+            done = true;
+            var handlers = onCompleted;
+            onCompleted = null;
+            if (raise) handlers?.Invoke(this);
+        }
+    }
+
+    // Operations finish at the start of a later frame; everything is dropped on a world reset.
+    internal static class FrameQueue
+    {
+        static readonly List<AsyncOperation> pending = new List<AsyncOperation>();
+
+        static FrameQueue()
+        {
+            PlayerLoop.onFrameStart += Tick;
+            PlayerLoop.onReset += () => { pending.Clear(); AssetBundle.ClearCache(); BundleAssets.Reset(); };
+        }
+
+        internal static void Touch() { }
+        internal static void Add(AsyncOperation op) => pending.Add(op);
+
+        internal static void Drop(Predicate<AsyncOperation> match)
+        {
+            foreach (var op in pending.FindAll(match)) { pending.Remove(op); op.Complete(false); }
+        }
+
+        static void Tick()
+        {
+            foreach (var op in pending.ToArray())
+                if (pending.Contains(op) && op.Ready()) { pending.Remove(op); op.Complete(true); }
+        }
+    }
+
+    public class AssetBundleCreateRequest : AsyncOperation
+    {
+        readonly AssetBundle bundle;
+        internal AssetBundleCreateRequest(AssetBundle bundle) : base(true) { this.bundle = bundle; }
+        public AssetBundle assetBundle => isDone ? bundle : null;
+    }
+
+    public class AssetBundleRequest : AsyncOperation
+    {
+        readonly Object[] assets;
+        internal AssetBundleRequest(Object[] assets) : base(true) { this.assets = assets; }
+        public Object[] allAssets => isDone ? assets : null;
+    }
+
+    public class AssetBundleManifest : Object
+    {
+        internal Dictionary<string, List<string>> dependencies;
+
+        public string[] GetAllDependencies(string assetBundleName)
+        {
+            var all = new List<string>();
+            var todo = new Queue<string>();
+            todo.Enqueue(assetBundleName);
+            while (todo.Count > 0)
+                if (dependencies.TryGetValue(todo.Dequeue(), out var direct))
+                    foreach (var d in direct)
+                        if (d != assetBundleName && !all.Contains(d)) { all.Add(d); todo.Enqueue(d); }
+            return all.ToArray();
+        }
+    }
+
+    public sealed class AssetBundle : Object
+    {
+        static readonly Dictionary<string, AssetBundle> cache = new Dictionary<string, AssetBundle>();
+        internal readonly List<Object> assets = new List<Object>();
+
+        internal static void ClearCache() => cache.Clear();
+
+        public static AssetBundle LoadFromFile(string path)
+        {
+            FrameQueue.Touch();
+            string full = Path.GetFullPath(path);
+            if (cache.TryGetValue(full, out var bundle)) return bundle;
+            if (!File.Exists(full)) { Debug.LogError("Unable to open asset bundle " + path); return null; }
+            bundle = new AssetBundle { name = Path.GetFileName(full) };
+            new BundleParser(bundle).Parse(full);
+            cache[full] = bundle;
+            return bundle;
+        }
+
+        public static AssetBundleCreateRequest LoadFromFileAsync(string path)
+        {
+            var request = new AssetBundleCreateRequest(LoadFromFile(path));
+            FrameQueue.Add(request);
+            return request;
+        }
+
+        public T LoadAsset<T>(string name) where T : Object => assets.OfType<T>().FirstOrDefault(a => a.name == name);
+
+        public T[] LoadAllAssets<T>() where T : Object => assets.OfType<T>().ToArray();
+
+        public AssetBundleRequest LoadAllAssetsAsync<T>() where T : Object
+        {
+            var request = new AssetBundleRequest(assets.OfType<T>().Cast<Object>().ToArray());
+            FrameQueue.Add(request);
+            return request;
+        }
+
+        public void Unload(bool unloadAllLoadedObjects)
+        {
+            foreach (var key in cache.Where(e => e.Value == this).Select(e => e.Key).ToList()) cache.Remove(key);
+        }
+    }
+
+    // What all bundles share: named placeholder assets, object assets by name, pending references, type lookup.
+    internal static class BundleAssets
+    {
+        internal static readonly Dictionary<(string kind, string name), Object> named = new Dictionary<(string, string), Object>();
+        internal static readonly Dictionary<string, GameObject> objects = new Dictionary<string, GameObject>();
+        internal static readonly List<BundleParser.ObjectRef> pendingRefs = new List<BundleParser.ObjectRef>();
+        static readonly Dictionary<string, Dictionary<(string, string), string[]>> declared = new Dictionary<string, Dictionary<(string, string), string[]>>();
+        static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
+
+        internal static void Reset()
+        {
+            named.Clear(); objects.Clear(); pendingRefs.Clear(); declared.Clear();
+        }
+
+        // args == null: a reference before the declaration; take the arguments declared anywhere in the folder.
+        internal static Object Get(string kind, string name, string[] args, string folder)
+        {
+            if (named.TryGetValue((kind, name), out var asset)) return asset;
+            if (args == null && !Declarations(folder).TryGetValue((kind, name), out args)) args = new string[0];
+            float Arg(int i, float fallback) => i < args.Length ? float.Parse(args[i], NumberStyles.Float, CultureInfo.InvariantCulture) : fallback;
+            switch (kind)
+            {
+                case "sprite": asset = Sprite.Create(name, Arg(0, 64), Arg(1, 64)); break;
+                case "clip": asset = AudioClip.Create(name, Arg(0, 1)); break;
+                case "font": asset = new TMP_FontAsset(name); break;
+                default: asset = new Material(name); break;
+            }
+            return named[(kind, name)] = asset;
+        }
+
+        static Dictionary<(string, string), string[]> Declarations(string folder)
+        {
+            if (declared.TryGetValue(folder, out var found)) return found;
+            found = declared[folder] = new Dictionary<(string, string), string[]>();
+            foreach (var file in Directory.GetFiles(folder).OrderBy(f => f, StringComparer.Ordinal))
+                foreach (var line in File.ReadLines(file))
+                {
+                    if (!line.StartsWith("sprite ") && !line.StartsWith("clip ")) continue;
+                    try
+                    {
+                        var r = new LineReader(line);
+                        string kind = r.Word(), name = r.Word();
+                        var args = new List<string>();
+                        while (!r.End) args.Add(r.Word());
+                        if (!found.ContainsKey((kind, name))) found[(kind, name)] = args.ToArray();
+                    }
+                    catch (FormatException) { }
+                }
+            return found;
+        }
+
+        internal static Type FindType(string name, Type baseType)
+        {
+            if (types.TryGetValue(name, out var t) && baseType.IsAssignableFrom(t)) return t;
+            var own = typeof(Object).Assembly;
+            var matches = AppDomain.CurrentDomain.GetAssemblies().SelectMany(LoadableTypes)
+                .Where(c => c.Name == name && !c.IsGenericTypeDefinition && baseType.IsAssignableFrom(c)).Distinct()
+                .OrderBy(c => c.Assembly == own ? 0 : 1).ToList();
+            if (matches.Count > 1 && matches[0].Assembly != own)
+                throw new FormatException("ambiguous type " + name + ": " + string.Join(", ", matches.Select(m => m.AssemblyQualifiedName)));
+            if (matches.Count == 0) throw new FormatException("unknown " + baseType.Name + " type " + name);
+            return types[name] = matches[0];
+        }
+
+        static IEnumerable<Type> LoadableTypes(Assembly a)
+        {
+            try { return a.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); }
+        }
+    }
+
+    // Tokens of one line: words, "strings", and values.
+    internal sealed class LineReader
+    {
+        readonly string s;
+        int i;
+        public LineReader(string text, int start = 0) { s = text; i = start; Skip(); }
+
+        public bool End => i >= s.Length;
+        public char Peek => End ? '\0' : s[i];
+        void Skip() { while (i < s.Length && s[i] == ' ') i++; }
+
+        public bool TryTake(string token)
+        {
+            if (string.CompareOrdinal(s, i, token, 0, token.Length) != 0) return false;
+            i += token.Length; Skip();
+            return true;
+        }
+
+        public bool TakeAmpersand()
+        {
+            if (Peek != '&') return false;
+            i++;
+            return true;
+        }
+
+        // After `&`: a path, empty when a space or stop follows at once.
+        public string Path(string stops = "")
+        {
+            if (Peek == ' ' || End || stops.IndexOf(Peek) >= 0) { Skip(); return ""; }
+            return Word(stops);
+        }
+
+        public void Expect(string token) { if (!TryTake(token)) throw new FormatException("expected '" + token + "' at column " + (i + 1)); }
+
+        // A bare word (up to a space or one of stops) or a "quoted" string.
+        public string Word(string stops = "") => Token(stops, out _);
+
+        string Token(string stops, out bool quoted)
+        {
+            quoted = Peek == '"';
+            string word;
+            if (quoted)
+            {
+                var sb = new StringBuilder();
+                for (i++; ; i++)
+                {
+                    if (End) throw new FormatException("unterminated string");
+                    char c = s[i];
+                    if (c == '"') { i++; break; }
+                    if (c == '\\' && i + 1 < s.Length)
+                    {
+                        c = s[++i];
+                        if (c == 'n') c = '\n';
+                        else if (c != '"' && c != '\\') throw new FormatException("unknown escape \\" + c);
+                    }
+                    sb.Append(c);
+                }
+                word = sb.ToString();
+            }
+            else
+            {
+                int start = i;
+                while (i < s.Length && s[i] != ' ' && stops.IndexOf(s[i]) < 0) i++;
+                word = s.Substring(start, i - start);
+                if (word.Length == 0) throw new FormatException(End ? "unexpected end of line" : "unexpected '" + s[i] + "' at column " + (i + 1));
+            }
+            Skip();
+            return word;
+        }
+
+        public Value ReadValue()
+        {
+            const string stops = ",)]";
+            if (TryTake("(")) return new Value(Value.Kind.Tuple, "(...)", List(")"));
+            if (TryTake("[")) return new Value(Value.Kind.Array, "[...]", List("]"));
+            if (TryTake("@")) return new Value(Value.Kind.Asset, Word(stops));
+            if (TakeAmpersand()) return new Value(Value.Kind.Path, Path(stops));
+            if (Peek == '#') return new Value(Value.Kind.Color, Word(stops));
+            string text = Token(stops, out bool quoted);
+            if (quoted) return new Value(Value.Kind.String, text);
+            bool number = (char.IsDigit(text[0]) || "-+.".IndexOf(text[0]) >= 0) &&
+                          double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out _);
+            return new Value(number ? Value.Kind.Number : Value.Kind.Word, text);
+        }
+
+        List<Value> List(string close)
+        {
+            var items = new List<Value>();
+            if (TryTake(close)) return items;
+            do items.Add(ReadValue()); while (TryTake(","));
+            Expect(close);
+            return items;
+        }
+    }
+
+    internal sealed class Value
+    {
+        public enum Kind { Number, Word, String, Color, Asset, Path, Tuple, Array }
+        public readonly Kind kind;
+        public readonly string text;
+        public readonly List<Value> items;
+        public Value(Kind kind, string text, List<Value> items = null) { this.kind = kind; this.text = text; this.items = items; }
+    }
+
+    internal sealed class BundleParser
+    {
+        internal sealed class ObjectRef
+        {
+            public AssetBundle bundle; public string name, where; public Type type; public Action<object> set;
+        }
+
+        sealed class Frame { public int contentIndent; public GameObject go; public Component component; public string path; }
+
+        static readonly object Deferred = new object();
+        readonly AssetBundle bundle;
+        readonly Dictionary<string, GameObject> ownObjects = new Dictionary<string, GameObject>();
+        readonly Dictionary<string, List<string>> dependencies = new Dictionary<string, List<string>>();
+        readonly List<Frame> stack = new List<Frame>();
+        readonly List<(string at, Action action)> treeActions = new List<(string, Action)>();
+        Dictionary<string, GameObject> treePaths;
+        string file, folder, where;
+        int includeDepth;
+
+        public BundleParser(AssetBundle bundle) { this.bundle = bundle; }
+
+        public void Parse(string path)
+        {
+            ParseFile(path);
+            EndTree();
+            ResolveObjectRefs();
+        }
+
+        sealed class DescriptorException : FormatException
+        {
+            public DescriptorException(string message, Exception inner) : base(message, inner) { }
+        }
+
+        static Exception Error(string where, string message, Exception inner = null) => new DescriptorException(where + ": " + message, inner);
+
+        static void Run(string where, Action action)
+        {
+            try { action(); }
+            catch (Exception e) when (!(e is DescriptorException)) { throw Error(where, e is FormatException ? e.Message : e.GetType().Name + ": " + e.Message, e); }
+        }
+
+        void ParseFile(string path)
+        {
+            if (++includeDepth > 16) throw Error(where, "include nested too deeply");
+            if (!File.Exists(path)) throw Error(where ?? path, "no such file " + path);
+            string[] lines = File.ReadAllLines(path, Encoding.UTF8);
+            string outerFile = file, outerFolder = folder;
+            file = path; folder = Path.GetDirectoryName(path);
+            for (int n = 0; n < lines.Length; n++)
+            {
+                string line = lines[n].TrimEnd(' ', '\r');
+                string body = line.TrimStart(' ');
+                if (body.Length == 0 || body[0] == '#') continue;
+                where = file + ":" + (n + 1);
+                int indent = line.Length - body.Length;
+                if (body[0] == '\t') throw Error(where, "tab in indentation");
+                Run(where, () => Line(indent, new LineReader(line, indent)));
+            }
+            file = outerFile; folder = outerFolder; includeDepth--;
+        }
+
+        void Line(int indent, LineReader r)
+        {
+            if (indent == 0) { EndTree(); TopLevel(r); return; }
+            while (stack.Count > 0 && stack[stack.Count - 1].contentIndent > indent) stack.RemoveAt(stack.Count - 1);
+            if (stack.Count == 0 || stack[stack.Count - 1].contentIndent != indent)
+                throw new FormatException("unexpected indentation " + indent);
+            var top = stack[stack.Count - 1];
+            if (top.component != null) { Member(top, r); return; }
+            if (r.TryTake("+ ")) AddComponent(top, r.Word(), indent);
+            else if (r.TryTake("- ")) Child(top, r, indent);
+            else throw new FormatException("expected '+ TYPE' or '- NAME' inside an object");
+            if (!r.End) throw new FormatException("unexpected text after the declaration");
+        }
+
+        void TopLevel(LineReader r)
+        {
+            string keyword = r.Word();
+            if (keyword == "include") { string inc = r.Word(); End(r); ParseFile(Path.Combine(folder, inc)); return; }
+            if (keyword == "depends")
+            {
+                string name = r.Word();
+                if (!dependencies.TryGetValue(name, out var list)) dependencies[name] = list = new List<string>();
+                while (!r.End) list.Add(r.Word());
+                return;
+            }
+            string assetName = r.Word();
+            switch (keyword)
+            {
+                case "sprite": case "clip": case "font": case "material":
+                    var args = new List<string>();
+                    while (!r.End) args.Add(r.Word());
+                    if (args.Count > (keyword == "sprite" ? 2 : keyword == "clip" ? 1 : 0) || (keyword == "sprite" && args.Count == 1))
+                        throw new FormatException("wrong number of arguments for " + keyword);
+                    foreach (var a in args)
+                        if (!float.TryParse(a, NumberStyles.Float, CultureInfo.InvariantCulture, out _)) throw new FormatException("not a number: " + a);
+                    bundle.assets.Add(BundleAssets.Get(keyword, assetName, args.ToArray(), folder));
+                    break;
+                case "manifest":
+                    End(r);
+                    bundle.assets.Add(new AssetBundleManifest { name = assetName, dependencies = dependencies });
+                    break;
+                case "object":
+                    var go = NewObject(assetName, r);
+                    bundle.assets.Add(go);
+                    if (!ownObjects.ContainsKey(assetName)) ownObjects[assetName] = go;
+                    if (!BundleAssets.objects.ContainsKey(assetName)) BundleAssets.objects[assetName] = go;
+                    treePaths = new Dictionary<string, GameObject> { [""] = go };
+                    stack.Add(new Frame { contentIndent = 2, go = go, path = "" });
+                    break;
+                default: throw new FormatException("unknown declaration " + keyword);
+            }
+        }
+
+        static void End(LineReader r) { if (!r.End) throw new FormatException("unexpected text after the declaration"); }
+
+        GameObject NewObject(string name, LineReader r)
+        {
+            var go = GameObject.CreateAsset(name);
+            while (!r.End)
+            {
+                string option = r.Word("=");
+                if (option == "inactive") { go.SetActive(false); continue; }
+                r.Expect("=");
+                string value = r.Word();
+                if (option == "tag") go.tag = value;
+                else if (option == "layer") go.layer = int.TryParse(value, out int layer) ? layer : LayerMask.NameToLayer(value);
+                else throw new FormatException("unknown option " + option);
+            }
+            return go;
+        }
+
+        void Child(Frame parent, LineReader r, int indent)
+        {
+            string name = r.Word();
+            var go = NewObject(name, r);
+            go.transform.SetParent(parent.go.transform, false);
+            string path = parent.path.Length == 0 ? name : parent.path + "/" + name;
+            if (!treePaths.ContainsKey(path)) treePaths[path] = go;
+            stack.Add(new Frame { contentIndent = indent + 2, go = go, path = path });
+        }
+
+        void AddComponent(Frame owner, string typeName, int indent)
+        {
+            var c = owner.go.AddComponent(BundleAssets.FindType(typeName, typeof(Component)));
+            stack.Add(new Frame { contentIndent = indent + 2, go = owner.go, component = c, path = owner.path });
+        }
+
+        void Member(Frame frame, LineReader r)
+        {
+            string name = r.Word("=-");
+            var target = frame.component;
+            var (type, get, set) = FindMember(target.GetType(), name);
+            if (r.TryTake("->")) { Listener(frame, name, type, get, set, r); return; }
+            r.Expect("=");
+            var value = r.ReadValue();
+            End(r);
+            Action<object> assign = v => set(target, v);
+            var converted = Convert(value, type, assign, frame);
+            if (converted != Deferred) assign(converted);
+        }
+
+        static (Type, Func<object, object>, Action<object, object>) FindMember(Type type, string name)
+        {
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+            for (var t = type; t != null; t = t.BaseType)
+            {
+                var field = t.GetField(name, flags);
+                if (field != null && !field.IsInitOnly) return (field.FieldType, field.GetValue, field.SetValue);
+                var property = t.GetProperty(name, flags);
+                if (property != null && property.GetIndexParameters().Length == 0)
+                {
+                    if (property.SetMethod == null && !typeof(UnityEventBase).IsAssignableFrom(property.PropertyType))
+                        throw new FormatException(type.Name + "." + name + " cannot be set");
+                    return (property.PropertyType, property.GetValue, property.SetMethod == null ? null : property.SetValue);
+                }
+            }
+            throw new FormatException(type.Name + " has no member " + name);
+        }
+
+        void Listener(Frame frame, string member, Type type, Func<object, object> get, Action<object, object> set, LineReader r)
+        {
+            if (!typeof(UnityEventBase).IsAssignableFrom(type)) throw new FormatException(member + " is not a UnityEvent");
+            string path = r.TakeAmpersand() ? r.Path() : null;
+            string call = r.Word("(");
+            int dot = call.LastIndexOf('.');
+            if (dot <= 0 || dot == call.Length - 1) throw new FormatException("expected TYPE.METHOD, got " + call);
+            string typeName = call.Substring(0, dot), method = call.Substring(dot + 1);
+            Value argument = null;
+            r.Expect("(");
+            if (!r.TryTake(")")) { argument = r.ReadValue(); r.Expect(")"); }
+            End(r);
+            var targetType = typeName == "GameObject" ? typeof(GameObject) : BundleAssets.FindType(typeName, typeof(Component));
+            var candidates = targetType.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                .Where(m => m.Name == method && m.GetParameters().Length == (argument == null ? m.GetParameters().Length : 1)
+                            && m.GetParameters().Length <= 1).ToList();
+            if (candidates.Count == 0) throw new FormatException(typeName + " has no method " + method + (argument == null ? "()" : "(arg)"));
+            object constant = null;
+            if (argument != null)
+            {
+                Exception last = null;
+                foreach (var m in candidates)
+                    try { constant = Convert(argument, m.GetParameters()[0].ParameterType, null, frame); last = null; break; }
+                    catch (FormatException e) { last = e; }
+                if (last != null) throw last;
+            }
+            var owner = frame.component;
+            var ev = (UnityEventBase)get(owner);
+            if (ev == null) set(owner, ev = (UnityEventBase)Activator.CreateInstance(type));
+            treeActions.Add((where, () =>
+            {
+                var go = path == null ? frame.go : TreeObject(path);
+                Object target = targetType == typeof(GameObject) ? go : go.GetComponent(targetType);
+                if (target == null) throw new FormatException("no " + typeName + " on " + go.name);
+                ev.AddPersistentListener(target, method, constant, argument != null);
+            }));
+        }
+
+        GameObject TreeObject(string path) =>
+            treePaths.TryGetValue(path, out var go) ? go : throw new FormatException("no object &" + path + " in this tree");
+
+        // The value as `type`; references are filled in later through `set` (then Deferred is returned).
+        object Convert(Value v, Type type, Action<object> set, Frame frame)
+        {
+            var inv = CultureInfo.InvariantCulture;
+            if (type == typeof(string) && v.kind <= Value.Kind.Color) return v.text;
+            if (v.kind == Value.Kind.Word && v.text == "null" && !type.IsValueType) return null;
+            switch (v.kind)
+            {
+                case Value.Kind.Word when type == typeof(bool):
+                    if (v.text == "true" || v.text == "false") return v.text == "true";
+                    break;
+                case Value.Kind.Word when type.IsEnum:
+                    if (Enum.IsDefined(type, v.text)) return Enum.Parse(type, v.text);
+                    throw new FormatException(type.Name + " has no member " + v.text);
+                case Value.Kind.Number when type.IsEnum:
+                    return Enum.ToObject(type, long.Parse(v.text, inv));
+                case Value.Kind.Number when type.IsPrimitive && type != typeof(bool) && type != typeof(char):
+                    try { return System.Convert.ChangeType(v.text, type, inv); }
+                    catch (Exception) { throw new FormatException("not a " + type.Name + ": " + v.text); }
+                case Value.Kind.Color:
+                    return ColorValue(v.text, type);
+                case Value.Kind.Tuple:
+                    return TupleValue(v, type);
+                case Value.Kind.Array:
+                    return ListValue(v, type, frame);
+                case Value.Kind.Asset:
+                    return AssetValue(v.text, type, set);
+                case Value.Kind.Path:
+                    if (set == null) break;
+                    CheckReference(type);
+                    treeActions.Add((where, () => set(ObjectAs(TreeObject(v.text), type))));
+                    return Deferred;
+            }
+            throw new FormatException("cannot use " + v.text + " as " + type.Name);
+        }
+
+        static void CheckReference(Type type)
+        {
+            if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type))
+                throw new FormatException("an object reference cannot be a " + type.Name);
+        }
+
+        static object ObjectAs(GameObject go, Type type)
+        {
+            if (type == typeof(GameObject)) return go;
+            return go.GetComponent(type) ?? throw new FormatException("no " + type.Name + " on " + go.name);
+        }
+
+        static object ColorValue(string text, Type type)
+        {
+            string hex = text.Substring(1);
+            if (!type.IsValueType) throw new FormatException("a colour cannot be a " + type.Name);
+            if ((hex.Length != 6 && hex.Length != 8) || !uint.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out uint rgba))
+                throw new FormatException("bad colour " + text);
+            if (hex.Length == 6) rgba = rgba << 8 | 0xFF;
+            object color = Activator.CreateInstance(type);
+            string[] channels = { "r", "g", "b", "a" };
+            for (int c = 0; c < 4; c++)
+            {
+                var field = type.GetField(channels[c]) ?? throw new FormatException(type.Name + " is not a colour");
+                byte b = (byte)(rgba >> (24 - 8 * c));
+                field.SetValue(color, field.FieldType == typeof(byte) ? (object)b : b / 255f);
+            }
+            return color;
+        }
+
+        static object TupleValue(Value v, Type type)
+        {
+            var numbers = v.items.Select(i => i.kind == Value.Kind.Number ? float.Parse(i.text, CultureInfo.InvariantCulture)
+                                               : throw new FormatException("not a number: " + i.text)).ToArray();
+            var ctor = type.GetConstructors().FirstOrDefault(c => c.GetParameters().Length == numbers.Length &&
+                                                                  c.GetParameters().All(p => p.ParameterType == typeof(float)));
+            if (ctor != null) return ctor.Invoke(numbers.Cast<object>().ToArray());
+            var fields = new[] { "x", "y", "z", "w" }.Take(numbers.Length).Select(f => type.GetField(f)).ToArray();
+            if (!type.IsValueType || numbers.Length > 4 || fields.Any(f => f == null || f.FieldType != typeof(float)))
+                throw new FormatException("a " + numbers.Length + "-tuple cannot be a " + type.Name);
+            object result = Activator.CreateInstance(type);
+            for (int i = 0; i < numbers.Length; i++) fields[i].SetValue(result, numbers[i]);
+            return result;
+        }
+
+        object ListValue(Value v, Type type, Frame frame)
+        {
+            Type element = type.IsArray ? type.GetElementType()
+                : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0]
+                : throw new FormatException("a list cannot be a " + type.Name);
+            IList list = type.IsArray ? Array.CreateInstance(element, v.items.Count) : (IList)Activator.CreateInstance(type);
+            for (int i = 0; i < v.items.Count; i++)
+            {
+                if (!type.IsArray) list.Add(element.IsValueType ? Activator.CreateInstance(element) : null);
+                int index = i;
+                var item = Convert(v.items[i], element, x => list[index] = x, frame);
+                if (item != Deferred) list[i] = item;
+            }
+            return list;
+        }
+
+        object AssetValue(string name, Type type, Action<object> set)
+        {
+            string kind = type == typeof(Sprite) ? "sprite" : type == typeof(AudioClip) ? "clip"
+                        : type == typeof(TMP_FontAsset) ? "font" : type == typeof(Material) ? "material" : null;
+            if (kind != null) return BundleAssets.Get(kind, name, null, folder);
+            CheckReference(type);
+            if (set == null) throw new FormatException("an object asset cannot be a constant argument");
+            BundleAssets.pendingRefs.Add(new ObjectRef { bundle = bundle, name = name, type = type, set = set, where = where });
+            return Deferred;
+        }
+
+        void EndTree()
+        {
+            stack.Clear();
+            var actions = treeActions.ToList();
+            treeActions.Clear();
+            foreach (var (at, action) in actions) Run(at, action);
+        }
+
+        void ResolveObjectRefs()
+        {
+            foreach (var pending in BundleAssets.pendingRefs.ToList())
+            {
+                GameObject go = null;
+                if (!(pending.bundle == bundle && ownObjects.TryGetValue(pending.name, out go)) &&
+                    !BundleAssets.objects.TryGetValue(pending.name, out go)) continue;
+                BundleAssets.pendingRefs.Remove(pending);
+                Run(pending.where, () => pending.set(ObjectAs(go, pending.type)));
+            }
+        }
+    }
+}

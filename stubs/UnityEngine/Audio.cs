@@ -1,0 +1,73 @@
+// Stand-in for Unity's AudioSource and AudioClip (Unity is not available here): silent; a clip "plays" for its length.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public sealed class AudioClip : Object
+    {
+        [SerializeField] float m_Length;
+        public float length => m_Length;
+        public int frequency => 44100;
+        public int channels => 2;
+        public int samples => (int)(m_Length * frequency);
+
+        internal static AudioClip Create(string name, float seconds) => new AudioClip { name = name, m_Length = seconds };
+    }
+
+    public sealed class AudioSource : Behaviour
+    {
+        internal static readonly List<AudioSource> playing = new List<AudioSource>();
+
+        [SerializeField] AudioClip m_Clip;
+        [SerializeField] float m_Volume = 1f, m_Pitch = 1f, m_PanStereo, m_SpatialBlend;
+        [SerializeField] bool m_Loop, m_Mute, m_PlayOnAwake = true;
+        [SerializeField] int m_Priority = 128;
+        bool isOn, paused;
+        float position;
+
+        public AudioClip clip { get => m_Clip; set => m_Clip = value; }
+        public float volume { get => m_Volume; set => m_Volume = Math.Clamp(value, 0f, 1f); }
+        public float pitch { get => m_Pitch; set => m_Pitch = value; }
+        public float panStereo { get => m_PanStereo; set => m_PanStereo = value; }
+        public float spatialBlend { get => m_SpatialBlend; set => m_SpatialBlend = value; }
+        public bool loop { get => m_Loop; set => m_Loop = value; }
+        public bool mute { get => m_Mute; set => m_Mute = value; }
+        public bool playOnAwake { get => m_PlayOnAwake; set => m_PlayOnAwake = value; }
+        public int priority { get => m_Priority; set => m_Priority = value; }
+        public float time { get => Math.Max(position, 0f); set => position = value; }
+
+        // True from Play until the clip's length has played (at the pitch's speed); looping clips play until Stop.
+        public bool isPlaying => isOn && !paused && isActiveAndEnabled;
+
+        public void Play() => PlayDelayed(0f);
+        public void PlayDelayed(float delay)
+        {
+            if (m_Clip == null) return;
+            position = -delay;
+            isOn = true;
+            paused = false;
+            if (!playing.Contains(this)) playing.Add(this);
+        }
+        public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
+        public void Stop() { isOn = paused = false; position = 0f; }
+        public void Pause() => paused = isOn;
+        public void UnPause() => paused = false;
+
+        internal override void OnEngineEnable() { if (m_PlayOnAwake) Play(); }
+        internal override void OnEngineDisable() => Stop();
+
+        internal static void Tick(float dt)
+        {
+            playing.RemoveAll(s => s.destroyed || !s.isOn || s.m_Clip == null);
+            foreach (var s in playing)
+            {
+                if (s.paused || !s.isActiveAndEnabled) continue;
+                s.position += dt * Math.Abs(s.m_Pitch);
+                if (s.position < s.m_Clip.length) continue;
+                if (s.m_Loop && s.m_Clip.length > 0) s.position %= s.m_Clip.length;
+                else s.Stop();
+            }
+        }
+    }
+}

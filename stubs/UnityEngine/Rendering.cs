@@ -1,0 +1,414 @@
+// Stand-in for Unity's rendering, particle, animation and 2D collider components (Unity is not available here):
+// they hold their values and draw nothing; bounds come from the transform and sprite sizes.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum SpriteDrawMode { Simple, Sliced, Tiled }
+    public enum SpriteMaskInteraction { None, VisibleInsideMask, VisibleOutsideMask }
+    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
+    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+
+    public sealed class Camera : Behaviour
+    {
+        internal static readonly List<Camera> cameras = new List<Camera>();  // creation order
+
+        [SerializeField] bool m_Orthographic = true;
+        [SerializeField] float m_OrthographicSize = 5f;
+        [SerializeField] Color m_BackgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
+        [SerializeField] int m_CullingMask = -1;
+        [SerializeField] float m_Depth, m_NearClipPlane = 0.3f, m_FarClipPlane = 1000f;
+
+        internal override void OnSceneAdd() => cameras.Add(this);
+
+        public static Camera[] allCameras => cameras.Where(c => !c.destroyed && c.isActiveAndEnabled).ToArray();
+        public static int allCamerasCount => allCameras.Length;
+        public static Camera main => cameras.FirstOrDefault(c => !c.destroyed && c.isActiveAndEnabled && c.CompareTag("MainCamera"));
+        public static Camera current => null;  // as in a player's Update
+
+        public bool orthographic { get => m_Orthographic; set => m_Orthographic = value; }
+        public float orthographicSize { get => m_OrthographicSize; set => m_OrthographicSize = value; }
+        public Color backgroundColor { get => m_BackgroundColor; set => m_BackgroundColor = value; }
+        public int cullingMask { get => m_CullingMask; set => m_CullingMask = value; }
+        public float depth { get => m_Depth; set => m_Depth = value; }
+        public float nearClipPlane { get => m_NearClipPlane; set => m_NearClipPlane = value; }
+        public float farClipPlane { get => m_FarClipPlane; set => m_FarClipPlane = value; }
+        public float aspect => (float)Screen.width / Screen.height;
+        public int pixelWidth => Screen.width;
+        public int pixelHeight => Screen.height;
+
+        // Orthographic, unrotated camera on the current screen; z is the distance in front of the camera.
+        public Vector3 ScreenToWorldPoint(Vector3 p)
+        {
+            var c = transform.position;
+            return new Vector3(c.x + (p.x / Screen.width * 2f - 1f) * m_OrthographicSize * aspect,
+                               c.y + (p.y / Screen.height * 2f - 1f) * m_OrthographicSize, c.z + p.z);
+        }
+
+        public Vector3 WorldToScreenPoint(Vector3 w)
+        {
+            var c = transform.position;
+            return new Vector3(((w.x - c.x) / (m_OrthographicSize * aspect) + 1f) * Screen.width / 2f,
+                               ((w.y - c.y) / m_OrthographicSize + 1f) * Screen.height / 2f, w.z - c.z);
+        }
+    }
+
+    public sealed class Canvas : Behaviour
+    {
+        [SerializeField] RenderMode m_RenderMode;
+        [SerializeField] Camera m_Camera;
+        [SerializeField] int m_SortingOrder, m_SortingLayerID;
+        [SerializeField] bool m_OverrideSorting;
+        [SerializeField] float m_PlaneDistance = 100f, m_ScaleFactor = 1f;
+
+        public RenderMode renderMode { get => m_RenderMode; set => m_RenderMode = value; }
+        public Camera worldCamera { get => m_Camera; set => m_Camera = value; }
+        public int sortingOrder { get => m_SortingOrder; set => m_SortingOrder = value; }
+        public int sortingLayerID { get => m_SortingLayerID; set => m_SortingLayerID = value; }
+        public string sortingLayerName { get => SortingLayer.IDToName(m_SortingLayerID); set => m_SortingLayerID = SortingLayer.NameToID(value); }
+        public bool overrideSorting { get => m_OverrideSorting; set => m_OverrideSorting = value; }
+        public float planeDistance { get => m_PlaneDistance; set => m_PlaneDistance = value; }
+        public float scaleFactor { get => m_ScaleFactor; set => m_ScaleFactor = value; }
+        public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
+        public static void ForceUpdateCanvases() { }
+    }
+
+    public class Renderer : Component
+    {
+        [SerializeField] bool m_Enabled = true;
+        [SerializeField] Material m_Material;
+        [SerializeField] int m_SortingLayerID, m_SortingOrder;
+        bool ownsMaterial;
+        static readonly Dictionary<string, Material> defaults = new Dictionary<string, Material>();
+
+        // Unity gives sprite and particle renderers a built-in default material.
+        internal Renderer(string defaultMaterial = null)
+        {
+            if (defaultMaterial != null && !defaults.TryGetValue(defaultMaterial, out m_Material))
+                m_Material = defaults[defaultMaterial] = new Material(defaultMaterial);
+        }
+
+        public bool enabled { get => m_Enabled; set => m_Enabled = value; }
+        public bool isVisible => m_Enabled && go.activeInHierarchy;
+        public int sortingLayerID { get => m_SortingLayerID; set => m_SortingLayerID = value; }
+        public string sortingLayerName { get => SortingLayer.IDToName(m_SortingLayerID); set => m_SortingLayerID = SortingLayer.NameToID(value); }
+        public int sortingOrder { get => m_SortingOrder; set => m_SortingOrder = value; }
+
+        public Material sharedMaterial { get => m_Material; set { m_Material = value; ownsMaterial = false; } }
+
+        // The first read makes this renderer's own copy of the shared material.
+        public Material material
+        {
+            get
+            {
+                if (!ownsMaterial && m_Material != null) { m_Material = new Material(m_Material) { name = m_Material.name + " (Instance)" }; ownsMaterial = true; }
+                return m_Material;
+            }
+            set => sharedMaterial = value;
+        }
+
+        // World-space box; empty for a renderer on an inactive object (as Unity reportedly does).
+        public Bounds bounds { get { if (!go.activeInHierarchy) return default; var (c, s) = LocalRect(); return WorldBox(transform, c, s); } }
+
+        // Centre and size of what is drawn, in the object's local units.
+        internal virtual (Vector2, Vector2) LocalRect() => (Vector2.zero, Vector2.zero);
+
+        internal static (Vector2, Vector2) SpriteRect(Sprite sprite) =>
+            sprite == null ? (Vector2.zero, Vector2.zero) : ((Vector2)sprite.bounds.center, (Vector2)sprite.bounds.size);
+
+        internal static Bounds WorldBox(Transform t, Vector2 center, Vector2 size)
+        {
+            Vector3 min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue), max = -min;
+            for (int i = 0; i < 4; i++)
+            {
+                var p = t.TransformPoint(center.x + size.x * ((i & 1) - 0.5f), center.y + size.y * ((i >> 1) - 0.5f), 0);
+                min = Vector3.Min(min, p);
+                max = Vector3.Max(max, p);
+            }
+            var b = new Bounds();
+            b.SetMinMax(min, max);
+            return b;
+        }
+    }
+
+    public sealed class SpriteRenderer : Renderer
+    {
+        [SerializeField] Sprite m_Sprite;
+        [SerializeField] Color m_Color = Color.white;
+        [SerializeField] bool m_FlipX, m_FlipY, m_SizeSet;
+        [SerializeField] Vector2 m_Size;
+        [SerializeField] SpriteDrawMode m_DrawMode;
+        [SerializeField] SpriteMaskInteraction m_MaskInteraction;
+
+        public SpriteRenderer() : base("Sprites-Default") { }
+
+        public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
+        public Color color { get => m_Color; set => m_Color = value; }
+        public bool flipX { get => m_FlipX; set => m_FlipX = value; }
+        public bool flipY { get => m_FlipY; set => m_FlipY = value; }
+        public SpriteDrawMode drawMode { get => m_DrawMode; set => m_DrawMode = value; }
+        public SpriteMaskInteraction maskInteraction { get => m_MaskInteraction; set => m_MaskInteraction = value; }
+
+        // The sliced/tiled draw size; until set, the sprite's size in units.
+        public Vector2 size
+        {
+            get => m_SizeSet || m_Sprite == null ? m_Size : (Vector2)m_Sprite.bounds.size;
+            set { m_Size = value; m_SizeSet = true; }
+        }
+
+        // Simple: the sprite; Sliced/Tiled: size, placed by the sprite's pivot.
+        internal override (Vector2, Vector2) LocalRect()
+        {
+            if (m_DrawMode == SpriteDrawMode.Simple) return SpriteRect(m_Sprite);
+            var s = size;
+            return m_Sprite == null ? (Vector2.zero, s)
+                : (new Vector2((0.5f - m_Sprite.pivot.x / m_Sprite.rect.width) * s.x, (0.5f - m_Sprite.pivot.y / m_Sprite.rect.height) * s.y), s);
+        }
+    }
+
+    public class SpriteMask : Renderer
+    {
+        [SerializeField] Sprite m_Sprite;
+        [SerializeField] float m_AlphaCutoff = 0.2f;
+        [SerializeField] bool m_IsCustomRangeActive;
+        [SerializeField] int m_FrontSortingLayerID, m_FrontSortingOrder, m_BackSortingLayerID, m_BackSortingOrder;
+
+        public SpriteMask() : base("Sprites-Mask") { }
+
+        public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
+        public float alphaCutoff { get => m_AlphaCutoff; set => m_AlphaCutoff = value; }
+        public bool isCustomRangeActive { get => m_IsCustomRangeActive; set => m_IsCustomRangeActive = value; }
+        public int frontSortingLayerID { get => m_FrontSortingLayerID; set => m_FrontSortingLayerID = value; }
+        public int frontSortingOrder { get => m_FrontSortingOrder; set => m_FrontSortingOrder = value; }
+        public int backSortingLayerID { get => m_BackSortingLayerID; set => m_BackSortingLayerID = value; }
+        public int backSortingOrder { get => m_BackSortingOrder; set => m_BackSortingOrder = value; }
+
+        internal override (Vector2, Vector2) LocalRect() => SpriteRect(m_Sprite);
+    }
+
+    public class MeshRenderer : Renderer { }
+    public sealed class ParticleSystemRenderer : Renderer { public ParticleSystemRenderer() : base("Default-ParticleSystem") { } }
+
+    public sealed class Sprite : Object
+    {
+        Texture2D m_Texture;
+        Rect m_Rect;
+        Vector2 m_Pivot;  // pixels from the rect's bottom-left
+        float m_PixelsPerUnit = 100f;
+        Vector4 m_Border;
+
+        public Texture2D texture => m_Texture;
+        public Rect rect => m_Rect;
+        public Rect textureRect => m_Rect;
+        public Vector2 pivot => m_Pivot;
+        public float pixelsPerUnit => m_PixelsPerUnit;
+        public Vector4 border => m_Border;
+        public Bounds bounds => new Bounds(
+            new Vector3((m_Rect.width / 2f - m_Pivot.x) / m_PixelsPerUnit, (m_Rect.height / 2f - m_Pivot.y) / m_PixelsPerUnit, 0),
+            new Vector3(m_Rect.width / m_PixelsPerUnit, m_Rect.height / m_PixelsPerUnit, 0));
+
+        // pivot is normalised (0..1) within rect.
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
+            Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight, Vector4.zero);
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border) =>
+            new Sprite
+            {
+                name = "", m_Texture = texture, m_Rect = rect, m_PixelsPerUnit = pixelsPerUnit, m_Border = border,
+                m_Pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height)
+            };
+
+        // A blank placeholder of the given pixel size, 100 pixels per unit, pivot in the centre.
+        internal static Sprite Create(string name, float widthPx, float heightPx)
+        {
+            var s = Create(new Texture2D((int)widthPx, (int)heightPx) { name = name }, new Rect(0, 0, widthPx, heightPx), new Vector2(0.5f, 0.5f), 100f);
+            s.name = name;
+            return s;
+        }
+    }
+
+    public enum SpriteMeshType { FullRect, Tight }
+
+    public class Texture : Object
+    {
+        [SerializeField] internal int m_Width, m_Height;
+        public int width { get => m_Width; set => m_Width = value; }
+        public int height { get => m_Height; set => m_Height = value; }
+        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+        public TextureWrapMode wrapMode { get; set; }
+    }
+
+    // Pixels are kept only once set; an unset pixel reads white.
+    public sealed class Texture2D : Texture
+    {
+        Color[] pixels;
+
+        public Texture2D(int width, int height) { m_Width = Math.Max(width, 0); m_Height = Math.Max(height, 0); }
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height) { }
+
+        internal void Reinitialize(int w, int h) { m_Width = w; m_Height = h; pixels = null; }
+        int Index(int x, int y) => Math.Clamp(y, 0, Math.Max(m_Height - 1, 0)) * m_Width + Math.Clamp(x, 0, Math.Max(m_Width - 1, 0));
+        Color[] Pixels() => pixels ??= Enumerable.Repeat(Color.white, m_Width * m_Height).ToArray();
+
+        public Color GetPixel(int x, int y) => pixels == null || pixels.Length == 0 ? Color.white : pixels[Index(x, y)];
+        public void SetPixel(int x, int y, Color color) { if (m_Width > 0 && m_Height > 0) Pixels()[Index(x, y)] = color; }
+        public Color[] GetPixels() => (Color[])Pixels().Clone();
+        public void SetPixels(Color[] colors) { if (colors.Length == m_Width * m_Height) pixels = (Color[])colors.Clone(); }
+        public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
+    }
+
+    public static class ImageConversion
+    {
+        // Takes the PNG's size from its header; the texture stays blank. False if the data is not a PNG.
+        public static bool LoadImage(this Texture2D tex, byte[] data, bool markNonReadable = false)
+        {
+            byte[] sig = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A };
+            if (data == null || data.Length < 24 || !data.Take(8).SequenceEqual(sig)) return false;
+            int Int(int at) => data[at] << 24 | data[at + 1] << 16 | data[at + 2] << 8 | data[at + 3];
+            tex.Reinitialize(Int(16), Int(20));
+            return true;
+        }
+    }
+
+    public class Material : Object
+    {
+        readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
+
+        public Material(Material source) { name = source.name; colors = new Dictionary<string, Color>(source.colors); }
+        internal Material(string name) { this.name = name; }
+
+        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
+        public Color GetColor(string name) => colors.TryGetValue(name, out var c) ? c : Color.white;
+        public void SetColor(string name, Color value) => colors[name] = value;
+        public bool HasProperty(string name) => true;
+    }
+
+    public enum ParticleSystemSimulationSpace { Local, World, Custom }
+    public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
+    public enum ParticleSystemCurveMode { Constant, Curve, TwoCurves, TwoConstants }
+    public enum ParticleSystemGradientMode { Color, Gradient, TwoColors, TwoGradients, RandomColor }
+
+    // Nothing is simulated: particleCount is always 0.
+    public sealed class ParticleSystem : Component
+    {
+        public struct MinMaxCurve
+        {
+            public ParticleSystemCurveMode mode { get; set; }
+            public float constant { get => constantMax; set => constantMax = value; }
+            public float constantMin { get; set; }
+            public float constantMax { get; set; }
+            public MinMaxCurve(float constant) : this() { constantMax = constant; }
+            public MinMaxCurve(float min, float max) : this() { mode = ParticleSystemCurveMode.TwoConstants; constantMin = min; constantMax = max; }
+            public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
+        }
+
+        public struct MinMaxGradient
+        {
+            public ParticleSystemGradientMode mode { get; set; }
+            public Color color { get => colorMax; set => colorMax = value; }
+            public Color colorMin { get; set; }
+            public Color colorMax { get; set; }
+            public MinMaxGradient(Color color) : this() { colorMax = color; }
+            public MinMaxGradient(Color min, Color max) : this() { mode = ParticleSystemGradientMode.TwoColors; colorMin = min; colorMax = max; }
+            public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
+        }
+
+        public struct MainModule
+        {
+            readonly ParticleSystem ps;
+            internal MainModule(ParticleSystem ps) { this.ps = ps; }
+            public MinMaxGradient startColor { get => ps.m_StartColor; set => ps.m_StartColor = value; }
+            public MinMaxCurve startSize { get => ps.m_StartSize; set => ps.m_StartSize = value; }
+            public MinMaxCurve startSpeed { get => ps.m_StartSpeed; set => ps.m_StartSpeed = value; }
+            public MinMaxCurve startLifetime { get => ps.m_StartLifetime; set => ps.m_StartLifetime = value; }
+            public MinMaxCurve gravityModifier { get => ps.m_GravityModifier; set => ps.m_GravityModifier = value; }
+            public float simulationSpeed { get => ps.m_SimulationSpeed; set => ps.m_SimulationSpeed = value; }
+            public float duration { get => ps.m_Duration; set => ps.m_Duration = value; }
+            public bool loop { get => ps.m_Loop; set => ps.m_Loop = value; }
+            public bool playOnAwake { get => ps.m_PlayOnAwake; set => ps.m_PlayOnAwake = value; }
+            public int maxParticles { get => ps.m_MaxParticles; set => ps.m_MaxParticles = value; }
+            public ParticleSystemSimulationSpace simulationSpace { get => ps.m_SimulationSpace; set => ps.m_SimulationSpace = value; }
+        }
+
+        public struct EmissionModule
+        {
+            readonly ParticleSystem ps;
+            internal EmissionModule(ParticleSystem ps) { this.ps = ps; }
+            public bool enabled { get => ps.m_EmissionEnabled; set => ps.m_EmissionEnabled = value; }
+            public MinMaxCurve rateOverTime { get => ps.m_RateOverTime; set => ps.m_RateOverTime = value; }
+        }
+
+        [SerializeField] MinMaxGradient m_StartColor = Color.white;
+        [SerializeField] MinMaxCurve m_StartSize = 1f, m_StartSpeed = 5f, m_StartLifetime = 5f, m_GravityModifier, m_RateOverTime = 10f;
+        [SerializeField] float m_SimulationSpeed = 1f, m_Duration = 5f;
+        [SerializeField] bool m_Loop = true, m_PlayOnAwake = true, m_EmissionEnabled = true;
+        [SerializeField] int m_MaxParticles = 1000;
+        [SerializeField] ParticleSystemSimulationSpace m_SimulationSpace;
+        bool playing, paused;
+
+        public MainModule main => new MainModule(this);
+        public EmissionModule emission => new EmissionModule(this);
+        public int particleCount => 0;
+        public bool isPlaying => playing && !paused;
+        public bool isPaused => paused;
+        public bool isStopped => !playing;
+        public bool isEmitting => playing && !paused;
+
+        ParticleSystem[] Systems(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
+        public void Play(bool withChildren = true) { foreach (var p in Systems(withChildren)) { p.playing = true; p.paused = false; } }
+        public void Pause(bool withChildren = true) { foreach (var p in Systems(withChildren)) p.paused = p.playing; }
+        public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
+        { foreach (var p in Systems(withChildren)) p.playing = p.paused = false; }
+        public void Clear(bool withChildren = true) { }
+        public void Emit(int count) { }
+
+        internal override void OnEngineEnable() { if (m_PlayOnAwake) Play(false); }
+    }
+
+    public sealed class Animator : Behaviour
+    {
+        [SerializeField] float m_Speed = 1f;
+        [SerializeField] bool m_KeepStateOnDisable;
+        string state;
+
+        public float speed { get => m_Speed; set => m_Speed = value; }
+        public bool keepAnimatorControllerStateOnDisable { get => m_KeepStateOnDisable; set => m_KeepStateOnDisable = value; }
+        internal string currentState => state;  // the state last passed to Play; no clip or event is played
+
+        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => state = stateName;
+    }
+
+    // Bounds: the world box of the shape; empty while the collider is disabled or its object inactive.
+    public class Collider2D : Behaviour
+    {
+        [SerializeField] Vector2 m_Offset;
+        [SerializeField] bool m_IsTrigger;
+
+        public Vector2 offset { get => m_Offset; set => m_Offset = value; }
+        public bool isTrigger { get => m_IsTrigger; set => m_IsTrigger = value; }
+        public Bounds bounds => isActiveAndEnabled ? WorldBounds() : default;
+        internal virtual Bounds WorldBounds() => new Bounds(transform.TransformPoint(m_Offset), Vector3.zero);
+    }
+
+    public sealed class BoxCollider2D : Collider2D
+    {
+        [SerializeField] Vector2 m_Size = Vector2.one;
+        public Vector2 size { get => m_Size; set => m_Size = value; }
+        internal override Bounds WorldBounds() => Renderer.WorldBox(transform, offset, m_Size);
+    }
+
+    public sealed class CircleCollider2D : Collider2D
+    {
+        [SerializeField] float m_Radius = 0.5f;
+        public float radius { get => m_Radius; set => m_Radius = value; }
+        internal override Bounds WorldBounds()
+        {
+            var s = transform.lossyScale;
+            float d = 2f * m_Radius * Math.Max(Math.Abs(s.x), Math.Abs(s.y));
+            return new Bounds(transform.TransformPoint(offset), new Vector3(d, d, 0));
+        }
+    }
+}

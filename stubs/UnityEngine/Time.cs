@@ -1,0 +1,40 @@
+// Stand-in for UnityEngine.Time (Unity is not available here): every frame lasts 1/60 s.
+namespace UnityEngine
+{
+    public static class Time
+    {
+        const double Frame = 1.0 / 60.0;
+        static double time_, unscaledTime_, realtime;
+
+        public static float timeScale { get; set; } = 1f;
+        public static float deltaTime { get; private set; } = (float)Frame;
+        public static float unscaledDeltaTime { get; private set; } = (float)Frame;
+        public static float smoothDeltaTime => deltaTime;
+        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float maximumDeltaTime { get; set; } = 1f / 3f;
+        public static float time => (float)time_;
+        public static double timeAsDouble => time_;
+        public static float timeSinceLevelLoad => (float)time_;
+        public static float unscaledTime => (float)unscaledTime_;
+        public static float realtimeSinceStartup => (float)realtime;
+        public static int frameCount { get; private set; }
+
+        internal static void Advance()
+        {
+            frameCount++;
+            unscaledDeltaTime = (float)Frame;
+            deltaTime = (float)(Frame * timeScale);
+            time_ += Frame * timeScale;
+            unscaledTime_ += Frame;
+            realtime += Frame;
+        }
+
+        internal static void Reset()
+        {
+            time_ = unscaledTime_ = realtime = 0;
+            frameCount = 0;
+            timeScale = 1f;
+            deltaTime = unscaledDeltaTime = (float)Frame;
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using Xunit;
+
+public class StartTests
+{
+    [Fact]
+    public void TheGameLoadsIntoTheMainMenu()
+    {
+        GameDriver.Start();
+        string screen = GameDriver.Screen();
+        Assert.Contains("menu mainMenu", screen);
+        Assert.Contains("button Play", screen);
+        Assert.DoesNotContain("loadingScreen", screen);
+    }
+}
