@@ -11,4 +11,12 @@ public class StartTests
         Assert.Contains("button Play", screen);
         Assert.DoesNotContain("loadingScreen", screen);
     }
+
+    [Fact]
+    public void ClickingQuitEndsTheProgram()
+    {
+        GameDriver.Start();
+        GameDriver.Run("click Quit", "wait 120");
+        Assert.True(UnityEngine.Application.quitRequested);
+    }
 }

@@ -1,0 +1,78 @@
+using System.Globalization;
+using UnityEngine;
+using Xunit;
+
+// The rules the game's own classes carry that the jobs rest on.
+public class RulesTests
+{
+    [Fact]
+    public void SavedSettingsSurviveARestartAndATamperedSaveIsDropped()
+    {
+        GameDriver.Start();
+        Settings.SetParameter("difficultyLevel", "2");
+        GameDriver.Run("wait 1");
+        GameDriver.Start(keepData: true);
+        Assert.Equal(2f, Settings.difficultyLevel);
+
+        string saved = PlayerPrefs.GetString("SecurePrefs", "");
+        PlayerPrefs.SetString("SecurePrefs", saved.Replace(":Mg==", ":NQ=="));  // "2" edited to "5"
+        SecurePrefs.Load();
+        Assert.Equal(1f, Settings.GetParameterFloat("difficultyLevel"));
+    }
+
+    [Fact]
+    public void ASliderValueInAnotherCultureComesBackAsTheSameFloat()
+    {
+        GameDriver.Start();
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        try
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            Settings.SetParameter("gravity", 0.75f.ToString());
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+        Assert.Equal(0.75f, Settings.gravity);
+        Assert.Equal(0.75f, Settings.GetParameterFloat("gravity"));
+    }
+
+    [Fact]
+    public void ALicenceKeyOfTheWrongFormIsRefusedAndTheGameStaysFree()
+    {
+        GameDriver.Start();
+        TokenObject token = Purchasing.workingIAPManager.currentToken;
+        Assert.False(token.NewLicenseKey("ABCD-EFGH-1234"));
+        Assert.Equal("", token.licenseKey);
+        Assert.True(token.NewLicenseKey("abcd-efgh-ijkl-mnop"));
+        Assert.Equal("abcdefghijklmnop", token.licenseKey);
+        GameDriver.Run("wait 60");
+        Assert.True(Purchasing.isFreeVersion);
+    }
+
+    [Fact]
+    public void ThePaddleSendsABallHittingItsLeftEdgeToTheLeft()
+    {
+        GameDriver.Start();
+        GameDriver.Run("click Play", "wait 60", "click packButton(Clone)", "wait 60", "click levelButton", "wait 300");
+        Paddle paddle = Paddle.pool[0];
+        Ball ball = Ball.pool[0];
+        ball.isStuck = false;
+        ball.velocity = new Vector2(0f, -5f);
+        ball.Reposition(paddle.transform.position.x - 0.75f, paddle.transform.position.y + 0.2f);
+        paddle.TestSpeedyBallCollision(ball);
+        Assert.True(ball.velocity.x < 0f && ball.velocity.y > 0f);
+        Assert.Equal(5f, ball.velocity.magnitude, 3);
+    }
+
+    [Fact]
+    public void TranslationsFollowTheLanguageAndUnknownTextStaysAsItIs()
+    {
+        GameDriver.Start();
+        Assert.Equal("Endless", Settings.GetTranslation("Endless"));
+        Settings.SetParameter("currentLanguage", "1");
+        Assert.Equal("Sans fin", Settings.GetTranslation("Endless"));
+        Assert.Equal("no such text", Settings.GetTranslation("no such text"));
+    }
+}
