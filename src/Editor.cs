@@ -186,7 +186,7 @@ public class Editor : MonoBehaviour
     public static String[] ListPackLevels(String packNameToGet)
     {
         // get levels from Level Pack
-        levelNames = File.ReadAllText(filePath + "/" + Editor.editorDirectoryName + "/" + packNameToGet + "/levelorder.txt").Split(","[0]);
+        levelNames = File.ReadAllText(filePath + "/" + Editor.editorDirectoryName + "/" + packNameToGet + "/levelorder.txt").Split(new[] { ","[0] }, StringSplitOptions.RemoveEmptyEntries);
         return levelNames;
     }
 
@@ -303,6 +303,7 @@ public class Editor : MonoBehaviour
 
             Directory.CreateDirectory(filePath + "/" + editorDirectoryName + "/" + pathToCreate + "/levels/");
             File.WriteAllText(filePath + "/" + editorDirectoryName + "/" + pathToCreate + "/levelorder.txt", "");
+            File.WriteAllText(filePath + "/" + editorDirectoryName + "/packorder.txt", File.ReadAllText(filePath + "/" + editorDirectoryName + "/packorder.txt").Replace("[Create new...]", pathToCreate + ",[Create new...]"));
 
             Debug.Log("Created new level pack at: " + filePath + "/" + editorDirectoryName + "/" + pathToCreate);
         }

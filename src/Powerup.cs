@@ -197,6 +197,8 @@ public class Powerup : MonoBehaviour {
 
 	private void OnEnable() {
 		swoopTime = -1f;
+		// Main tests these bounds before this Update places them; forget where the last pickup was caught
+		workingBounds = new Bounds();
 	}
 
 	private void Update() {

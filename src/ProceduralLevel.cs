@@ -137,7 +137,7 @@ public class ProceduralLevel : MonoBehaviour
             if (Level.levelNames == null)
                 Level.levelNames = File.ReadAllText(Editor.filePath + "/" + Editor.editorDirectoryName + "/procedural/levelorder.txt").Split(","[0]);
 
-            levelJson = File.ReadAllText(Editor.filePath + "/" + Editor.editorDirectoryName + "/procedural/levels/" + Level.levelNames[UnityEngine.Random.Range(0, Level.levelNames.Length)] + "/bricks.txt");
+            levelJson = File.ReadAllText(Editor.filePath + "/" + Editor.editorDirectoryName + "/procedural/levels/" + levelNames[UnityEngine.Random.Range(0, levelNames.Length)] + "/bricks.txt");
 
             // locked bricks
 

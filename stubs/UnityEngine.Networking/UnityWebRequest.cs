@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityWebRequest (Unity is not available here): real HTTP via System.Net.Http, finished on a later frame.
+// Stand-in for Unity's UnityWebRequest (Unity is not available here): real HTTP via System.Net.Http, finished a round trip later.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -57,8 +57,8 @@ namespace UnityEngine.Networking
             catch (Exception) { return (0, ""); }
         }
 
-        // Called at the first frame start after SendWebRequest: waits for the answer (bounded by the timeout) so the
-        // request always ends on the next frame, whatever the speed of the network.
+        // Called at the first frame start a round trip (RoundTripFrames) after SendWebRequest: waits for the answer
+        // (bounded by the timeout) so the request always ends on that frame, whatever the speed of the network.
         internal void Finish()
         {
             var (code, text) = task.Wait(TimeSpan.FromSeconds(MaxSeconds + 1)) ? task.Result : (0L, "");
@@ -78,10 +78,13 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
+        const int RoundTripFrames = 60;
+        readonly int readyFrame = Time.frameCount + RoundTripFrames;
         internal UnityWebRequestAsyncOperation(UnityWebRequest request) : base(true) { webRequest = request; }
         public UnityWebRequest webRequest { get; }
         internal override bool Ready()
         {
+            if (Time.frameCount < readyFrame) return false;
             webRequest.Finish();
             return true;
         }

@@ -169,7 +169,7 @@ namespace UnityEngine
                 string d = control switch
                 {
                     Button b => "button " + go.name + " " + Quote(string.Join(" / ", b.GetComponentsInChildren<TMP_Text>()
-                        .Where(x => x.enabled && Clean(x.text) != "").Select(x => Clean(x.text)))),
+                        .Where(x => x.enabled && Clean(x.text) != "").Select(x => Clean(x.text)))) + Pictures(go),
                     Slider s => "slider " + go.name + " = " + Num(s.value) + " (" + Num(s.minValue) + ".." + Num(s.maxValue) + ")",
                     TMP_Dropdown dd => "dropdown " + go.name + " = " + dd.value
                         + (dd.value >= 0 && dd.value < dd.options.Count ? " " + Quote(dd.options[dd.value].text) : ""),
@@ -185,6 +185,13 @@ namespace UnityEngine
                 if (text != null && text.enabled && Clean(text.text) != "") lines.Add("text " + go.name + " " + Quote(text.text));
             }
             for (int i = 0; i < t.childCount; i++) Elements(t.GetChild(i), insideControl, lines);
+        }
+
+        // The images shown inside a button (a level button's goal badges), by name.
+        static string Pictures(GameObject go)
+        {
+            var names = go.GetComponentsInChildren<Image>().Where(i => i.gameObject != go && i.enabled).Select(i => i.gameObject.name).ToList();
+            return names.Count == 0 ? "" : " {" + string.Join(" ", names) + "}";
         }
 
         // A root object shows when something under it draws: a renderer or a text.
@@ -209,7 +216,9 @@ namespace UnityEngine
             return null;
         }
 
-        static bool Same(string a, string b) => a != null && string.Equals(a.Trim(), b.Trim(), StringComparison.OrdinalIgnoreCase);
+        // A clone also answers to its template's name ("packButton(Clone)" to "packButton").
+        static bool Same(string a, string b) => a != null && (string.Equals(a.Trim(), b.Trim(), StringComparison.OrdinalIgnoreCase)
+            || string.Equals(BaseName(a), b.Trim(), StringComparison.OrdinalIgnoreCase));
 
         static string BaseName(string name) => name.Replace("(Clone)", "").Trim();
 
@@ -226,11 +235,11 @@ namespace UnityEngine
         {
             s = Regex.Replace(s ?? "", "<[^<>]*>", "");
             var sb = new StringBuilder();
-            foreach (char c in s)
+            foreach (Rune c in s.EnumerateRunes())
             {
-                var cat = char.GetUnicodeCategory(c);
-                if (c == '\n') sb.Append(' ');
-                else if (cat != UnicodeCategory.PrivateUse && cat != UnicodeCategory.Surrogate && !char.IsControl(c)) sb.Append(c);
+                var cat = Rune.GetUnicodeCategory(c);
+                if (c.Value == '\n') sb.Append(' ');
+                else if (cat != UnicodeCategory.PrivateUse && cat != UnicodeCategory.Surrogate && !Rune.IsControl(c)) sb.Append(c);
             }
             return Regex.Replace(sb.ToString(), @"\s+", " ").Trim();
         }
