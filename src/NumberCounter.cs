@@ -9,13 +9,7 @@ public class NumberCounter : MonoBehaviour {
 	private DigitCounter[] digits = null;
 
 	public static void Initialize(int newSize) {
-		if(pool != null) {
-			foreach(NumberCounter oldCounter in pool) {
-				if(oldCounter != null) {
-					Destroy(oldCounter.gameObject);
-				}
-			}
-		}
+		Utility.DestroyPool(pool);
 		NumberCounter source = PrefabManager.GetPrefab<NumberCounter>("NumberCounter");
 		NumberCounter[] initializedPool = new NumberCounter[newSize];
 		for(int i = 0; i < newSize; i++) {

@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using Random = UnityEngine.Random;
-
 public class Paddle : MonoBehaviour {
 	public static Paddle[] pool = null;
 	// Paddle size in units at scale 1 (the "paddle" sprite is 160x30 px)
@@ -23,13 +21,7 @@ public class Paddle : MonoBehaviour {
 	private SpriteRenderer[] activeRenderers = null;
 
 	public static void Initialize(int newSize) {
-		if(pool != null) {
-			foreach(Paddle oldPaddle in pool) {
-				if(oldPaddle != null) {
-					Destroy(oldPaddle.gameObject);
-				}
-			}
-		}
+		Utility.DestroyPool(pool);
 		Paddle source = PrefabManager.GetPrefab<Paddle>("Paddle");
 		Paddle[] initializedPool = new Paddle[newSize];
 		for(int i = 0; i < newSize; i++) {

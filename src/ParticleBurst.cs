@@ -9,13 +9,7 @@ public class ParticleBurst : MonoBehaviour {
 	private ParticleSystem[] emitters = null;
 
 	public static void Initialize(int newSize) {
-		if(pool != null) {
-			foreach(ParticleBurst oldBurst in pool) {
-				if(oldBurst != null) {
-					Destroy(oldBurst.gameObject);
-				}
-			}
-		}
+		Utility.DestroyPool(pool);
 		ParticleBurst source = PrefabManager.GetPrefab<ParticleBurst>("ParticleBurst");
 		string[] typeNames = Enum.GetNames(typeof(BurstTypes));
 		ParticleBurst[] initializedPool = new ParticleBurst[newSize];

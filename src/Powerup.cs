@@ -8,7 +8,6 @@ public class Powerup : MonoBehaviour {
 	private static readonly float maxFallSpeed = 3f;
 	// Template parameters (config/powerups.txt)
 	public string powerupName = "";
-	public string iconName = "";
 	public float powerupOdds = 0f;
 	public float difficultyModifier = 0f;
 	public float postPlayOdds = 0f;
@@ -48,13 +47,7 @@ public class Powerup : MonoBehaviour {
 	private Vector3 swoopStart = Vector3.zero;
 
 	public static void Initialize(int newSize) {
-		if(pool != null) {
-			foreach(Powerup oldPowerup in pool) {
-				if(oldPowerup != null) {
-					Destroy(oldPowerup.gameObject);
-				}
-			}
-		}
+		Utility.DestroyPool(pool);
 		Powerup source = PrefabManager.GetPrefab<Powerup>("Powerup");
 		Powerup[] initializedPool = new Powerup[newSize];
 		for(int i = 0; i < newSize; i++) {
@@ -89,7 +82,6 @@ public class Powerup : MonoBehaviour {
 
 	public void SetFromJson(string incomingJson) {
 		powerupName = "";
-		iconName = "";
 		powerupOdds = 0f;
 		difficultyModifier = 0f;
 		postPlayOdds = 0f;
@@ -118,30 +110,12 @@ public class Powerup : MonoBehaviour {
 		awardPowerup = false;
 		JsonUtility.FromJsonOverwrite(incomingJson, this);
 		workingCollider = GetComponent<Collider2D>();
-		SetIcon();
+		Utility.AssignSprite(gameObject, powerupName, Main.allSprites, "powerup");
 		gameObject.SetActive(false);
-	}
-
-	private void SetIcon() {
-		string spriteName = iconName;
-		if(spriteName == "") {
-			spriteName = "powerup_" + powerupName;
-		}
-		SpriteRenderer iconRenderer = GetComponent<SpriteRenderer>();
-		if(iconRenderer == null || Main.allSprites == null) {
-			return;
-		}
-		foreach(Sprite sprite in Main.allSprites) {
-			if(sprite.name == spriteName) {
-				iconRenderer.sprite = sprite;
-				return;
-			}
-		}
 	}
 
 	public void CloneFromTemplate(Powerup template) {
 		powerupName = template.powerupName;
-		iconName = template.iconName;
 		powerupOdds = template.powerupOdds;
 		difficultyModifier = template.difficultyModifier;
 		postPlayOdds = template.postPlayOdds;

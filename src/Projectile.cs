@@ -1,7 +1,4 @@
-using System.Collections.Generic;
 using UnityEngine;
-
-using Random = UnityEngine.Random;
 
 public class Projectile : MonoBehaviour {
 	public static Projectile[] pool = null;
@@ -35,13 +32,7 @@ public class Projectile : MonoBehaviour {
 	private Bounds workingBounds = new Bounds();
 
 	public static void Initialize(int newSize) {
-		if(pool != null) {
-			foreach(Projectile oldProjectile in pool) {
-				if(oldProjectile != null) {
-					Destroy(oldProjectile.gameObject);
-				}
-			}
-		}
+		Utility.DestroyPool(pool);
 		Projectile source = PrefabManager.GetPrefab<Projectile>("Projectile");
 		Projectile[] initializedPool = new Projectile[newSize];
 		for(int i = 0; i < newSize; i++) {
@@ -123,19 +114,11 @@ public class Projectile : MonoBehaviour {
 	}
 
 	public void AssignToNain(Nain nain) {
-		if(nain.validProjectiles == null) {
+		Projectile template = Utility.ChooseRandomFromArray(nain.validProjectiles);
+		if(template == null) {
 			return;
 		}
-		List<Projectile> choices = new List<Projectile>();
-		foreach(Projectile template in nain.validProjectiles) {
-			if(template != null) {
-				choices.Add(template);
-			}
-		}
-		if(choices.Count == 0) {
-			return;
-		}
-		CloneFromTemplate(choices[Random.Range(0, choices.Count)]);
+		CloneFromTemplate(template);
 		activeNain = nain;
 		thrower = nain;
 		nain.activeProjectile = this;

@@ -1,7 +1,7 @@
 using System.Text;
 using UnityEngine;
 
-// The game starts free; only MCGIAPManager, on a positive answer from the store server, makes it paid.
+// The game starts free; MCGIAPManager makes it paid, from a saved device token or a positive answer from the store server.
 public static class Purchasing {
 	public static bool isFreeVersion = true;
 	public static bool purchasingModeAddedFeatures = true;

@@ -29,6 +29,18 @@ public static class Utility {
 		return default(T);
 	}
 
+	// Destroys the objects of a pool that is being replaced.
+	public static void DestroyPool(Component[] pool) {
+		if (pool == null) {
+			return;
+		}
+		foreach (Component item in pool) {
+			if (item != null) {
+				UnityEngine.Object.Destroy(item.gameObject);
+			}
+		}
+	}
+
 	public static bool FloatEqual(float a, float b) {
 		return Mathf.Abs(a - b) < 0.0001f;
 	}

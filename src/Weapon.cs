@@ -23,13 +23,7 @@ public class Weapon : MonoBehaviour {
 	public float cooldown = 0f;
 
 	public static void Initialize(int newSize) {
-		if(createdPool != null) {
-			foreach(Weapon oldWeapon in createdPool) {
-				if(oldWeapon != null) {
-					Destroy(oldWeapon.gameObject);
-				}
-			}
-		}
+		Utility.DestroyPool(createdPool);
 		Weapon source = PrefabManager.GetPrefab<Weapon>("Weapon");
 		Weapon[] initializedPool = new Weapon[newSize];
 		for(int i = 0; i < newSize; i++) {

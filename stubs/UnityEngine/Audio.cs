@@ -8,9 +8,6 @@ namespace UnityEngine
     {
         [SerializeField] float m_Length;
         public float length => m_Length;
-        public int frequency => 44100;
-        public int channels => 2;
-        public int samples => (int)(m_Length * frequency);
 
         internal static AudioClip Create(string name, float seconds) => new AudioClip { name = name, m_Length = seconds };
     }
@@ -30,12 +27,6 @@ namespace UnityEngine
         public float volume { get => m_Volume; set => m_Volume = Math.Clamp(value, 0f, 1f); }
         public float pitch { get => m_Pitch; set => m_Pitch = value; }
         public float panStereo { get => m_PanStereo; set => m_PanStereo = value; }
-        public float spatialBlend { get => m_SpatialBlend; set => m_SpatialBlend = value; }
-        public bool loop { get => m_Loop; set => m_Loop = value; }
-        public bool mute { get => m_Mute; set => m_Mute = value; }
-        public bool playOnAwake { get => m_PlayOnAwake; set => m_PlayOnAwake = value; }
-        public int priority { get => m_Priority; set => m_Priority = value; }
-        public float time { get => Math.Max(position, 0f); set => position = value; }
 
         // True from Play until the clip's length has played (at the pitch's speed); looping clips play until Stop.
         public bool isPlaying => isOn && !paused && isActiveAndEnabled;
@@ -49,10 +40,7 @@ namespace UnityEngine
             paused = false;
             if (!playing.Contains(this)) playing.Add(this);
         }
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
         public void Stop() { isOn = paused = false; position = 0f; }
-        public void Pause() => paused = isOn;
-        public void UnPause() => paused = false;
 
         internal override void OnEngineEnable() { if (m_PlayOnAwake) Play(); }
         internal override void OnEngineDisable() => Stop();

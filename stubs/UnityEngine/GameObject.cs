@@ -87,7 +87,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() { foreach (var c in components) if (c is T t) return t; return default; }
         public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
-        public bool TryGetComponent<T>(out T component) => (component = GetComponent<T>()) != null;
         public T[] GetComponents<T>() => components.OfType<T>().ToArray();
 
         // Self, then descendants depth-first; without includeInactive the walk skips children whose activeSelf is false.
@@ -113,7 +112,6 @@ namespace UnityEngine
         }
 
         public static GameObject Find(string name) => scene.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
-        public static GameObject FindWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
         public static GameObject[] FindGameObjectsWithTag(string tag) => scene.Where(g => g.m_Tag == tag && g.activeInHierarchy).ToArray();
 
         internal static IEnumerable<GameObject> SceneRoots() => scene.Where(g => g.transform.parent is null).ToList();

@@ -11,7 +11,6 @@ namespace UnityEngine
         public Rect(float x, float y, float width, float height) { m_X = x; m_Y = y; m_Width = width; m_Height = height; }
         public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
 
-        public static Rect zero => new Rect(0, 0, 0, 0);
         public float x { get => m_X; set => m_X = value; }
         public float y { get => m_Y; set => m_Y = value; }
         public float width { get => m_Width; set => m_Width = value; }
@@ -20,14 +19,9 @@ namespace UnityEngine
         public float yMin => m_Y;
         public float xMax => m_X + m_Width;
         public float yMax => m_Y + m_Height;
-        public Vector2 position => new Vector2(m_X, m_Y);
         public Vector2 size => new Vector2(m_Width, m_Height);
-        public Vector2 center => new Vector2(m_X + m_Width / 2f, m_Y + m_Height / 2f);
-        public Vector2 min => new Vector2(xMin, yMin);
         public Vector2 max => new Vector2(xMax, yMax);
 
-        public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
-        public bool Contains(Vector3 p) => Contains((Vector2)p);
 
         public static bool operator ==(Rect a, Rect b) => a.m_X == b.m_X && a.m_Y == b.m_Y && a.m_Width == b.m_Width && a.m_Height == b.m_Height;
         public static bool operator !=(Rect a, Rect b) => !(a == b);
@@ -107,7 +101,6 @@ namespace UnityEngine
             distance = float.IsNegativeInfinity(tmin) ? 0f : tmin;
             return true;
         }
-        public bool IntersectRay(Ray ray) => IntersectRay(ray, out _);
 
         public override string ToString() => $"Center: {m_Center}, Extents: {m_Extents}";
     }
@@ -130,8 +123,5 @@ namespace UnityEngine
 
         public Ray2D(Vector2 origin, Vector2 direction) { m_Origin = origin; m_Direction = direction.normalized; }
 
-        public Vector2 origin { get => m_Origin; set => m_Origin = value; }
-        public Vector2 direction { get => m_Direction; set => m_Direction = value.normalized; }
-        public Vector2 GetPoint(float distance) => m_Origin + m_Direction * distance;
     }
 }

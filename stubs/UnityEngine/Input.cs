@@ -4,15 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum KeyCode
-    {
-        None, Backspace, Tab, Return, Escape, Space, Delete,
-        Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        UpArrow, DownArrow, RightArrow, LeftArrow, LeftShift, RightShift, LeftControl, RightControl,
-        Mouse0, Mouse1, Mouse2
-    }
-
     public static class Input
     {
         // Names: buttons (Fire, Pause, Horizontal, Chord0..9), keys (a..z, up, down, left, right), mouse0.
@@ -35,21 +26,10 @@ namespace UnityEngine
         public static bool GetButton(string buttonName) => held.Contains(buttonName);
         public static bool GetButtonDown(string buttonName) => down.Contains(buttonName);
         public static bool GetButtonUp(string buttonName) => up.Contains(buttonName);
-        public static bool GetKey(string name) => held.Contains(name);
-        public static bool GetKeyDown(string name) => down.Contains(name);
         public static bool GetKeyUp(string name) => up.Contains(name);
-        public static bool GetKey(KeyCode key) => held.Contains(Name(key));
-        public static bool GetKeyDown(KeyCode key) => down.Contains(Name(key));
-        public static bool GetKeyUp(KeyCode key) => up.Contains(Name(key));
         public static bool GetMouseButton(int button) => held.Contains("mouse" + button);
         public static bool GetMouseButtonDown(int button) => down.Contains("mouse" + button);
         public static bool GetMouseButtonUp(int button) => up.Contains("mouse" + button);
-
-        static string Name(KeyCode key)
-        {
-            string s = key.ToString().ToLowerInvariant();
-            return s.StartsWith("alpha") ? s.Substring(5) : s.EndsWith("arrow") ? s.Substring(0, s.Length - 5) : s;
-        }
 
         // The value set by the host; without one, Horizontal/Vertical follow the arrow and a/d, w/s keys.
         public static float GetAxis(string axisName) => GetAxisRaw(axisName);

@@ -12,13 +12,6 @@ namespace UnityEngine
     internal interface ICloneableStandIn { object CloneFor(Func<Object, Object> remap); }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class SpaceAttribute : Attribute { public SpaceAttribute(float height = 8) { } }
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public sealed class RequireComponent : Attribute { public RequireComponent(Type type) { } public RequireComponent(Type a, Type b) { } }
 
     public class UnassignedReferenceException : SystemException
     {
@@ -39,7 +32,6 @@ namespace UnityEngine
             set { if (this is Component c) { if (c.gameObject != null) c.gameObject.name = value; } else m_Name = value; }
         }
 
-        public int GetInstanceID() => id;
         public override string ToString() => name + " (" + GetType().FullName + ")";
         public override int GetHashCode() => id;
         public override bool Equals(object other) => other is Object o ? this == o : other == null && !Alive(this);
@@ -49,14 +41,10 @@ namespace UnityEngine
         public static bool operator ==(Object a, Object b) =>
             (object)a == null || (object)b == null ? !Alive(a) && !Alive(b) : ReferenceEquals(a, b);
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object exists) => Alive(exists);
 
         // Destroyed at the end of the frame in which Time.time reaches now + t.
         public static void Destroy(Object obj, float t = 0f) { if ((object)obj != null) PlayerLoop.QueueDestroy(obj, t); }
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets = false) { if ((object)obj != null) PlayerLoop.Kill(obj); }
-        public static void DontDestroyOnLoad(Object target) { }
 
-        public static T FindObjectOfType<T>() where T : Object { var all = FindObjectsOfType<T>(); return all.Length > 0 ? all[0] : null; }
 
         // Scene objects (active ones unless includeInactive) in hierarchy order.
         public static T[] FindObjectsOfType<T>(bool includeInactive = false) where T : Object
@@ -76,10 +64,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, false, null, default);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             (T)Clone(original, null, false, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-            (T)Clone(original, parent, true, position, rotation);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays = false) where T : Object =>
-            (T)Clone(original, parent, worldPositionStays, null, default);
 
         // Clones the original's whole GameObject tree as a new scene object: components are constructed fresh, their
         // serialised fields (public or [SerializeField]) copied, and references into the original tree re-pointed.

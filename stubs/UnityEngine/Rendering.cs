@@ -7,11 +7,9 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-    public enum SpriteDrawMode { Simple, Sliced, Tiled }
-    public enum SpriteMaskInteraction { None, VisibleInsideMask, VisibleOutsideMask }
+    public enum SpriteDrawMode { Simple, Sliced }
     public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum TextureFormat { RGB24 = 3 }
 
     public sealed class Camera : Behaviour
     {
@@ -26,20 +24,12 @@ namespace UnityEngine
         internal override void OnSceneAdd() => cameras.Add(this);
 
         public static Camera[] allCameras => cameras.Where(c => !c.destroyed && c.isActiveAndEnabled).ToArray();
-        public static int allCamerasCount => allCameras.Length;
         public static Camera main => cameras.FirstOrDefault(c => !c.destroyed && c.isActiveAndEnabled && c.CompareTag("MainCamera"));
         public static Camera current => null;  // as in a player's Update
 
         public bool orthographic { get => m_Orthographic; set => m_Orthographic = value; }
         public float orthographicSize { get => m_OrthographicSize; set => m_OrthographicSize = value; }
-        public Color backgroundColor { get => m_BackgroundColor; set => m_BackgroundColor = value; }
-        public int cullingMask { get => m_CullingMask; set => m_CullingMask = value; }
-        public float depth { get => m_Depth; set => m_Depth = value; }
-        public float nearClipPlane { get => m_NearClipPlane; set => m_NearClipPlane = value; }
-        public float farClipPlane { get => m_FarClipPlane; set => m_FarClipPlane = value; }
         public float aspect => (float)Screen.width / Screen.height;
-        public int pixelWidth => Screen.width;
-        public int pixelHeight => Screen.height;
 
         // Orthographic, unrotated camera on the current screen; z is the distance in front of the camera.
         public Vector3 ScreenToWorldPoint(Vector3 p)
@@ -67,14 +57,6 @@ namespace UnityEngine
 
         public RenderMode renderMode { get => m_RenderMode; set => m_RenderMode = value; }
         public Camera worldCamera { get => m_Camera; set => m_Camera = value; }
-        public int sortingOrder { get => m_SortingOrder; set => m_SortingOrder = value; }
-        public int sortingLayerID { get => m_SortingLayerID; set => m_SortingLayerID = value; }
-        public string sortingLayerName { get => SortingLayer.IDToName(m_SortingLayerID); set => m_SortingLayerID = SortingLayer.NameToID(value); }
-        public bool overrideSorting { get => m_OverrideSorting; set => m_OverrideSorting = value; }
-        public float planeDistance { get => m_PlaneDistance; set => m_PlaneDistance = value; }
-        public float scaleFactor { get => m_ScaleFactor; set => m_ScaleFactor = value; }
-        public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
-        public static void ForceUpdateCanvases() { }
     }
 
     public class Renderer : Component
@@ -93,7 +75,6 @@ namespace UnityEngine
         }
 
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
-        public bool isVisible => m_Enabled && go.activeInHierarchy;
         public int sortingLayerID { get => m_SortingLayerID; set => m_SortingLayerID = value; }
         public string sortingLayerName { get => SortingLayer.IDToName(m_SortingLayerID); set => m_SortingLayerID = SortingLayer.NameToID(value); }
         public int sortingOrder { get => m_SortingOrder; set => m_SortingOrder = value; }
@@ -142,7 +123,6 @@ namespace UnityEngine
         [SerializeField] bool m_FlipX, m_FlipY, m_SizeSet;
         [SerializeField] Vector2 m_Size;
         [SerializeField] SpriteDrawMode m_DrawMode;
-        [SerializeField] SpriteMaskInteraction m_MaskInteraction;
 
         public SpriteRenderer() : base("Sprites-Default") { }
 
@@ -151,7 +131,6 @@ namespace UnityEngine
         public bool flipX { get => m_FlipX; set => m_FlipX = value; }
         public bool flipY { get => m_FlipY; set => m_FlipY = value; }
         public SpriteDrawMode drawMode { get => m_DrawMode; set => m_DrawMode = value; }
-        public SpriteMaskInteraction maskInteraction { get => m_MaskInteraction; set => m_MaskInteraction = value; }
 
         // The sliced/tiled draw size; until set, the sprite's size in units.
         public Vector2 size
@@ -179,9 +158,6 @@ namespace UnityEngine
 
         public SpriteMask() : base("Sprites-Mask") { }
 
-        public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
-        public float alphaCutoff { get => m_AlphaCutoff; set => m_AlphaCutoff = value; }
-        public bool isCustomRangeActive { get => m_IsCustomRangeActive; set => m_IsCustomRangeActive = value; }
         public int frontSortingLayerID { get => m_FrontSortingLayerID; set => m_FrontSortingLayerID = value; }
         public int frontSortingOrder { get => m_FrontSortingOrder; set => m_FrontSortingOrder = value; }
         public int backSortingLayerID { get => m_BackSortingLayerID; set => m_BackSortingLayerID = value; }
@@ -203,9 +179,7 @@ namespace UnityEngine
 
         public Texture2D texture => m_Texture;
         public Rect rect => m_Rect;
-        public Rect textureRect => m_Rect;
         public Vector2 pivot => m_Pivot;
-        public float pixelsPerUnit => m_PixelsPerUnit;
         public Vector4 border => m_Border;
         public Bounds bounds => new Bounds(
             new Vector3((m_Rect.width / 2f - m_Pivot.x) / m_PixelsPerUnit, (m_Rect.height / 2f - m_Pivot.y) / m_PixelsPerUnit, 0),
@@ -238,7 +212,6 @@ namespace UnityEngine
         public int width { get => m_Width; set => m_Width = value; }
         public int height { get => m_Height; set => m_Height = value; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
     }
 
     // Pixels are kept only once set; an unset pixel reads white.
@@ -254,10 +227,6 @@ namespace UnityEngine
         Color[] Pixels() => pixels ??= Enumerable.Repeat(Color.white, m_Width * m_Height).ToArray();
 
         public Color GetPixel(int x, int y) => pixels == null || pixels.Length == 0 ? Color.white : pixels[Index(x, y)];
-        public void SetPixel(int x, int y, Color color) { if (m_Width > 0 && m_Height > 0) Pixels()[Index(x, y)] = color; }
-        public Color[] GetPixels() => (Color[])Pixels().Clone();
-        public void SetPixels(Color[] colors) { if (colors.Length == m_Width * m_Height) pixels = (Color[])colors.Clone(); }
-        public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
     }
 
     public static class ImageConversion
@@ -283,10 +252,8 @@ namespace UnityEngine
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Color GetColor(string name) => colors.TryGetValue(name, out var c) ? c : Color.white;
         public void SetColor(string name, Color value) => colors[name] = value;
-        public bool HasProperty(string name) => true;
     }
 
-    public enum ParticleSystemSimulationSpace { Local, World, Custom }
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
     public enum ParticleSystemCurveMode { Constant, Curve, TwoCurves, TwoConstants }
     public enum ParticleSystemGradientMode { Color, Gradient, TwoColors, TwoGradients, RandomColor }
@@ -297,7 +264,6 @@ namespace UnityEngine
         public struct MinMaxCurve
         {
             public ParticleSystemCurveMode mode { get; set; }
-            public float constant { get => constantMax; set => constantMax = value; }
             public float constantMin { get; set; }
             public float constantMax { get; set; }
             public MinMaxCurve(float constant) : this() { constantMax = constant; }
@@ -308,7 +274,6 @@ namespace UnityEngine
         public struct MinMaxGradient
         {
             public ParticleSystemGradientMode mode { get; set; }
-            public Color color { get => colorMax; set => colorMax = value; }
             public Color colorMin { get; set; }
             public Color colorMax { get; set; }
             public MinMaxGradient(Color color) : this() { colorMax = color; }
@@ -320,25 +285,13 @@ namespace UnityEngine
         {
             readonly ParticleSystem ps;
             internal MainModule(ParticleSystem ps) { this.ps = ps; }
-            public MinMaxGradient startColor { get => ps.m_StartColor; set => ps.m_StartColor = value; }
             public MinMaxCurve startSize { get => ps.m_StartSize; set => ps.m_StartSize = value; }
-            public MinMaxCurve startSpeed { get => ps.m_StartSpeed; set => ps.m_StartSpeed = value; }
-            public MinMaxCurve startLifetime { get => ps.m_StartLifetime; set => ps.m_StartLifetime = value; }
-            public MinMaxCurve gravityModifier { get => ps.m_GravityModifier; set => ps.m_GravityModifier = value; }
-            public float simulationSpeed { get => ps.m_SimulationSpeed; set => ps.m_SimulationSpeed = value; }
-            public float duration { get => ps.m_Duration; set => ps.m_Duration = value; }
-            public bool loop { get => ps.m_Loop; set => ps.m_Loop = value; }
-            public bool playOnAwake { get => ps.m_PlayOnAwake; set => ps.m_PlayOnAwake = value; }
-            public int maxParticles { get => ps.m_MaxParticles; set => ps.m_MaxParticles = value; }
-            public ParticleSystemSimulationSpace simulationSpace { get => ps.m_SimulationSpace; set => ps.m_SimulationSpace = value; }
         }
 
         public struct EmissionModule
         {
             readonly ParticleSystem ps;
             internal EmissionModule(ParticleSystem ps) { this.ps = ps; }
-            public bool enabled { get => ps.m_EmissionEnabled; set => ps.m_EmissionEnabled = value; }
-            public MinMaxCurve rateOverTime { get => ps.m_RateOverTime; set => ps.m_RateOverTime = value; }
         }
 
         [SerializeField] MinMaxGradient m_StartColor = Color.white;
@@ -346,20 +299,13 @@ namespace UnityEngine
         [SerializeField] float m_SimulationSpeed = 1f, m_Duration = 5f;
         [SerializeField] bool m_Loop = true, m_PlayOnAwake = true, m_EmissionEnabled = true;
         [SerializeField] int m_MaxParticles = 1000;
-        [SerializeField] ParticleSystemSimulationSpace m_SimulationSpace;
         bool playing, paused;
 
         public MainModule main => new MainModule(this);
-        public EmissionModule emission => new EmissionModule(this);
         public int particleCount => 0;
-        public bool isPlaying => playing && !paused;
-        public bool isPaused => paused;
-        public bool isStopped => !playing;
-        public bool isEmitting => playing && !paused;
 
         ParticleSystem[] Systems(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
         public void Play(bool withChildren = true) { foreach (var p in Systems(withChildren)) { p.playing = true; p.paused = false; } }
-        public void Pause(bool withChildren = true) { foreach (var p in Systems(withChildren)) p.paused = p.playing; }
         public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
         { foreach (var p in Systems(withChildren)) p.playing = p.paused = false; }
         public void Clear(bool withChildren = true) { }
@@ -374,7 +320,6 @@ namespace UnityEngine
         [SerializeField] bool m_KeepStateOnDisable;
         string state;
 
-        public float speed { get => m_Speed; set => m_Speed = value; }
         public bool keepAnimatorControllerStateOnDisable { get => m_KeepStateOnDisable; set => m_KeepStateOnDisable = value; }
         internal string currentState => state;  // the state last passed to Play; no clip or event is played
 
@@ -388,7 +333,6 @@ namespace UnityEngine
         [SerializeField] bool m_IsTrigger;
 
         public Vector2 offset { get => m_Offset; set => m_Offset = value; }
-        public bool isTrigger { get => m_IsTrigger; set => m_IsTrigger = value; }
         public Bounds bounds => isActiveAndEnabled ? WorldBounds() : default;
         internal virtual Bounds WorldBounds() => new Bounds(transform.TransformPoint(m_Offset), Vector3.zero);
     }
@@ -403,7 +347,6 @@ namespace UnityEngine
     public sealed class CircleCollider2D : Collider2D
     {
         [SerializeField] float m_Radius = 0.5f;
-        public float radius { get => m_Radius; set => m_Radius = value; }
         internal override Bounds WorldBounds()
         {
             var s = transform.lossyScale;

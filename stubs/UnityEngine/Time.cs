@@ -9,13 +9,8 @@ namespace UnityEngine
         public static float timeScale { get; set; } = 1f;
         public static float deltaTime { get; private set; } = (float)Frame;
         public static float unscaledDeltaTime { get; private set; } = (float)Frame;
-        public static float smoothDeltaTime => deltaTime;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float maximumDeltaTime { get; set; } = 1f / 3f;
         public static float time => (float)time_;
         public static double timeAsDouble => time_;
-        public static float timeSinceLevelLoad => (float)time_;
-        public static float unscaledTime => (float)unscaledTime_;
         public static float realtimeSinceStartup => (float)realtime;
         public static int frameCount { get; private set; }
 
