@@ -175,11 +175,6 @@ namespace UnityEngine
             FrameQueue.Add(request);
             return request;
         }
-
-        public void Unload(bool unloadAllLoadedObjects)
-        {
-            foreach (var key in cache.Where(e => e.Value == this).Select(e => e.Key).ToList()) cache.Remove(key);
-        }
     }
 
     // What all bundles share: named placeholder assets, object assets by name, pending references, type lookup.

@@ -17,10 +17,9 @@ namespace UnityEngine
         internal static readonly List<AudioSource> playing = new List<AudioSource>();
 
         [SerializeField] AudioClip m_Clip;
-        [SerializeField] float m_Volume = 1f, m_Pitch = 1f, m_PanStereo, m_SpatialBlend;
-        [SerializeField] bool m_Loop, m_Mute, m_PlayOnAwake = true;
-        [SerializeField] int m_Priority = 128;
-        bool isOn, paused;
+        [SerializeField] float m_Volume = 1f, m_Pitch = 1f, m_PanStereo;
+        [SerializeField] bool m_PlayOnAwake = true;
+        bool isOn;
         float position;
 
         public AudioClip clip { get => m_Clip; set => m_Clip = value; }
@@ -28,8 +27,8 @@ namespace UnityEngine
         public float pitch { get => m_Pitch; set => m_Pitch = value; }
         public float panStereo { get => m_PanStereo; set => m_PanStereo = value; }
 
-        // True from Play until the clip's length has played (at the pitch's speed); looping clips play until Stop.
-        public bool isPlaying => isOn && !paused && isActiveAndEnabled;
+        // True from Play until the clip's length has played (at the pitch's speed).
+        public bool isPlaying => isOn && isActiveAndEnabled;
 
         public void Play() => PlayDelayed(0f);
         public void PlayDelayed(float delay)
@@ -37,10 +36,9 @@ namespace UnityEngine
             if (m_Clip == null) return;
             position = -delay;
             isOn = true;
-            paused = false;
             if (!playing.Contains(this)) playing.Add(this);
         }
-        public void Stop() { isOn = paused = false; position = 0f; }
+        public void Stop() { isOn = false; position = 0f; }
 
         internal override void OnEngineEnable() { if (m_PlayOnAwake) Play(); }
         internal override void OnEngineDisable() => Stop();
@@ -50,11 +48,10 @@ namespace UnityEngine
             playing.RemoveAll(s => s.destroyed || !s.isOn || s.m_Clip == null);
             foreach (var s in playing)
             {
-                if (s.paused || !s.isActiveAndEnabled) continue;
+                if (!s.isActiveAndEnabled) continue;
                 s.position += dt * Math.Abs(s.m_Pitch);
                 if (s.position < s.m_Clip.length) continue;
-                if (s.m_Loop && s.m_Clip.length > 0) s.position %= s.m_Clip.length;
-                else s.Stop();
+                s.Stop();
             }
         }
     }

@@ -1,5 +1,4 @@
 // Stand-in for Unity's Component, Behaviour, MonoBehaviour, Transform and RectTransform (Unity is not available here).
-using System;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -134,8 +133,6 @@ namespace UnityEngine
         static float Div(float a, float b) => b == 0 ? 0 : a / b;
 
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
-        public void Translate(Vector3 translation, Space relativeTo = Space.Self) =>
-            position += relativeTo == Space.Self ? rotation * translation : translation;
         public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
         {
             var q = Quaternion.Euler(eulers);
@@ -178,14 +175,6 @@ namespace UnityEngine
             return t;
         }
 
-        public void SetSiblingIndex(int index)
-        {
-            if (parentRaw == null) return;
-            var l = parentRaw.children;
-            l.Remove(this);
-            l.Insert(Math.Clamp(index, 0, l.Count), this);
-        }
-
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
     }
 
@@ -204,28 +193,6 @@ namespace UnityEngine
         {
             get => new Vector2(localPosition.x, localPosition.y);
             set => localPosition = new Vector3(value.x, value.y, localPosition.z);
-        }
-
-        public Vector2 offsetMin
-        {
-            get => anchoredPosition - new Vector2(m_SizeDelta.x * m_Pivot.x, m_SizeDelta.y * m_Pivot.y);
-            set
-            {
-                var d = value - offsetMin;
-                m_SizeDelta -= d;
-                anchoredPosition += new Vector2(d.x * (1 - m_Pivot.x), d.y * (1 - m_Pivot.y));
-            }
-        }
-
-        public Vector2 offsetMax
-        {
-            get => anchoredPosition + new Vector2(m_SizeDelta.x * (1 - m_Pivot.x), m_SizeDelta.y * (1 - m_Pivot.y));
-            set
-            {
-                var d = value - offsetMax;
-                m_SizeDelta += d;
-                anchoredPosition += new Vector2(d.x * m_Pivot.x, d.y * m_Pivot.y);
-            }
         }
 
         public Rect rect

@@ -72,12 +72,6 @@ namespace UnityEngine
             return s;
         }
 
-        public Vector3 ClosestPoint(Vector3 p)
-        {
-            Vector3 lo = min, hi = max;
-            return new Vector3(Mathf.Clamp(p.x, lo.x, hi.x), Mathf.Clamp(p.y, lo.y, hi.y), Mathf.Clamp(p.z, lo.z, hi.z));
-        }
-
         // Slab test; distance is where the ray enters (negative when it starts inside). False when the box is behind.
         public bool IntersectRay(Ray ray, out float distance)
         {

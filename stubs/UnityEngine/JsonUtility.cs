@@ -9,13 +9,6 @@ namespace UnityEngine
 {
     public static class JsonUtility
     {
-        public static T FromJson<T>(string json)
-        {
-            object o = Activator.CreateInstance(typeof(T));
-            FromJsonOverwrite(json, o);
-            return (T)o;
-        }
-
         // Fills the object's serialised fields (public or [SerializeField]) named in the JSON; other fields keep their values.
         public static void FromJsonOverwrite(string json, object objectToOverwrite)
         {

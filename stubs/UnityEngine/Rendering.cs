@@ -17,9 +17,6 @@ namespace UnityEngine
 
         [SerializeField] bool m_Orthographic = true;
         [SerializeField] float m_OrthographicSize = 5f;
-        [SerializeField] Color m_BackgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
-        [SerializeField] int m_CullingMask = -1;
-        [SerializeField] float m_Depth, m_NearClipPlane = 0.3f, m_FarClipPlane = 1000f;
 
         internal override void OnSceneAdd() => cameras.Add(this);
 
@@ -38,22 +35,12 @@ namespace UnityEngine
             return new Vector3(c.x + (p.x / Screen.width * 2f - 1f) * m_OrthographicSize * aspect,
                                c.y + (p.y / Screen.height * 2f - 1f) * m_OrthographicSize, c.z + p.z);
         }
-
-        public Vector3 WorldToScreenPoint(Vector3 w)
-        {
-            var c = transform.position;
-            return new Vector3(((w.x - c.x) / (m_OrthographicSize * aspect) + 1f) * Screen.width / 2f,
-                               ((w.y - c.y) / m_OrthographicSize + 1f) * Screen.height / 2f, w.z - c.z);
-        }
     }
 
     public sealed class Canvas : Behaviour
     {
         [SerializeField] RenderMode m_RenderMode;
         [SerializeField] Camera m_Camera;
-        [SerializeField] int m_SortingOrder, m_SortingLayerID;
-        [SerializeField] bool m_OverrideSorting;
-        [SerializeField] float m_PlaneDistance = 100f, m_ScaleFactor = 1f;
 
         public RenderMode renderMode { get => m_RenderMode; set => m_RenderMode = value; }
         public Camera worldCamera { get => m_Camera; set => m_Camera = value; }
@@ -151,9 +138,6 @@ namespace UnityEngine
 
     public class SpriteMask : Renderer
     {
-        [SerializeField] Sprite m_Sprite;
-        [SerializeField] float m_AlphaCutoff = 0.2f;
-        [SerializeField] bool m_IsCustomRangeActive;
         [SerializeField] int m_FrontSortingLayerID, m_FrontSortingOrder, m_BackSortingLayerID, m_BackSortingOrder;
 
         public SpriteMask() : base("Sprites-Mask") { }
@@ -162,8 +146,6 @@ namespace UnityEngine
         public int frontSortingOrder { get => m_FrontSortingOrder; set => m_FrontSortingOrder = value; }
         public int backSortingLayerID { get => m_BackSortingLayerID; set => m_BackSortingLayerID = value; }
         public int backSortingOrder { get => m_BackSortingOrder; set => m_BackSortingOrder = value; }
-
-        internal override (Vector2, Vector2) LocalRect() => SpriteRect(m_Sprite);
     }
 
     public class MeshRenderer : Renderer { }
@@ -214,19 +196,15 @@ namespace UnityEngine
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
     }
 
-    // Pixels are kept only once set; an unset pixel reads white.
+    // No pixels are kept: every pixel reads white.
     public sealed class Texture2D : Texture
     {
-        Color[] pixels;
-
         public Texture2D(int width, int height) { m_Width = Math.Max(width, 0); m_Height = Math.Max(height, 0); }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height) { }
 
-        internal void Reinitialize(int w, int h) { m_Width = w; m_Height = h; pixels = null; }
-        int Index(int x, int y) => Math.Clamp(y, 0, Math.Max(m_Height - 1, 0)) * m_Width + Math.Clamp(x, 0, Math.Max(m_Width - 1, 0));
-        Color[] Pixels() => pixels ??= Enumerable.Repeat(Color.white, m_Width * m_Height).ToArray();
+        internal void Reinitialize(int w, int h) { m_Width = w; m_Height = h; }
 
-        public Color GetPixel(int x, int y) => pixels == null || pixels.Length == 0 ? Color.white : pixels[Index(x, y)];
+        public Color GetPixel(int x, int y) => Color.white;
     }
 
     public static class ImageConversion
@@ -255,30 +233,15 @@ namespace UnityEngine
     }
 
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
-    public enum ParticleSystemCurveMode { Constant, Curve, TwoCurves, TwoConstants }
-    public enum ParticleSystemGradientMode { Color, Gradient, TwoColors, TwoGradients, RandomColor }
 
     // Nothing is simulated: particleCount is always 0.
     public sealed class ParticleSystem : Component
     {
         public struct MinMaxCurve
         {
-            public ParticleSystemCurveMode mode { get; set; }
-            public float constantMin { get; set; }
             public float constantMax { get; set; }
             public MinMaxCurve(float constant) : this() { constantMax = constant; }
-            public MinMaxCurve(float min, float max) : this() { mode = ParticleSystemCurveMode.TwoConstants; constantMin = min; constantMax = max; }
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
-        }
-
-        public struct MinMaxGradient
-        {
-            public ParticleSystemGradientMode mode { get; set; }
-            public Color colorMin { get; set; }
-            public Color colorMax { get; set; }
-            public MinMaxGradient(Color color) : this() { colorMax = color; }
-            public MinMaxGradient(Color min, Color max) : this() { mode = ParticleSystemGradientMode.TwoColors; colorMin = min; colorMax = max; }
-            public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
         }
 
         public struct MainModule
@@ -288,49 +251,31 @@ namespace UnityEngine
             public MinMaxCurve startSize { get => ps.m_StartSize; set => ps.m_StartSize = value; }
         }
 
-        public struct EmissionModule
-        {
-            readonly ParticleSystem ps;
-            internal EmissionModule(ParticleSystem ps) { this.ps = ps; }
-        }
-
-        [SerializeField] MinMaxGradient m_StartColor = Color.white;
-        [SerializeField] MinMaxCurve m_StartSize = 1f, m_StartSpeed = 5f, m_StartLifetime = 5f, m_GravityModifier, m_RateOverTime = 10f;
-        [SerializeField] float m_SimulationSpeed = 1f, m_Duration = 5f;
-        [SerializeField] bool m_Loop = true, m_PlayOnAwake = true, m_EmissionEnabled = true;
-        [SerializeField] int m_MaxParticles = 1000;
-        bool playing, paused;
+        [SerializeField] MinMaxCurve m_StartSize = 1f;
 
         public MainModule main => new MainModule(this);
         public int particleCount => 0;
 
-        ParticleSystem[] Systems(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
-        public void Play(bool withChildren = true) { foreach (var p in Systems(withChildren)) { p.playing = true; p.paused = false; } }
-        public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
-        { foreach (var p in Systems(withChildren)) p.playing = p.paused = false; }
+        public void Play(bool withChildren = true) { }
+        public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting) { }
         public void Clear(bool withChildren = true) { }
         public void Emit(int count) { }
-
-        internal override void OnEngineEnable() { if (m_PlayOnAwake) Play(false); }
     }
 
     public sealed class Animator : Behaviour
     {
-        [SerializeField] float m_Speed = 1f;
         [SerializeField] bool m_KeepStateOnDisable;
-        string state;
 
         public bool keepAnimatorControllerStateOnDisable { get => m_KeepStateOnDisable; set => m_KeepStateOnDisable = value; }
-        internal string currentState => state;  // the state last passed to Play; no clip or event is played
 
-        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => state = stateName;
+        // No clip or event is played.
+        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) { }
     }
 
     // Bounds: the world box of the shape; empty while the collider is disabled or its object inactive.
     public class Collider2D : Behaviour
     {
         [SerializeField] Vector2 m_Offset;
-        [SerializeField] bool m_IsTrigger;
 
         public Vector2 offset { get => m_Offset; set => m_Offset = value; }
         public Bounds bounds => isActiveAndEnabled ? WorldBounds() : default;
