@@ -109,7 +109,6 @@ public class Powerup : MonoBehaviour {
 		pairedWeapon = false;
 		awardPowerup = false;
 		JsonUtility.FromJsonOverwrite(incomingJson, this);
-		workingCollider = GetComponent<Collider2D>();
 		Utility.AssignSprite(gameObject, powerupName, Main.allSprites, "powerup");
 		gameObject.SetActive(false);
 	}
@@ -149,18 +148,15 @@ public class Powerup : MonoBehaviour {
 		}
 	}
 
+	// An unknown name gets the first template (Points)
 	public void CloneFromName(string nameToClone) {
-		Powerup fallback = templates[0];
 		foreach(Powerup template in templates) {
 			if(template.powerupName == nameToClone) {
 				CloneFromTemplate(template);
 				return;
 			}
-			if(template.powerupName.ToLower() == "points") {
-				fallback = template;
-			}
 		}
-		CloneFromTemplate(fallback);
+		CloneFromTemplate(templates[0]);
 	}
 
 	public void EndPowerup() {
@@ -193,14 +189,6 @@ public class Powerup : MonoBehaviour {
 			transform.Rotate(0f, 0f, angularVelocity * Time.deltaTime);
 		}
 		workingBounds.center = transform.position;
-		if(workingCollider != null) {
-			workingBounds.extents = new Vector3(workingCollider.bounds.extents.x, workingCollider.bounds.extents.y, 1f);
-		} else {
-			workingBounds.extents = new Vector3(0.25f, 0.25f, 1f);
-		}
-		// Main takes it away below the play field; this only covers a prefab without a collider
-		if(transform.position.y < -8f) {
-			gameObject.SetActive(false);
-		}
+		workingBounds.extents = new Vector3(workingCollider.bounds.extents.x, workingCollider.bounds.extents.y, 1f);
 	}
 }

@@ -37,7 +37,7 @@ public class Projectile : MonoBehaviour {
 		Projectile[] initializedPool = new Projectile[newSize];
 		for(int i = 0; i < newSize; i++) {
 			initializedPool[i] = Instantiate(source, new Vector3(0f, -20f, 0f), Quaternion.identity);
-			initializedPool[i].FindCollider();
+			initializedPool[i].workingCollider = initializedPool[i].GetComponent<Collider2D>();
 			initializedPool[i].gameObject.SetActive(false);
 		}
 		pool = initializedPool;
@@ -56,13 +56,6 @@ public class Projectile : MonoBehaviour {
 		return Settings.gravity * Settings.gameSpeed * 20f;
 	}
 
-	private void FindCollider() {
-		workingCollider = GetComponent<Collider2D>();
-		if(workingCollider == null) {
-			workingCollider = gameObject.AddComponent<BoxCollider2D>();
-		}
-	}
-
 	public void SetFromJson(string incomingJson) {
 		projectileName = "";
 		validAimMoveString = "0";
@@ -77,7 +70,6 @@ public class Projectile : MonoBehaviour {
 		hitSound = "";
 		JsonUtility.FromJsonOverwrite(incomingJson, this);
 		validAimMoves = validAimMoveString.Split(","[0]);
-		FindCollider();
 		gameObject.SetActive(false);
 	}
 
@@ -131,11 +123,7 @@ public class Projectile : MonoBehaviour {
 	}
 
 	private void FollowNain() {
-		if(activeNain.grabbingHand != null) {
-			transform.position = activeNain.grabbingHand.transform.position;
-		} else {
-			transform.position = activeNain.transform.position;
-		}
+		transform.position = activeNain.grabbingHand.transform.position;
 		transform.rotation = activeNain.transform.rotation;
 		transform.localScale = new Vector3(activeNain.southpaw, 1f, 1f);
 	}

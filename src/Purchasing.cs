@@ -34,9 +34,7 @@ public static class Purchasing {
 
 	public static void PurchaseFailed(string message) {
 		Debug.Log("Purchase failed: " + message);
-		if (workingIAPManager != null) {
-			workingIAPManager.DismissPurchasingScreenIfPresent(false);
-		}
+		workingIAPManager.DismissPurchasingScreenIfPresent(false);
 		if (GameUI.singleton != null) {
 			GameUI.singleton.ShowModalMessage("Purchase Failed", message);
 		}

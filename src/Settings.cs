@@ -50,11 +50,8 @@ public static class Settings {
 		}
 	}
 
+	// Only called for string parameters (hasAcceptedTerms).
 	public static string GetParameterString(string name) {
-		float defaultValue;
-		if (defaults.TryGetValue(name, out defaultValue)) {
-			return SecurePrefs.GetString(name, defaultValue.ToString("R", CultureInfo.InvariantCulture));
-		}
 		return SecurePrefs.GetString(name, "");
 	}
 
@@ -105,7 +102,7 @@ public static class Settings {
 				effectsVolumeFactored = Mathf.Clamp01(value);
 				break;
 			case "currentLanguage":
-				currentLanguage = Mathf.Clamp(Mathf.RoundToInt(value), 0, GetLanguages().Length - 1);
+				currentLanguage = Mathf.Clamp(Mathf.RoundToInt(value), 0, languages.Length - 1);
 				break;
 		}
 	}
@@ -144,16 +141,10 @@ public static class Settings {
 	}
 
 	public static string[] GetLanguages() {
-		if (languages == null) {
-			LoadTranslations();
-		}
 		return languages;
 	}
 
 	public static string GetTranslation(string text) {
-		if (translations == null) {
-			LoadTranslations();
-		}
 		string[] row;
 		if (text != null && translations.TryGetValue(text, out row) && currentLanguage < row.Length && row[currentLanguage] != "") {
 			return row[currentLanguage];
@@ -167,12 +158,11 @@ public static class Settings {
 
 	// The dropdown shows each language in its own name; anything else gets the current language's font.
 	public static TMP_FontAsset GetCurrentLanguageFontByLanguageName(string languageName) {
-		int language = Array.IndexOf(GetLanguages(), languageName);
+		int language = Array.IndexOf(languages, languageName);
 		return GetLanguageFont(language >= 0 ? language : currentLanguage);
 	}
 
 	private static TMP_FontAsset GetLanguageFont(int language) {
-		GetLanguages();
 		string fontName = language < languageFonts.Length ? languageFonts[language] : defaultFontName;
 		TMP_FontAsset font = FindFont(fontName);
 		return font != null ? font : FindFont(defaultFontName);

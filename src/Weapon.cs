@@ -39,11 +39,9 @@ public class Weapon : MonoBehaviour {
 			return;
 		}
 		for(int i = 0; i < pool.Length; i++) {
-			if(pool[i] != null) {
-				pool[i].firingWeapon = false;
-				pool[i].cooldown = 0f;
-				pool[i].gameObject.SetActive(false);
-			}
+			pool[i].firingWeapon = false;
+			pool[i].cooldown = 0f;
+			pool[i].gameObject.SetActive(false);
 		}
 	}
 
@@ -60,19 +58,13 @@ public class Weapon : MonoBehaviour {
 		paddleOffsetZ = 0f;
 		fireSound = "";
 		JsonUtility.FromJsonOverwrite(incomingJson, this);
-		// Fire the named ball; failing that a ball that does not count as a life
-		ballTemplate = null;
+		// Fire the named ball; failing that the first ball template
+		ballTemplate = Ball.templates[0];
 		foreach(Ball template in Ball.templates) {
 			if(template.ballName == ballName) {
 				ballTemplate = template;
 				break;
 			}
-			if(ballTemplate == null && template.survivalCount != -1) {
-				ballTemplate = template;
-			}
-		}
-		if(ballTemplate == null) {
-			ballTemplate = Ball.templates[0];
 		}
 		gameObject.SetActive(false);
 	}

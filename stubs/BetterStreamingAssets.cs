@@ -6,19 +6,19 @@ using UnityEngine;
 
 public static class BetterStreamingAssets
 {
-    public static string Root { get; private set; }
+    public static string Root => Application.streamingAssetsPath;
 
-    public static void Initialize() => Root = Application.streamingAssetsPath;
+    public static void Initialize() { }
 
-    static string Full(string path) => Path.Combine(Root ?? Application.streamingAssetsPath, path.TrimStart('/', '\\'));
+    static string Full(string path) => Path.Combine(Root, path.TrimStart('/', '\\'));
 
     // Paths relative to the streaming assets root, '/'-separated, without a leading slash.
     public static string[] GetFiles(string path, string searchPattern, SearchOption searchOption)
     {
-        string root = Root ?? Application.streamingAssetsPath, dir = Full(path);
+        string dir = Full(path);
         if (!Directory.Exists(dir)) return new string[0];
         return Directory.GetFiles(dir, searchPattern, searchOption)
-            .Select(f => Path.GetRelativePath(root, f).Replace('\\', '/'))
+            .Select(f => Path.GetRelativePath(Root, f).Replace('\\', '/'))
             .OrderBy(f => f, StringComparer.Ordinal).ToArray();
     }
 

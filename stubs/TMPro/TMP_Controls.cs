@@ -1,6 +1,5 @@
 // Stand-in for TextMesh Pro input fields and dropdowns (Unity is not available here): the host types and chooses.
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -30,26 +29,17 @@ namespace TMPro
         }
 
         public bool readOnly { get => m_ReadOnly; set => m_ReadOnly = value; }
-        public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
+        public OnChangeEvent onValueChanged => m_OnValueChanged;
+        public SubmitEvent onEndEdit => m_OnEndEdit;
     }
 
     public class TMP_Dropdown : Selectable
     {
         public class OptionData
         {
-            public OptionData() { }
-            public OptionData(string text) { this.text = text; }
-            public string text { get; set; }
-        }
-
-        // Its own type so that Instantiate gives each clone its own list.
-        public class OptionDataList : ICloneableStandIn
-        {
-            public List<OptionData> options { get; set; } = new List<OptionData>();
-
-            object ICloneableStandIn.CloneFor(System.Func<UnityEngine.Object, UnityEngine.Object> remap) =>
-                new OptionDataList { options = options.Select(o => new OptionData(o.text)).ToList() };
+            [SerializeField] string m_Text;
+            public OptionData(string text) { m_Text = text; }
+            public string text => m_Text;
         }
 
         public class DropdownEvent : UnityEvent<int> { }
@@ -57,13 +47,13 @@ namespace TMPro
         [SerializeField] TMP_Text m_CaptionText;
         [SerializeField] TMP_Text m_ItemText;
         [SerializeField] int m_Value;
-        [SerializeField] OptionDataList m_Options = new OptionDataList();
+        [SerializeField] List<OptionData> m_Options = new List<OptionData>();
         [SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
 
         public TMP_Text captionText { get => m_CaptionText; set { m_CaptionText = value; RefreshShownValue(); } }
         public TMP_Text itemText { get => m_ItemText; set => m_ItemText = value; }
-        public List<OptionData> options { get => m_Options.options; set => m_Options.options = value; }
-        public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+        public List<OptionData> options => m_Options;
+        public DropdownEvent onValueChanged => m_OnValueChanged;
 
         public int value
         {

@@ -13,7 +13,7 @@ namespace UnityEngine.Networking
     public class DownloadHandler { public string text { get; internal set; } = ""; }
     public sealed class DownloadHandlerBuffer : DownloadHandler { }
 
-    public class UnityWebRequest : IDisposable
+    public class UnityWebRequest
     {
         public const string kHttpVerbGET = "GET", kHttpVerbPUT = "PUT";
         const int MaxSeconds = 5;
@@ -21,7 +21,7 @@ namespace UnityEngine.Networking
 
         readonly List<KeyValuePair<string, string>> headers = new List<KeyValuePair<string, string>>();
         CancellationTokenSource cancel;
-        internal Task<(long code, string text)> task;
+        Task<(long code, string text)> task;
 
         public string url { get; set; }
         public string method { get; set; } = kHttpVerbGET;
@@ -63,7 +63,7 @@ namespace UnityEngine.Networking
         {
             var (code, text) = task.Wait(TimeSpan.FromSeconds(MaxSeconds + 1)) ? task.Result : (0L, "");
             responseCode = code;
-            if (downloadHandler != null) downloadHandler.text = text ?? "";
+            if (downloadHandler != null) downloadHandler.text = text;
         }
 
         // An aborted request ends as a connection failure and raises no completed event.
@@ -72,8 +72,6 @@ namespace UnityEngine.Networking
             cancel?.Cancel();
             FrameQueue.Drop(op => op is UnityWebRequestAsyncOperation w && w.webRequest == this);
         }
-
-        public void Dispose() => cancel?.Cancel();
     }
 
     public class UnityWebRequestAsyncOperation : AsyncOperation

@@ -7,14 +7,10 @@ namespace UnityEngine.UI
     {
         [SerializeField] protected Color m_Color = Color.white;
 
-        public virtual Color color { get => m_Color; set => m_Color = value; }
+        public Color color { get => m_Color; set => m_Color = value; }
     }
 
-    public abstract class MaskableGraphic : Graphic
-    {
-    }
-
-    public class Image : MaskableGraphic
+    public class Image : Graphic
     {
         [SerializeField] Sprite m_Sprite;
         [SerializeField] float m_FillAmount = 1;

@@ -8,26 +8,18 @@ namespace UnityEngine.UI
         public float verticalNormalizedPosition { get; set; } = 1;
     }
 
-    public abstract class LayoutGroup : UIBehaviour
-    {
-    }
-
-    public class GridLayoutGroup : LayoutGroup
+    public class GridLayoutGroup : UIBehaviour
     {
         [SerializeField] int m_ConstraintCount = 2;
 
         public int constraintCount { get => m_ConstraintCount; set => m_ConstraintCount = Mathf.Max(1, value); }
     }
 
-    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
+    public class HorizontalLayoutGroup : UIBehaviour
     {
     }
 
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
-    {
-    }
-
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
+    public class VerticalLayoutGroup : UIBehaviour
     {
     }
 

@@ -11,6 +11,7 @@ Top level (column 0):
   clip NAME [SECONDS]      silent AudioClip (default 1)
   font NAME                TMP_FontAsset
   material NAME            Material
+                           (one instance per kind and name across all bundles: a second declaration reuses the first)
   manifest NAME            the AssetBundleManifest asset NAME (the gameassets bundle)
   depends BUNDLE [DEP...]  BUNDLE's direct dependencies, for this file's manifest (GetAllDependencies is transitive)
   include FILE             the declarations of FILE (same folder) as if written here
@@ -21,27 +22,22 @@ Inside an object (indent = its indent + 2):
   - NAME [tag=T] [layer=L] [inactive]   a child GameObject, its own content indented below it
 Inside a component (indent = its indent + 2):
   MEMBER = VALUE           a field (public or not) or settable property
-  MEMBER -> [&PATH] TYPE.METHOD([ARG])   persistent listener on the UnityEvent MEMBER; target = component TYPE
-                           (or GameObject) on the object at PATH (default: this object); ARG a constant
+  MEMBER -> TYPE.METHOD([ARG])   persistent listener on the UnityEvent MEMBER: METHOD of the component TYPE on
+                           this object, called with no argument or with the constant ARG
 VALUE, converted by the member's type:
-  5, -1.5, true, false     number / bool; a bare word is an enum member (an enum also takes a number)
-  "text"                   string (escapes \" \\ \n); any bare token is also a string for a string member
-  (x, y[, z[, w]])         Vector2/3/4, Quaternion, Rect... (the type's constructor with that many numbers)
-  #RRGGBB[AA]              Color / Color32
-  @NAME                    asset by the member's type: Sprite, AudioClip, TMP_FontAsset, Material (one instance
-                           per name across all bundles; one used before its declaration is made then, with the
-                           size/length declared anywhere in the folder), or GameObject / a component on it
-                           (the object asset NAME of this bundle, else of any bundle, resolved at the end of
-                           this bundle or of the first later bundle that declares it)
+  5, -1.5, true, false     number / bool; a bare word is an enum member
+  "text"                   string (no escapes); any bare token is also a string for a string member
+  (x, y[, z])              Vector2, Vector3 (the type's constructor with that many floats)
+  #RRGGBB[AA]              Color
+  @NAME                    the sprite, clip, font or material NAME (by the member's type) declared in this bundle or
+                           in one loaded before it
   &PATH                    object of the same tree, path from the root (`&` = root, `&a/b`, `&"a b/c"`), as
                            GameObject, Transform or the first such component on it; resolved once the tree is built
-  [v, v, ...]              array or List<T>
-  null                     null reference
+  [v, v, ...]              array
 LoadAllAssets<T> returns the bundle's own top-level declarations of type T in order. Errors: FormatException
 "file:line: message".
 */
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -82,7 +78,7 @@ namespace UnityEngine
         }
     }
 
-    // Operations finish at the start of a later frame; everything is dropped on a world reset.
+    // Operations finish at the start of a later frame; they are dropped on a world reset.
     internal static class FrameQueue
     {
         static readonly List<AsyncOperation> pending = new List<AsyncOperation>();
@@ -90,10 +86,9 @@ namespace UnityEngine
         static FrameQueue()
         {
             PlayerLoop.onFrameStart += Tick;
-            PlayerLoop.onReset += () => { pending.Clear(); AssetBundle.ClearCache(); BundleAssets.Reset(); };
+            PlayerLoop.onReset += pending.Clear;
         }
 
-        internal static void Touch() { }
         internal static void Add(AsyncOperation op) => pending.Add(op);
 
         internal static void Drop(Predicate<AsyncOperation> match)
@@ -141,20 +136,13 @@ namespace UnityEngine
 
     public sealed class AssetBundle : Object
     {
-        static readonly Dictionary<string, AssetBundle> cache = new Dictionary<string, AssetBundle>();
         internal readonly List<Object> assets = new List<Object>();
-
-        internal static void ClearCache() => cache.Clear();
 
         public static AssetBundle LoadFromFile(string path)
         {
-            FrameQueue.Touch();
-            string full = Path.GetFullPath(path);
-            if (cache.TryGetValue(full, out var bundle)) return bundle;
-            if (!File.Exists(full)) { Debug.LogError("Unable to open asset bundle " + path); return null; }
-            bundle = new AssetBundle { name = Path.GetFileName(full) };
-            new BundleParser(bundle).Parse(full);
-            cache[full] = bundle;
+            if (!File.Exists(path)) { Debug.LogError("Unable to open asset bundle " + path); return null; }
+            var bundle = new AssetBundle { name = Path.GetFileName(path) };
+            new BundleParser(bundle).Parse(Path.GetFullPath(path));
             return bundle;
         }
 
@@ -171,73 +159,39 @@ namespace UnityEngine
 
         public AssetBundleRequest LoadAllAssetsAsync<T>() where T : Object
         {
-            var request = new AssetBundleRequest(assets.OfType<T>().Cast<Object>().ToArray());
+            var request = new AssetBundleRequest(LoadAllAssets<T>());
             FrameQueue.Add(request);
             return request;
         }
     }
 
-    // What all bundles share: named placeholder assets, object assets by name, pending references, type lookup.
+    // What all bundles share: the placeholder assets by kind and name (dropped on a world reset), component types by name.
     internal static class BundleAssets
     {
         internal static readonly Dictionary<(string kind, string name), Object> named = new Dictionary<(string, string), Object>();
-        internal static readonly Dictionary<string, GameObject> objects = new Dictionary<string, GameObject>();
-        internal static readonly List<BundleParser.ObjectRef> pendingRefs = new List<BundleParser.ObjectRef>();
-        static readonly Dictionary<string, Dictionary<(string, string), string[]>> declared = new Dictionary<string, Dictionary<(string, string), string[]>>();
         static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
 
-        internal static void Reset()
-        {
-            named.Clear(); objects.Clear(); pendingRefs.Clear(); declared.Clear();
-        }
+        static BundleAssets() { PlayerLoop.onReset += named.Clear; }
 
-        // args == null: a reference before the declaration; take the arguments declared anywhere in the folder.
-        internal static Object Get(string kind, string name, string[] args, string folder)
+        internal static Object Declare(string kind, string name, float[] args)
         {
             if (named.TryGetValue((kind, name), out var asset)) return asset;
-            if (args == null && !Declarations(folder).TryGetValue((kind, name), out args)) args = new string[0];
-            float Arg(int i, float fallback) => i < args.Length ? float.Parse(args[i], NumberStyles.Float, CultureInfo.InvariantCulture) : fallback;
             switch (kind)
             {
-                case "sprite": asset = Sprite.Create(name, Arg(0, 64), Arg(1, 64)); break;
-                case "clip": asset = AudioClip.Create(name, Arg(0, 1)); break;
+                case "sprite": asset = args.Length == 0 ? Sprite.Create(name, 64, 64) : Sprite.Create(name, args[0], args[1]); break;
+                case "clip": asset = AudioClip.Create(name, args.Length == 0 ? 1 : args[0]); break;
                 case "font": asset = new TMP_FontAsset(name); break;
                 default: asset = new Material(name); break;
             }
             return named[(kind, name)] = asset;
         }
 
-        static Dictionary<(string, string), string[]> Declarations(string folder)
+        internal static Type FindType(string name)
         {
-            if (declared.TryGetValue(folder, out var found)) return found;
-            found = declared[folder] = new Dictionary<(string, string), string[]>();
-            foreach (var file in Directory.GetFiles(folder).OrderBy(f => f, StringComparer.Ordinal))
-                foreach (var line in File.ReadLines(file))
-                {
-                    if (!line.StartsWith("sprite ") && !line.StartsWith("clip ")) continue;
-                    try
-                    {
-                        var r = new LineReader(line);
-                        string kind = r.Word(), name = r.Word();
-                        var args = new List<string>();
-                        while (!r.End) args.Add(r.Word());
-                        if (!found.ContainsKey((kind, name))) found[(kind, name)] = args.ToArray();
-                    }
-                    catch (FormatException) { }
-                }
-            return found;
-        }
-
-        internal static Type FindType(string name, Type baseType)
-        {
-            if (types.TryGetValue(name, out var t) && baseType.IsAssignableFrom(t)) return t;
-            var own = typeof(Object).Assembly;
+            if (types.TryGetValue(name, out var t)) return t;
             var matches = AppDomain.CurrentDomain.GetAssemblies().SelectMany(LoadableTypes)
-                .Where(c => c.Name == name && !c.IsGenericTypeDefinition && baseType.IsAssignableFrom(c)).Distinct()
-                .OrderBy(c => c.Assembly == own ? 0 : 1).ToList();
-            if (matches.Count > 1 && matches[0].Assembly != own)
-                throw new FormatException("ambiguous type " + name + ": " + string.Join(", ", matches.Select(m => m.AssemblyQualifiedName)));
-            if (matches.Count == 0) throw new FormatException("unknown " + baseType.Name + " type " + name);
+                .Where(c => c.Name == name && typeof(Component).IsAssignableFrom(c)).ToList();
+            if (matches.Count != 1) throw new FormatException((matches.Count == 0 ? "unknown" : "ambiguous") + " component type " + name);
             return types[name] = matches[0];
         }
 
@@ -256,7 +210,7 @@ namespace UnityEngine
         public LineReader(string text, int start = 0) { s = text; i = start; Skip(); }
 
         public bool End => i >= s.Length;
-        public char Peek => End ? '\0' : s[i];
+        char Peek => End ? '\0' : s[i];
         void Skip() { while (i < s.Length && s[i] == ' ') i++; }
 
         public bool TryTake(string token)
@@ -264,20 +218,6 @@ namespace UnityEngine
             if (string.CompareOrdinal(s, i, token, 0, token.Length) != 0) return false;
             i += token.Length; Skip();
             return true;
-        }
-
-        public bool TakeAmpersand()
-        {
-            if (Peek != '&') return false;
-            i++;
-            return true;
-        }
-
-        // After `&`: a path, empty when a space or stop follows at once.
-        public string Path(string stops = "")
-        {
-            if (Peek == ' ' || End || stops.IndexOf(Peek) >= 0) { Skip(); return ""; }
-            return Word(stops);
         }
 
         public void Expect(string token) { if (!TryTake(token)) throw new FormatException("expected '" + token + "' at column " + (i + 1)); }
@@ -291,21 +231,10 @@ namespace UnityEngine
             string word;
             if (quoted)
             {
-                var sb = new StringBuilder();
-                for (i++; ; i++)
-                {
-                    if (End) throw new FormatException("unterminated string");
-                    char c = s[i];
-                    if (c == '"') { i++; break; }
-                    if (c == '\\' && i + 1 < s.Length)
-                    {
-                        c = s[++i];
-                        if (c == 'n') c = '\n';
-                        else if (c != '"' && c != '\\') throw new FormatException("unknown escape \\" + c);
-                    }
-                    sb.Append(c);
-                }
-                word = sb.ToString();
+                int close = s.IndexOf('"', i + 1);
+                if (close < 0) throw new FormatException("unterminated string");
+                word = s.Substring(i + 1, close - i - 1);
+                i = close + 1;
             }
             else
             {
@@ -324,7 +253,13 @@ namespace UnityEngine
             if (TryTake("(")) return new Value(Value.Kind.Tuple, "(...)", List(")"));
             if (TryTake("[")) return new Value(Value.Kind.Array, "[...]", List("]"));
             if (TryTake("@")) return new Value(Value.Kind.Asset, Word(stops));
-            if (TakeAmpersand()) return new Value(Value.Kind.Path, Path(stops));
+            if (Peek == '&')
+            {
+                i++;
+                bool root = End || Peek == ' ' || stops.IndexOf(Peek) >= 0;
+                if (root) Skip();
+                return new Value(Value.Kind.Path, root ? "" : Word(stops));
+            }
             if (Peek == '#') return new Value(Value.Kind.Color, Word(stops));
             string text = Token(stops, out bool quoted);
             if (quoted) return new Value(Value.Kind.String, text);
@@ -354,16 +289,10 @@ namespace UnityEngine
 
     internal sealed class BundleParser
     {
-        internal sealed class ObjectRef
-        {
-            public AssetBundle bundle; public string name, where; public Type type; public Action<object> set;
-        }
-
         sealed class Frame { public int contentIndent; public GameObject go; public Component component; public string path; }
 
         static readonly object Deferred = new object();
         readonly AssetBundle bundle;
-        readonly Dictionary<string, GameObject> ownObjects = new Dictionary<string, GameObject>();
         readonly Dictionary<string, List<string>> dependencies = new Dictionary<string, List<string>>();
         readonly List<Frame> stack = new List<Frame>();
         readonly List<(string at, Action action)> treeActions = new List<(string, Action)>();
@@ -377,7 +306,6 @@ namespace UnityEngine
         {
             ParseFile(path);
             EndTree();
-            ResolveObjectRefs();
         }
 
         sealed class DescriptorException : FormatException
@@ -424,7 +352,7 @@ namespace UnityEngine
             if (r.TryTake("+ ")) AddComponent(top, r.Word(), indent);
             else if (r.TryTake("- ")) Child(top, r, indent);
             else throw new FormatException("expected '+ TYPE' or '- NAME' inside an object");
-            if (!r.End) throw new FormatException("unexpected text after the declaration");
+            End(r);
         }
 
         void TopLevel(LineReader r)
@@ -442,13 +370,15 @@ namespace UnityEngine
             switch (keyword)
             {
                 case "sprite": case "clip": case "font": case "material":
-                    var args = new List<string>();
-                    while (!r.End) args.Add(r.Word());
+                    var args = new List<float>();
+                    while (!r.End)
+                    {
+                        string a = r.Word();
+                        args.Add(float.TryParse(a, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : throw new FormatException("not a number: " + a));
+                    }
                     if (args.Count > (keyword == "sprite" ? 2 : keyword == "clip" ? 1 : 0) || (keyword == "sprite" && args.Count == 1))
                         throw new FormatException("wrong number of arguments for " + keyword);
-                    foreach (var a in args)
-                        if (!float.TryParse(a, NumberStyles.Float, CultureInfo.InvariantCulture, out _)) throw new FormatException("not a number: " + a);
-                    bundle.assets.Add(BundleAssets.Get(keyword, assetName, args.ToArray(), folder));
+                    bundle.assets.Add(BundleAssets.Declare(keyword, assetName, args.ToArray()));
                     break;
                 case "manifest":
                     End(r);
@@ -457,8 +387,6 @@ namespace UnityEngine
                 case "object":
                     var go = NewObject(assetName, r);
                     bundle.assets.Add(go);
-                    if (!ownObjects.ContainsKey(assetName)) ownObjects[assetName] = go;
-                    if (!BundleAssets.objects.ContainsKey(assetName)) BundleAssets.objects[assetName] = go;
                     treePaths = new Dictionary<string, GameObject> { [""] = go };
                     stack.Add(new Frame { contentIndent = 2, go = go, path = "" });
                     break;
@@ -478,7 +406,7 @@ namespace UnityEngine
                 r.Expect("=");
                 string value = r.Word();
                 if (option == "tag") go.tag = value;
-                else if (option == "layer") go.layer = int.TryParse(value, out int layer) ? layer : LayerMask.NameToLayer(value);
+                else if (option == "layer") go.layer = LayerMask.NameToLayer(value);
                 else throw new FormatException("unknown option " + option);
             }
             return go;
@@ -496,7 +424,7 @@ namespace UnityEngine
 
         void AddComponent(Frame owner, string typeName, int indent)
         {
-            var c = owner.go.AddComponent(BundleAssets.FindType(typeName, typeof(Component)));
+            var c = owner.go.AddComponent(BundleAssets.FindType(typeName));
             stack.Add(new Frame { contentIndent = indent + 2, go = owner.go, component = c, path = owner.path });
         }
 
@@ -505,15 +433,17 @@ namespace UnityEngine
             string name = r.Word("=-");
             var target = frame.component;
             var (type, get, set) = FindMember(target.GetType(), name);
-            if (r.TryTake("->")) { Listener(frame, name, type, get, set, r); return; }
+            if (r.TryTake("->")) { Listener(frame, name, type, get, r); return; }
+            if (set == null) throw new FormatException(target.GetType().Name + "." + name + " cannot be set");
             r.Expect("=");
             var value = r.ReadValue();
             End(r);
             Action<object> assign = v => set(target, v);
-            var converted = Convert(value, type, assign, frame);
+            var converted = Convert(value, type, assign);
             if (converted != Deferred) assign(converted);
         }
 
+        // The field or property NAME: its type, getter and setter (null for a property without one).
         static (Type, Func<object, object>, Action<object, object>) FindMember(Type type, string name)
         {
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
@@ -523,62 +453,39 @@ namespace UnityEngine
                 if (field != null && !field.IsInitOnly) return (field.FieldType, field.GetValue, field.SetValue);
                 var property = t.GetProperty(name, flags);
                 if (property != null && property.GetIndexParameters().Length == 0)
-                {
-                    if (property.SetMethod == null && !typeof(UnityEventBase).IsAssignableFrom(property.PropertyType))
-                        throw new FormatException(type.Name + "." + name + " cannot be set");
                     return (property.PropertyType, property.GetValue, property.SetMethod == null ? null : property.SetValue);
-                }
             }
             throw new FormatException(type.Name + " has no member " + name);
         }
 
-        void Listener(Frame frame, string member, Type type, Func<object, object> get, Action<object, object> set, LineReader r)
+        void Listener(Frame frame, string member, Type type, Func<object, object> get, LineReader r)
         {
             if (!typeof(UnityEventBase).IsAssignableFrom(type)) throw new FormatException(member + " is not a UnityEvent");
-            string path = r.TakeAmpersand() ? r.Path() : null;
             string call = r.Word("(");
             int dot = call.LastIndexOf('.');
             if (dot <= 0 || dot == call.Length - 1) throw new FormatException("expected TYPE.METHOD, got " + call);
-            string typeName = call.Substring(0, dot), method = call.Substring(dot + 1);
+            string typeName = call.Substring(0, dot), methodName = call.Substring(dot + 1);
             Value argument = null;
             r.Expect("(");
             if (!r.TryTake(")")) { argument = r.ReadValue(); r.Expect(")"); }
             End(r);
-            var targetType = typeName == "GameObject" ? typeof(GameObject) : BundleAssets.FindType(typeName, typeof(Component));
-            var candidates = targetType.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                .Where(m => m.Name == method && m.GetParameters().Length == (argument == null ? m.GetParameters().Length : 1)
-                            && m.GetParameters().Length <= 1).ToList();
-            if (candidates.Count == 0) throw new FormatException(typeName + " has no method " + method + (argument == null ? "()" : "(arg)"));
-            object constant = null;
-            if (argument != null)
-            {
-                Exception last = null;
-                foreach (var m in candidates)
-                    try { constant = Convert(argument, m.GetParameters()[0].ParameterType, null, frame); last = null; break; }
-                    catch (FormatException e) { last = e; }
-                if (last != null) throw last;
-            }
-            var owner = frame.component;
-            var ev = (UnityEventBase)get(owner);
-            if (ev == null) set(owner, ev = (UnityEventBase)Activator.CreateInstance(type));
+            var targetType = BundleAssets.FindType(typeName);
+            int count = argument == null ? 0 : 1;
+            var method = targetType.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == count)
+                ?? throw new FormatException(typeName + " has no method " + methodName + (count == 0 ? "()" : "(arg)"));
+            var args = argument == null ? new object[0] : new[] { Convert(argument, method.GetParameters()[0].ParameterType, null) };
+            var ev = (UnityEventBase)get(frame.component);
+            var go = frame.go;
             treeActions.Add((where, () =>
-            {
-                var go = path == null ? frame.go : TreeObject(path);
-                Object target = targetType == typeof(GameObject) ? go : go.GetComponent(targetType);
-                if (target == null) throw new FormatException("no " + typeName + " on " + go.name);
-                ev.AddPersistentListener(target, method, constant, argument != null);
-            }));
+                ev.AddPersistentListener(go.GetComponent(targetType) ?? throw new FormatException("no " + typeName + " on " + go.name), method, args)));
         }
 
-        GameObject TreeObject(string path) =>
-            treePaths.TryGetValue(path, out var go) ? go : throw new FormatException("no object &" + path + " in this tree");
-
-        // The value as `type`; references are filled in later through `set` (then Deferred is returned).
-        object Convert(Value v, Type type, Action<object> set, Frame frame)
+        // The value as `type`; a tree reference is filled in later through `set` (then Deferred is returned).
+        object Convert(Value v, Type type, Action<object> set)
         {
             var inv = CultureInfo.InvariantCulture;
             if (type == typeof(string) && v.kind <= Value.Kind.Color) return v.text;
-            if (v.kind == Value.Kind.Word && v.text == "null" && !type.IsValueType) return null;
             switch (v.kind)
             {
                 case Value.Kind.Word when type == typeof(bool):
@@ -587,8 +494,6 @@ namespace UnityEngine
                 case Value.Kind.Word when type.IsEnum:
                     if (Enum.IsDefined(type, v.text)) return Enum.Parse(type, v.text);
                     throw new FormatException(type.Name + " has no member " + v.text);
-                case Value.Kind.Number when type.IsEnum:
-                    return Enum.ToObject(type, long.Parse(v.text, inv));
                 case Value.Kind.Number when type.IsPrimitive && type != typeof(bool) && type != typeof(char):
                     try { return System.Convert.ChangeType(v.text, type, inv); }
                     catch (Exception) { throw new FormatException("not a " + type.Name + ": " + v.text); }
@@ -597,23 +502,21 @@ namespace UnityEngine
                 case Value.Kind.Tuple:
                     return TupleValue(v, type);
                 case Value.Kind.Array:
-                    return ListValue(v, type, frame);
+                    return ArrayValue(v, type);
                 case Value.Kind.Asset:
-                    return AssetValue(v.text, type, set);
+                    return AssetValue(v.text, type);
                 case Value.Kind.Path:
                     if (set == null) break;
-                    CheckReference(type);
+                    if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type))
+                        throw new FormatException("an object reference cannot be a " + type.Name);
                     treeActions.Add((where, () => set(ObjectAs(TreeObject(v.text), type))));
                     return Deferred;
             }
             throw new FormatException("cannot use " + v.text + " as " + type.Name);
         }
 
-        static void CheckReference(Type type)
-        {
-            if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type))
-                throw new FormatException("an object reference cannot be a " + type.Name);
-        }
+        GameObject TreeObject(string path) =>
+            treePaths.TryGetValue(path, out var go) ? go : throw new FormatException("no object &" + path + " in this tree");
 
         static object ObjectAs(GameObject go, Type type)
         {
@@ -623,62 +526,45 @@ namespace UnityEngine
 
         static object ColorValue(string text, Type type)
         {
+            if (type != typeof(Color)) throw new FormatException("a colour cannot be a " + type.Name);
             string hex = text.Substring(1);
-            if (!type.IsValueType) throw new FormatException("a colour cannot be a " + type.Name);
             if ((hex.Length != 6 && hex.Length != 8) || !uint.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out uint rgba))
                 throw new FormatException("bad colour " + text);
             if (hex.Length == 6) rgba = rgba << 8 | 0xFF;
-            object color = Activator.CreateInstance(type);
-            string[] channels = { "r", "g", "b", "a" };
-            for (int c = 0; c < 4; c++)
-            {
-                var field = type.GetField(channels[c]) ?? throw new FormatException(type.Name + " is not a colour");
-                byte b = (byte)(rgba >> (24 - 8 * c));
-                field.SetValue(color, field.FieldType == typeof(byte) ? (object)b : b / 255f);
-            }
-            return color;
+            float Channel(int shift) => (rgba >> shift & 0xFF) / 255f;
+            return new Color(Channel(24), Channel(16), Channel(8), Channel(0));
         }
 
         static object TupleValue(Value v, Type type)
         {
-            var numbers = v.items.Select(i => i.kind == Value.Kind.Number ? float.Parse(i.text, CultureInfo.InvariantCulture)
+            var numbers = v.items.Select(i => i.kind == Value.Kind.Number ? (object)float.Parse(i.text, CultureInfo.InvariantCulture)
                                                : throw new FormatException("not a number: " + i.text)).ToArray();
             var ctor = type.GetConstructors().FirstOrDefault(c => c.GetParameters().Length == numbers.Length &&
                                                                   c.GetParameters().All(p => p.ParameterType == typeof(float)));
-            if (ctor != null) return ctor.Invoke(numbers.Cast<object>().ToArray());
-            var fields = new[] { "x", "y", "z", "w" }.Take(numbers.Length).Select(f => type.GetField(f)).ToArray();
-            if (!type.IsValueType || numbers.Length > 4 || fields.Any(f => f == null || f.FieldType != typeof(float)))
-                throw new FormatException("a " + numbers.Length + "-tuple cannot be a " + type.Name);
-            object result = Activator.CreateInstance(type);
-            for (int i = 0; i < numbers.Length; i++) fields[i].SetValue(result, numbers[i]);
-            return result;
+            if (ctor == null) throw new FormatException("a " + numbers.Length + "-tuple cannot be a " + type.Name);
+            return ctor.Invoke(numbers);
         }
 
-        object ListValue(Value v, Type type, Frame frame)
+        object ArrayValue(Value v, Type type)
         {
-            Type element = type.IsArray ? type.GetElementType()
-                : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0]
-                : throw new FormatException("a list cannot be a " + type.Name);
-            IList list = type.IsArray ? Array.CreateInstance(element, v.items.Count) : (IList)Activator.CreateInstance(type);
+            if (!type.IsArray) throw new FormatException("a list cannot be a " + type.Name);
+            var array = Array.CreateInstance(type.GetElementType(), v.items.Count);
             for (int i = 0; i < v.items.Count; i++)
             {
-                if (!type.IsArray) list.Add(element.IsValueType ? Activator.CreateInstance(element) : null);
                 int index = i;
-                var item = Convert(v.items[i], element, x => list[index] = x, frame);
-                if (item != Deferred) list[i] = item;
+                var item = Convert(v.items[i], type.GetElementType(), x => array.SetValue(x, index));
+                if (item != Deferred) array.SetValue(item, i);
             }
-            return list;
+            return array;
         }
 
-        object AssetValue(string name, Type type, Action<object> set)
+        static object AssetValue(string name, Type type)
         {
             string kind = type == typeof(Sprite) ? "sprite" : type == typeof(AudioClip) ? "clip"
-                        : type == typeof(TMP_FontAsset) ? "font" : type == typeof(Material) ? "material" : null;
-            if (kind != null) return BundleAssets.Get(kind, name, null, folder);
-            CheckReference(type);
-            if (set == null) throw new FormatException("an object asset cannot be a constant argument");
-            BundleAssets.pendingRefs.Add(new ObjectRef { bundle = bundle, name = name, type = type, set = set, where = where });
-            return Deferred;
+                        : type == typeof(TMP_FontAsset) ? "font" : type == typeof(Material) ? "material"
+                        : throw new FormatException("an asset cannot be a " + type.Name);
+            return BundleAssets.named.TryGetValue((kind, name), out var asset) ? asset
+                : throw new FormatException("no " + kind + " " + name + " declared before");
         }
 
         void EndTree()
@@ -687,18 +573,6 @@ namespace UnityEngine
             var actions = treeActions.ToList();
             treeActions.Clear();
             foreach (var (at, action) in actions) Run(at, action);
-        }
-
-        void ResolveObjectRefs()
-        {
-            foreach (var pending in BundleAssets.pendingRefs.ToList())
-            {
-                GameObject go = null;
-                if (!(pending.bundle == bundle && ownObjects.TryGetValue(pending.name, out go)) &&
-                    !BundleAssets.objects.TryGetValue(pending.name, out go)) continue;
-                BundleAssets.pendingRefs.Remove(pending);
-                Run(pending.where, () => pending.set(ObjectAs(go, pending.type)));
-            }
         }
     }
 }

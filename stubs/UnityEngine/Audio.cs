@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     public sealed class AudioClip : Object
     {
-        [SerializeField] float m_Length;
+        float m_Length;
         public float length => m_Length;
 
         internal static AudioClip Create(string name, float seconds) => new AudioClip { name = name, m_Length = seconds };

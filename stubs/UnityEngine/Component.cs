@@ -4,8 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space { World, Self }
-
     public class Component : Object
     {
         internal GameObject go;
@@ -65,7 +63,6 @@ namespace UnityEngine
     {
         internal bool awoken, started;
 
-
         internal override void OnSceneAdd() => PlayerLoop.behaviours.Add(this);
 
         internal override void Sync()
@@ -77,7 +74,7 @@ namespace UnityEngine
                 awoken = true;
                 PlayerLoop.Send(this, "Awake");
             }
-            bool want = !dying && !destroyed && enabled && go.activeInHierarchy;
+            bool want = !dying && enabled && go.activeInHierarchy;
             if (want == live) return;
             live = want;
             PlayerLoop.Send(this, want ? "OnEnable" : "OnDisable");
@@ -129,16 +126,10 @@ namespace UnityEngine
             return new Vector3(Div(v.x, m_LocalScale.x), Div(v.y, m_LocalScale.y), Div(v.z, m_LocalScale.z));
         }
 
-
         static float Div(float a, float b) => b == 0 ? 0 : a / b;
 
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
-        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
-        {
-            var q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) m_LocalRotation = m_LocalRotation * q; else rotation = q * rotation;
-        }
-        public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo = Space.Self) => Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo);
+        public void Rotate(float xAngle, float yAngle, float zAngle) => m_LocalRotation *= Quaternion.Euler(xAngle, yAngle, zAngle);
 
         // Setting parent keeps the world pose, as in Unity.
         public Transform parent { get => parentRaw; set => SetParent(value, true); }
@@ -199,10 +190,15 @@ namespace UnityEngine
         {
             get
             {
-                Vector2 ps = parent is RectTransform p ? p.rect.size : Vector2.zero;
-                float w = ps.x * (m_AnchorMax.x - m_AnchorMin.x) + m_SizeDelta.x, h = ps.y * (m_AnchorMax.y - m_AnchorMin.y) + m_SizeDelta.y;
-                if (!(parent is RectTransform) && GetComponent<Canvas>() != null) { w = Screen.width; h = Screen.height; }
-                return new Rect(-m_Pivot.x * w, -m_Pivot.y * h, w, h);
+                Vector2 size = m_SizeDelta;
+                if (parent is RectTransform p)
+                {
+                    Vector2 ps = p.rect.size;
+                    size.x += ps.x * (m_AnchorMax.x - m_AnchorMin.x);
+                    size.y += ps.y * (m_AnchorMax.y - m_AnchorMin.y);
+                }
+                else if (GetComponent<Canvas>() != null) size = new Vector2(Screen.width, Screen.height);
+                return new Rect(-m_Pivot.x * size.x, -m_Pivot.y * size.y, size.x, size.y);
             }
         }
 

@@ -16,7 +16,6 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, true) { }
-        public GameObject(string name, params Type[] components) : this(name) { foreach (var t in components) AddComponent(t); }
 
         internal GameObject(string name, bool sceneObject)
         {
@@ -52,11 +51,9 @@ namespace UnityEngine
         {
             if (type == typeof(Transform)) return transform;
             if (type == typeof(RectTransform)) return UseRectTransform();
-            if (type == typeof(ParticleSystemRenderer) && GetComponent<ParticleSystemRenderer>() is Component r) return r;
             var c = (Component)Activator.CreateInstance(type, true);
             Attach(c);
             if (inScene) { c.OnSceneAdd(); c.Sync(); }
-            if (c is ParticleSystem) AddComponent(typeof(ParticleSystemRenderer));
             return c;
         }
 

@@ -27,8 +27,8 @@ namespace UnityEngine
         public static bool Execute(string line, TextWriter output)
         {
             var words = Split(line);
-            if (words.Count == 0 || words[0].StartsWith("#")) return true;
-            string cmd = words[0].ToLowerInvariant();
+            if (words.Count == 0) return true;
+            string cmd = words[0];
             try
             {
                 switch (cmd)
@@ -36,7 +36,7 @@ namespace UnityEngine
                     case "quit":
                         return false;
                     case "wait":
-                        int frames = words.Count > 1 ? int.Parse(words[1], Inv) : 1;
+                        int frames = int.Parse(words[1], Inv);
                         for (int i = 0; i < frames && !Application.quitRequested; i++) PlayerLoop.RunFrame();
                         break;
                     case "click":

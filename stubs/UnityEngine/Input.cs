@@ -32,8 +32,7 @@ namespace UnityEngine
         public static bool GetMouseButtonUp(int button) => up.Contains("mouse" + button);
 
         // The value set by the host; without one, Horizontal/Vertical follow the arrow and a/d, w/s keys.
-        public static float GetAxis(string axisName) => GetAxisRaw(axisName);
-        public static float GetAxisRaw(string axisName)
+        public static float GetAxis(string axisName)
         {
             if (axes.TryGetValue(axisName, out float v) && v != 0) return v;
             if (string.Equals(axisName, "Horizontal", StringComparison.OrdinalIgnoreCase)) return Keys("right", "d") - Keys("left", "a");

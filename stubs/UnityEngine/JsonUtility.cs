@@ -26,31 +26,17 @@ namespace UnityEngine
 
         static readonly Dictionary<Type, Dictionary<string, FieldInfo>> cache = new Dictionary<Type, Dictionary<string, FieldInfo>>();
 
+        // Instantiate's serialisation rule (Serializer.Fields), less references to engine objects, which JSON does not carry.
         static Dictionary<string, FieldInfo> Fields(Type type)
         {
             if (cache.TryGetValue(type, out var map)) return map;
             map = new Dictionary<string, FieldInfo>();
-            for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
+            foreach (FieldInfo f in Serializer.Fields(type))
             {
-                if (t.Assembly == typeof(JsonUtility).Assembly && typeof(UnityEngine.Object).IsAssignableFrom(t)) break;
-                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    bool marked = false;
-                    foreach (CustomAttributeData a in f.CustomAttributes) marked |= a.AttributeType.Name == "SerializeField";
-                    if ((f.IsPublic || marked) && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && Serializable(f.FieldType))
-                        map.TryAdd(f.Name, f);
-                }
+                Type t = f.FieldType.IsArray ? f.FieldType.GetElementType() : Serializer.IsList(f.FieldType) ? f.FieldType.GetGenericArguments()[0] : f.FieldType;
+                if (!typeof(Object).IsAssignableFrom(t)) map.TryAdd(f.Name, f);
             }
             return cache[type] = map;
-        }
-
-        static bool Serializable(Type t)
-        {
-            if (t.IsArray) return t.GetArrayRank() == 1 && Serializable(t.GetElementType());
-            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Serializable(t.GetGenericArguments()[0]);
-            if (t.IsPrimitive || t.IsEnum || t == typeof(string)) return true;
-            if (typeof(UnityEngine.Object).IsAssignableFrom(t) || t.IsGenericType || t.IsAbstract || t.IsPointer) return false;
-            return t.IsDefined(typeof(SerializableAttribute), false) || (t.IsValueType && t.Namespace == "UnityEngine");
         }
 
         static void Populate(JsonElement obj, object target)
@@ -94,8 +80,7 @@ namespace UnityEngine
                 try { result = System.Convert.ChangeType(e.TryGetInt64(out long n) ? n : (object)Math.Truncate(e.GetDouble()), t); return true; }
                 catch (Exception) { return false; }
             }
-            bool isList = t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
-            if (t.IsArray || isList)
+            if (t.IsArray || Serializer.IsList(t))
             {
                 if (k != JsonValueKind.Array) return false;
                 Type et = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];

@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 
@@ -22,7 +23,7 @@ namespace UnityEngine
     public class Object
     {
         static int lastId;
-        int id = ++lastId;
+        readonly int id = ++lastId;
         string m_Name;
         internal bool destroyed;
 
@@ -45,40 +46,22 @@ namespace UnityEngine
         // Destroyed at the end of the frame in which Time.time reaches now + t.
         public static void Destroy(Object obj, float t = 0f) { if ((object)obj != null) PlayerLoop.QueueDestroy(obj, t); }
 
+        // Components of active scene objects, in hierarchy order.
+        public static T[] FindObjectsOfType<T>() where T : Object =>
+            GameObject.SceneRoots().Where(r => r.activeSelf).SelectMany(r => r.GetComponentsInChildren<T>()).ToArray();
 
-        // Scene objects (active ones unless includeInactive) in hierarchy order.
-        public static T[] FindObjectsOfType<T>(bool includeInactive = false) where T : Object
-        {
-            var found = new List<T>();
-            foreach (var root in GameObject.SceneRoots())
-                foreach (var t in root.GetComponentsInChildren<Transform>(true))
-                {
-                    var go = t.gameObject;
-                    if (!includeInactive && !go.activeInHierarchy) continue;
-                    if (go is T g) found.Add(g);
-                    foreach (var c in go.components) if (c is T tc) found.Add(tc);
-                }
-            return found.ToArray();
-        }
-
-        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, false, null, default);
+        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, default);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-            (T)Clone(original, null, false, position, rotation);
+            (T)Clone(original, position, rotation);
 
-        // Clones the original's whole GameObject tree as a new scene object: components are constructed fresh, their
-        // serialised fields (public or [SerializeField]) copied, and references into the original tree re-pointed.
-        static Object Clone(Object original, Transform parent, bool worldStays, Vector3? position, Quaternion rotation)
+        // Clones the original's whole GameObject tree as a new scene root (at the original's world pose unless a position
+        // is given): components are constructed fresh, their serialised fields (public or [SerializeField]) copied, and
+        // references into the original tree re-pointed.
+        static Object Clone(Object original, Vector3? position, Quaternion rotation)
         {
             if ((object)original == null) throw new ArgumentException("The Object you want to instantiate is null.");
-            var srcRoot = original as GameObject ?? (original as Component)?.gameObject;
-            if (srcRoot == null)
-            {
-                var copy = original is Material m ? new Material(m) : (Object)original.MemberwiseClone();
-                copy.destroyed = false;
-                copy.id = ++lastId;
-                copy.name = original.name + "(Clone)";
-                return copy;
-            }
+            var srcRoot = original as GameObject ?? (original as Component)?.gameObject
+                ?? throw new NotSupportedException("Only GameObjects and components are instantiated.");
             var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
             var pairs = new List<(Component, Component)>();
             var root = CloneNode(srcRoot, map, pairs);
@@ -87,13 +70,9 @@ namespace UnityEngine
             root.name = srcRoot.name + "(Clone)";
 
             Transform t = root.transform, st = srcRoot.transform;
-            if (parent != null && !worldStays) t.SetParent(parent, false);
-            else
-            {
-                t.localPosition = st.position; t.localRotation = st.rotation; t.localScale = st.lossyScale;
-                if (parent != null) t.SetParent(parent, true);
-            }
-            if (position.HasValue) { t.position = position.Value; t.rotation = rotation; }
+            t.localPosition = position ?? st.position;
+            t.localRotation = position.HasValue ? rotation : st.rotation;
+            t.localScale = st.lossyScale;
 
             var nodes = new List<GameObject>();
             root.Collect(nodes);
@@ -124,13 +103,13 @@ namespace UnityEngine
         }
     }
 
-    // Unity's serialisation rule, used by Instantiate: public or [SerializeField] instance fields (not readonly or
-    // [NonSerialized]) of serialisable types; [Serializable] classes (and engine classes) are copied deeply.
+    // Unity's serialisation rule, used by Instantiate and JsonUtility: public or [SerializeField] instance fields (not
+    // readonly or [NonSerialized]) of serialisable types; [Serializable] classes (and engine classes) are copied deeply.
     internal static class Serializer
     {
         static readonly Dictionary<Type, FieldInfo[]> cache = new Dictionary<Type, FieldInfo[]>();
 
-        static FieldInfo[] Fields(Type type)
+        internal static FieldInfo[] Fields(Type type)
         {
             if (cache.TryGetValue(type, out var fields)) return fields;
             var list = new List<FieldInfo>();
@@ -141,12 +120,12 @@ namespace UnityEngine
             return cache[type] = list.ToArray();
         }
 
-        static bool IsList(Type t) => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
+        internal static bool IsList(Type t) => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
 
         static bool Serializable(Type t)
         {
             if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
-            if (typeof(Delegate).IsAssignableFrom(t) || t.IsInterface || t.IsPointer) return false;
+            if (typeof(Delegate).IsAssignableFrom(t) || t.IsInterface) return false;
             if (t.IsArray || IsList(t))
             {
                 var e = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];

@@ -66,11 +66,12 @@ namespace UnityEngine
 
         internal static void QueueDestroy(Object obj, float delay) => pendingDestroy.Add((obj, Time.timeAsDouble + delay));
 
+        // Also destroys, in the same frame, what OnDisable/OnDestroy destroyed with no delay.
         static void DestroyDue()
         {
-            for (int pass = 0; pass < 10 && pendingDestroy.Any(p => p.time <= Time.timeAsDouble); pass++)
+            List<(Object obj, double time)> due;
+            while (pendingDestroy.Count > 0 && (due = pendingDestroy.FindAll(p => p.time <= Time.timeAsDouble)).Count > 0)
             {
-                var due = pendingDestroy.Where(p => p.time <= Time.timeAsDouble).ToList();
                 pendingDestroy.RemoveAll(p => p.time <= Time.timeAsDouble);
                 foreach (var p in due) Kill(p.obj);
             }

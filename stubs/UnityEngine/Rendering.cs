@@ -20,8 +20,8 @@ namespace UnityEngine
 
         internal override void OnSceneAdd() => cameras.Add(this);
 
-        public static Camera[] allCameras => cameras.Where(c => !c.destroyed && c.isActiveAndEnabled).ToArray();
-        public static Camera main => cameras.FirstOrDefault(c => !c.destroyed && c.isActiveAndEnabled && c.CompareTag("MainCamera"));
+        public static Camera[] allCameras => cameras.Where(c => c.isActiveAndEnabled).ToArray();
+        public static Camera main => cameras.FirstOrDefault(c => c.isActiveAndEnabled && c.CompareTag("MainCamera"));
         public static Camera current => null;  // as in a player's Update
 
         public bool orthographic { get => m_Orthographic; set => m_Orthographic = value; }
@@ -157,23 +157,20 @@ namespace UnityEngine
         Rect m_Rect;
         Vector2 m_Pivot;  // pixels from the rect's bottom-left
         float m_PixelsPerUnit = 100f;
-        Vector4 m_Border;
 
         public Texture2D texture => m_Texture;
         public Rect rect => m_Rect;
         public Vector2 pivot => m_Pivot;
-        public Vector4 border => m_Border;
+        public Vector4 border => default;  // no sprite here is nine-sliced
         public Bounds bounds => new Bounds(
             new Vector3((m_Rect.width / 2f - m_Pivot.x) / m_PixelsPerUnit, (m_Rect.height / 2f - m_Pivot.y) / m_PixelsPerUnit, 0),
             new Vector3(m_Rect.width / m_PixelsPerUnit, m_Rect.height / m_PixelsPerUnit, 0));
 
         // pivot is normalised (0..1) within rect.
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
-            Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight, Vector4.zero);
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border) =>
             new Sprite
             {
-                name = "", m_Texture = texture, m_Rect = rect, m_PixelsPerUnit = pixelsPerUnit, m_Border = border,
+                name = "", m_Texture = texture, m_Rect = rect, m_PixelsPerUnit = pixelsPerUnit,
                 m_Pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height)
             };
 
@@ -186,13 +183,11 @@ namespace UnityEngine
         }
     }
 
-    public enum SpriteMeshType { FullRect, Tight }
-
     public class Texture : Object
     {
-        [SerializeField] internal int m_Width, m_Height;
-        public int width { get => m_Width; set => m_Width = value; }
-        public int height { get => m_Height; set => m_Height = value; }
+        internal int m_Width, m_Height;
+        public int width => m_Width;
+        public int height => m_Height;
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
     }
 
@@ -201,8 +196,6 @@ namespace UnityEngine
     {
         public Texture2D(int width, int height) { m_Width = Math.Max(width, 0); m_Height = Math.Max(height, 0); }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height) { }
-
-        internal void Reinitialize(int w, int h) { m_Width = w; m_Height = h; }
 
         public Color GetPixel(int x, int y) => Color.white;
     }
@@ -215,7 +208,8 @@ namespace UnityEngine
             byte[] sig = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A };
             if (data == null || data.Length < 24 || !data.Take(8).SequenceEqual(sig)) return false;
             int Int(int at) => data[at] << 24 | data[at + 1] << 16 | data[at + 2] << 8 | data[at + 3];
-            tex.Reinitialize(Int(16), Int(20));
+            tex.m_Width = Int(16);
+            tex.m_Height = Int(20);
             return true;
         }
     }

@@ -15,7 +15,6 @@ namespace UnityEngine
         public static Rect safeArea => new Rect(0, 0, width, height);
         public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
 
-
         internal static void SetSize(int w, int h)
         {
             if (w > 0) width = w;
