@@ -1290,15 +1290,15 @@ public class GameUI: MonoBehaviour {
           tmpr = gameUI.GetComponent<TMPro.TextMeshProUGUI>();
           long time = (long) Main.timeForeverLost;
           int tDays = 0; int tHours = 0; int tMinutes = 0; int tSeconds = 0;
-          while (time > 86400) {
+          while (time >= 86400) {
             time -= 86400;
             tDays++;
           }
-          while (time > 3600) {
+          while (time >= 3600) {
             time -= 3600;
             tHours++;
           }
-          while (time > 60) {
+          while (time >= 60) {
             time-= 60;
             tMinutes++;
           }
@@ -2433,8 +2433,9 @@ public class GameUI: MonoBehaviour {
         case 10: // continue
           if (Level.GetLevelPackName() != "tutorial") {  // momentary level dev hack
             singleton.SwitchToMenu("outOfEnergyMenu", "nainRrgh1");
+            return;
           }
-          return;
+          break;
         default:
           break;
       }

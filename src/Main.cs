@@ -547,6 +547,7 @@ public class Main : MonoBehaviour
                 GameUI.SetRootMenu("pauseMenu");
                 StartNextLevel(true);
                 gameState = 0;
+                isPaused = false;
                 break;
             case 6: //try to play next level in level pack; or go to main menu
                 GameUI.status = 0;
@@ -641,6 +642,7 @@ public class Main : MonoBehaviour
         {
             SetCameraPosition(new Vector3(0f,0f,-10f));
             GameUI.BackToLevelSelect();
+            gameState = 4;
         }
 	    else if (gameState == 5)
         {

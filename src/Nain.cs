@@ -700,7 +700,6 @@ public class Nain: MonoBehaviour
 						new Color(0.7f, 0.7f, 1.0f));
 				}
 				
-				Main.currentScore += (long)(Mathf.Pow (2, (bounceCount)) * bounceValue);
 				break;
 			}
 		}

@@ -37,6 +37,17 @@ public class EndlessTutorialTests
     }
 
     [Fact]
+    public void ATutorialLevelStartsWithNoLevelEnergyLeft()
+    {
+        GameDriver.Start();
+        SecurePrefs.SetInt("levelEnergyRemaining", 0);
+        SecurePrefs.Save();
+        GameDriver.Start(keepData: true);
+        GameDriver.Run("click Play", "wait 60", "click packButton", "wait 60", "click levelButton", "wait 300");
+        Assert.Contains("menu tutorial1", GameDriver.Screen());
+    }
+
+    [Fact]
     public void AnEndlessLevelIsGeneratedAndAClearedOneSavesItsScoreAndCount()
     {
         StartEndless(7);

@@ -44,11 +44,12 @@ public class NainTests
             if (ball.gameObject.activeSelf && ball.velocity.y < 0f && ball.transform.position.y < target.position.y) target = ball.transform;
             paddle.transform.position = paddle.transform.position.SetVectorX(target.position.x);
             int bounces = nain.bounceCount;
-            long score = Main.currentScore;
+            long score = Main.currentScore, allTimeScore = Main.allTimeScore;
             GameDriver.Run("wait 1");
             if (bounces == 0 && nain.bounceCount == 1)
             {
-                Assert.True(Main.currentScore - score >= nain.bounceValue);
+                Assert.Equal(nain.bounceValue, Main.currentScore - score);
+                Assert.Equal(nain.bounceValue, Main.allTimeScore - allTimeScore);
                 digitsShown = GameDriver.Screen().Contains("text digit0 \"" + nain.bounceValue.ToString()[0] + "\"");
             }
         }

@@ -94,9 +94,9 @@ public class OptionsTests
     public void TimeForeverLostIsShownAsDaysHoursMinutesSeconds()
     {
         GameDriver.Start();
-        Main.timeForeverLost = 90061f;
+        Main.timeForeverLost = 90060f;
         GameDriver.Run("click Stats", "wait 60");
-        Assert.Contains("timeForeverLost \"1.01:01:01\"", GameDriver.Screen());
+        Assert.Contains("timeForeverLost \"1.01:01:00\"", GameDriver.Screen());
     }
 
     // Help paging
@@ -176,6 +176,18 @@ public class OptionsTests
         Assert.Contains("titleText \"Bad License Code\"", screen);
         Assert.Contains("messageText \"This is not a valid license code.", screen);
         GameDriver.Run("click OK", "wait 60");
+        Assert.Contains("menu licenseOptionsMenu", GameDriver.Screen());
+    }
+
+    [Fact]
+    public void AfterPauseAndLevelSelectTheMenusStillGoBackWhereTheyCameFrom()
+    {
+        GameDriver.Start();
+        GameDriver.Run(playDaisyLevel1);
+        GameDriver.Run("tap Pause", "wait 60", "click LevelSelect", "wait 120");
+        Assert.Contains("menu levelSelectMenu", GameDriver.Screen());
+        GameDriver.Run("click Back", "wait 60", "click Back", "wait 60", "click Options", "wait 60", "click License", "wait 60",
+            "type licenseKeyLicenseMenu abc", "click validateButtonLicenseMenu", "wait 60", "click OK", "wait 60");
         Assert.Contains("menu licenseOptionsMenu", GameDriver.Screen());
     }
 }

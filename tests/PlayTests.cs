@@ -66,6 +66,17 @@ public class PlayTests
     }
 
     [Fact]
+    public void AfterRestartFromThePauseMenuThePaddleMovesAndPauseShowsTheMenu()
+    {
+        GameDriver.Start();
+        PlayDaisyLevel1();
+        GameDriver.Run("wait 30", "tap Pause", "wait 60", "click Restart", "wait 600", "axis Horizontal -1", "wait 30", "axis Horizontal 0");
+        Assert.True(Paddle.pool[0].transform.position.x < -1f);
+        GameDriver.Run("tap Pause", "wait 60");
+        Assert.Contains("menu pauseMenu", GameDriver.Screen());
+    }
+
+    [Fact]
     public void FinishLevelSavesTheLevelAndTheGoalsMetAndOpensTheNextOne()
     {
         GameDriver.Start();
