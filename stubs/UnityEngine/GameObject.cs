@@ -143,7 +143,7 @@ namespace UnityEngine
             }
             transform.parentRaw?.children.Remove(transform);
             transform.parentRaw = null;
-            foreach (var g in nodes) { g.Discard(); if (wasInScene) scene.Remove(g); }
+            foreach (var g in nodes) g.Discard();  // PlayerLoop drops them from scene in one pass after the frame's destroys
         }
 
         internal void Discard()

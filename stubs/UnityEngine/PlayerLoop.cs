@@ -20,10 +20,11 @@ namespace UnityEngine
         {
             Time.Advance();
             onFrameStart?.Invoke();
-            var snapshot = behaviours.ToArray();
-            foreach (var b in snapshot) if (b.live && !b.started) Start(b);
-            foreach (var b in snapshot)
+            int count = behaviours.Count;  // behaviours added during the frame wait for the next; none leave before DestroyDue
+            for (int i = 0; i < count; i++) if (behaviours[i].live && !behaviours[i].started) Start(behaviours[i]);
+            for (int i = 0; i < count; i++)
             {
+                var b = behaviours[i];
                 if (!b.live) continue;
                 if (!b.started) { Start(b); if (!b.live) continue; }
                 Send(b, "Update");
@@ -31,7 +32,6 @@ namespace UnityEngine
             DestroyDue();
             AudioSource.Tick(Time.unscaledDeltaTime);
             Input.EndFrame();
-            behaviours.RemoveAll(b => b.destroyed);
         }
 
         static void Start(MonoBehaviour b) { b.started = true; Send(b, "Start"); }
@@ -66,15 +66,21 @@ namespace UnityEngine
 
         internal static void QueueDestroy(Object obj, float delay) => pendingDestroy.Add((obj, Time.timeAsDouble + delay));
 
-        // Also destroys, in the same frame, what OnDisable/OnDestroy destroyed with no delay.
+        // Also destroys, in the same frame, what OnDisable/OnDestroy destroyed with no delay; then drops the destroyed
+        // from the scene and behaviour lists, one pass each.
         static void DestroyDue()
         {
             List<(Object obj, double time)> due;
+            bool killed = false;
             while (pendingDestroy.Count > 0 && (due = pendingDestroy.FindAll(p => p.time <= Time.timeAsDouble)).Count > 0)
             {
                 pendingDestroy.RemoveAll(p => p.time <= Time.timeAsDouble);
                 foreach (var p in due) Kill(p.obj);
+                killed = true;
             }
+            if (!killed) return;
+            GameObject.scene.RemoveAll(g => g.destroyed);
+            behaviours.RemoveAll(b => b.destroyed);
         }
 
         internal static void Kill(Object obj)
