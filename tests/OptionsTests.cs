@@ -186,8 +186,8 @@ public class OptionsTests
         GameDriver.Run(playDaisyLevel1);
         GameDriver.Run("tap Pause", "wait 60", "click LevelSelect", "wait 120");
         Assert.Contains("menu levelSelectMenu", GameDriver.Screen());
-        GameDriver.Run("click Back", "wait 60", "click Back", "wait 60", "click Options", "wait 60", "click License", "wait 60",
-            "type licenseKeyLicenseMenu abc", "click validateButtonLicenseMenu", "wait 60", "click OK", "wait 60");
+        GameDriver.Run("click GoBackPack", "wait 60", "click Options", "wait 60", "click License", "wait 60", "type licenseKeyLicenseMenu abc",
+            "click validateButtonLicenseMenu", "wait 60", "click OK", "wait 60");
         Assert.Contains("menu licenseOptionsMenu", GameDriver.Screen());
     }
 }
