@@ -341,8 +341,7 @@ public class Editor : MonoBehaviour
         File.WriteAllText(filePath + "/" + editorDirectoryName + "/" + workingPackName + "/levels/" + workingLevelName + "/bricks.txt", "{}");
         File.WriteAllText(filePath + "/" + editorDirectoryName + "/" + workingPackName + "/levels/" + workingLevelName + "/level.txt", Level.SaveLevelJson());
 
-        selectedLevelIndex = levelNames.Length - 1;
-        GameUI.editorSelectedLevelIndex = selectedLevelIndex;
+        GameUI.editorSelectedLevelIndex = levelNames.Length - 1;
     }
 
     public static void ChangeSelectedBrick(int newSelectedBrick)

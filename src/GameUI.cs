@@ -1666,6 +1666,7 @@ public class GameUI: MonoBehaviour {
         } else {
           Editor.selectedPackIndex = editorPackSelect.value;
           Editor.workingPackName = Editor.ListLevelPacks()[editorPackSelect.value];
+          Editor.selectedLevelIndex = -1;
           EditorPopulateLevels();
           SwitchToMenu("mainEditor");
           status = 2; // start editor!
@@ -1697,6 +1698,7 @@ public class GameUI: MonoBehaviour {
               return;
             } else {
               Editor.workingLevelName = gui.textInput.text;
+              editorSelectedLevelName = Editor.workingLevelName;
               Editor.CreateNewLevel();
               EditorPopulateLevels();
               gui.textInput.text = "";

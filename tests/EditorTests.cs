@@ -18,6 +18,8 @@ public class EditorTests
             "type newLevelName " + level, "click NewLevel", "wait 5");
     }
 
+    static void OpenDaisy() => GameDriver.Run("click Editor", "wait 30", "choose levelPackSelect 1", "click OK", "wait 30");
+
     // 75 screen pixels a unit, the edit area's centre at the screen's centre.
     static void ClickAt(int x, int y) => GameDriver.Run("mouse " + x + " " + y, "press Fire", "wait 2", "release Fire", "wait 2");
 
@@ -70,6 +72,50 @@ public class EditorTests
         GameDriver.Run("tap e");
         ClickAt(640, 360);
         Assert.Contains("\"x\":0.75", Assert.Single(Bricks("mine", "first")));
+    }
+
+    [Fact]
+    public void BricksLoadedFromTheFileCanBeErasedAndChangedAndTheLevelPlaysSo()
+    {
+        GameDriver.Start();
+        OpenDaisy();
+        GameDriver.Run("choose levelSelect 1", "wait 5", "tap e");
+        ClickAt(655, 592);
+        GameDriver.Run("choose selectedBrick 2", "tap c");
+        ClickAt(730, 592);
+        GameDriver.Run("click Exit", "wait 120");
+        Level.SetLevelComplete("daisy", "level01");
+        GameDriver.Run("click Play", "wait 60", "click Daisy", "wait 60", "click levelButton 1", "wait 400");
+        Assert.Contains("Brick x9", GameDriver.Screen());
+        Assert.Equal("Metal", Brick.pool.Single(b => b.gameObject.activeSelf && b.x == 1 && b.y == 3).brickName);
+    }
+
+    [Fact]
+    public void ANewLevelStartsEmptyAndItsBricksCanBeSelectedAndMoved()
+    {
+        GameDriver.Start();
+        OpenDaisy();
+        GameDriver.Run("type newLevelName fresh", "click NewLevel", "wait 5");
+        string screen = GameDriver.Screen();
+        Assert.DoesNotContain("Brick x", screen);
+        Assert.Contains("dropdown levelSelect = 7 \"fresh\"", screen);
+        ClickAt(640, 360);
+        GameDriver.Run("tap s");
+        ClickAt(640, 360);
+        GameDriver.Run("tap up", "wait 2");
+        Assert.Contains("\"y\":0.03125", Assert.Single(Bricks("daisy", "fresh")));
+    }
+
+    [Fact]
+    public void ASecondVisitToTheEditorShowsTheSavedLevelAndAnEditKeepsIt()
+    {
+        GameDriver.Start();
+        OpenDaisy();
+        GameDriver.Run("click Exit", "wait 120");
+        OpenDaisy();
+        Assert.Contains("Brick x4", GameDriver.Screen());
+        ClickAt(640, 360);
+        Assert.Equal(5, Bricks("daisy", "level01").Length);
     }
 
     [Fact]

@@ -79,8 +79,8 @@ namespace UnityEngine
             set => sharedMaterial = value;
         }
 
-        // World-space box; empty for a renderer on an inactive object (as Unity reportedly does).
-        public Bounds bounds { get { if (!go.activeInHierarchy) return default; var (c, s) = LocalRect(); return WorldBox(transform, c, s); } }
+        // World-space box.
+        public Bounds bounds { get { var (c, s) = LocalRect(); return WorldBox(transform, c, s); } }
 
         // Centre and size of what is drawn, in the object's local units.
         internal virtual (Vector2, Vector2) LocalRect() => (Vector2.zero, Vector2.zero);
