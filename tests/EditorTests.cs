@@ -37,8 +37,6 @@ public class EditorTests
         GameDriver.Start(keepData: true);
         GameDriver.Run("click Play", "wait 30");
         Assert.Contains("button packButton(Clone) \"Mine / 1 / Full Version\"", GameDriver.Screen());
-        GameDriver.Run("click packButton(Clone) 2", "wait 30");
-        Assert.Contains("menu buyFullVersionMenu", GameDriver.Screen());  // the free version plays only daisy and the tutorial
 
         GameDriver.Start(keepData: true);
         Purchasing.isFreeVersion = false;

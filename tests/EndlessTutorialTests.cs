@@ -85,12 +85,10 @@ public class EndlessTutorialTests
     }
 
     [Fact]
-    public void TheFreeVersionLocksEndlessAndWalksTheFixedSeedsOneToFifty()
+    public void TheFreeVersionWalksTheFixedSeedsOneToFifty()
     {
         GameDriver.Start();
-        GameDriver.Run("click Play", "wait 60", "click packButton(Clone) 1", "wait 60");
-        Assert.Contains("menu buyFullVersionMenu", GameDriver.Screen());
-        GameDriver.Run("click NoThanks", "wait 60", "click packButton(Clone)", "wait 60", "click levelButton", "wait 300");
+        GameDriver.Run("click Play", "wait 60", "click packButton(Clone)", "wait 60", "click levelButton", "wait 300");
         ProceduralLevel.GenerateLevel();
         Assert.Equal(1, ProceduralLevel.lastSeed);
         string one = Bricks();

@@ -28,7 +28,7 @@ public class PowerupTests
     // Dropped just above the paddle and left for Main's update to collect.
     static void Collect(string powerupName)
     {
-        Powerup powerup = Drop(powerupName, Paddle.pool[0].transform.position + Vector3.up * 0.3f);
+        Powerup powerup = Drop(powerupName, Paddle.pool[0].transform.position + new Vector3(0f, 0.3f, 0f));
         for (int i = 0; i < 120 && powerup.gameObject.activeSelf; i++) GameDriver.Run("wait 1");
         Assert.False(powerup.gameObject.activeSelf);
     }
@@ -45,7 +45,7 @@ public class PowerupTests
     public void AMultiballThatFallsOntoThePaddleMakesThreeBalls()
     {
         StartDaisyLevel();
-        Powerup powerup = Drop("Multiball", Paddle.pool[0].transform.position + Vector3.up * 0.3f);
+        Powerup powerup = Drop("Multiball", Paddle.pool[0].transform.position + new Vector3(0f, 0.3f, 0f));
         GameDriver.Run("wait 25");
         Assert.Contains("Powerup Multiball x1", GameDriver.Screen());
         Assert.True(powerup.transform.position.y > Paddle.pool[0].transform.position.y + 1f);

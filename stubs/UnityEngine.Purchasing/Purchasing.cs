@@ -26,10 +26,10 @@ namespace UnityEngine.Purchasing
     public class ProductCollection { public Product[] all { get; } = new Product[0]; }
     public class PurchaseEventArgs { public Product purchasedProduct { get; } }
 
-    public enum ProductType { Consumable, NonConsumable }
-    public enum PurchaseProcessingResult { Complete, Pending }
-    public enum PurchaseFailureReason { Unknown, DuplicateTransaction }
-    public enum InitializationFailureReason { PurchasingUnavailable }
+    public enum ProductType { NonConsumable }
+    public enum PurchaseProcessingResult { Pending }
+    public enum PurchaseFailureReason { DuplicateTransaction }
+    public enum InitializationFailureReason { }
 
     public class IDs : IEnumerable
     {

@@ -12,8 +12,7 @@ Top level (column 0):
   font NAME                TMP_FontAsset
   material NAME            Material
                            (one instance per kind and name across all bundles: a second declaration reuses the first)
-  manifest NAME            the AssetBundleManifest asset NAME (the gameassets bundle)
-  depends BUNDLE [DEP...]  BUNDLE's direct dependencies, for this file's manifest (GetAllDependencies is transitive)
+  manifest NAME            the AssetBundleManifest asset NAME (the gameassets bundle): no bundle depends on another
   include FILE             the declarations of FILE (same folder) as if written here
   object NAME [tag=T] [layer=L] [inactive]   a GameObject asset (prefab or menu canvas); its tree follows
 Inside an object (indent = its indent + 2):
@@ -119,19 +118,7 @@ namespace UnityEngine
 
     public class AssetBundleManifest : Object
     {
-        internal Dictionary<string, List<string>> dependencies;
-
-        public string[] GetAllDependencies(string assetBundleName)
-        {
-            var all = new List<string>();
-            var todo = new Queue<string>();
-            todo.Enqueue(assetBundleName);
-            while (todo.Count > 0)
-                if (dependencies.TryGetValue(todo.Dequeue(), out var direct))
-                    foreach (var d in direct)
-                        if (d != assetBundleName && !all.Contains(d)) { all.Add(d); todo.Enqueue(d); }
-            return all.ToArray();
-        }
+        public string[] GetAllDependencies(string assetBundleName) => new string[0];
     }
 
     public sealed class AssetBundle : Object
@@ -293,7 +280,6 @@ namespace UnityEngine
 
         static readonly object Deferred = new object();
         readonly AssetBundle bundle;
-        readonly Dictionary<string, List<string>> dependencies = new Dictionary<string, List<string>>();
         readonly List<Frame> stack = new List<Frame>();
         readonly List<(string at, Action action)> treeActions = new List<(string, Action)>();
         Dictionary<string, GameObject> treePaths;
@@ -359,13 +345,6 @@ namespace UnityEngine
         {
             string keyword = r.Word();
             if (keyword == "include") { string inc = r.Word(); End(r); ParseFile(Path.Combine(folder, inc)); return; }
-            if (keyword == "depends")
-            {
-                string name = r.Word();
-                if (!dependencies.TryGetValue(name, out var list)) dependencies[name] = list = new List<string>();
-                while (!r.End) list.Add(r.Word());
-                return;
-            }
             string assetName = r.Word();
             switch (keyword)
             {
@@ -382,7 +361,7 @@ namespace UnityEngine
                     break;
                 case "manifest":
                     End(r);
-                    bundle.assets.Add(new AssetBundleManifest { name = assetName, dependencies = dependencies });
+                    bundle.assets.Add(new AssetBundleManifest { name = assetName });
                     break;
                 case "object":
                     var go = NewObject(assetName, r);

@@ -102,12 +102,6 @@ namespace UnityEngine
                 if (includeInactive || child.gameObject.m_Active) child.gameObject.Walk(found, includeInactive);
         }
 
-        public T GetComponentInParent<T>()
-        {
-            for (var t = transform; t != null; t = t.parent) { var c = t.gameObject.GetComponent<T>(); if (c != null) return c; }
-            return default;
-        }
-
         public static GameObject Find(string name) => scene.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         public static GameObject[] FindGameObjectsWithTag(string tag) => scene.Where(g => g.m_Tag == tag && g.activeInHierarchy).ToArray();
 

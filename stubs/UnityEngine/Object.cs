@@ -46,10 +46,6 @@ namespace UnityEngine
         // Destroyed at the end of the frame in which Time.time reaches now + t.
         public static void Destroy(Object obj, float t = 0f) { if ((object)obj != null) PlayerLoop.QueueDestroy(obj, t); }
 
-        // Components of active scene objects, in hierarchy order.
-        public static T[] FindObjectsOfType<T>() where T : Object =>
-            GameObject.SceneRoots().Where(r => r.activeSelf).SelectMany(r => r.GetComponentsInChildren<T>()).ToArray();
-
         public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, default);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             (T)Clone(original, position, rotation);

@@ -6,9 +6,9 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-    public enum SpriteDrawMode { Simple, Sliced }
-    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum RenderMode { ScreenSpaceCamera = 1 }
+    public enum SpriteDrawMode { Sliced = 1 }
+    public enum FilterMode { Trilinear = 2 }
     public enum TextureFormat { RGB24 = 3 }
 
     public sealed class Camera : Behaviour
@@ -126,10 +126,10 @@ namespace UnityEngine
             set { m_Size = value; m_SizeSet = true; }
         }
 
-        // Simple: the sprite; Sliced/Tiled: size, placed by the sprite's pivot.
+        // Sliced: size, placed by the sprite's pivot; otherwise the sprite.
         internal override (Vector2, Vector2) LocalRect()
         {
-            if (m_DrawMode == SpriteDrawMode.Simple) return SpriteRect(m_Sprite);
+            if (m_DrawMode != SpriteDrawMode.Sliced) return SpriteRect(m_Sprite);
             var s = size;
             return m_Sprite == null ? (Vector2.zero, s)
                 : (new Vector2((0.5f - m_Sprite.pivot.x / m_Sprite.rect.width) * s.x, (0.5f - m_Sprite.pivot.y / m_Sprite.rect.height) * s.y), s);
@@ -188,7 +188,7 @@ namespace UnityEngine
         internal int m_Width, m_Height;
         public int width => m_Width;
         public int height => m_Height;
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+        public FilterMode filterMode { get; set; }
     }
 
     // No pixels are kept: every pixel reads white.
@@ -226,8 +226,6 @@ namespace UnityEngine
         public void SetColor(string name, Color value) => colors[name] = value;
     }
 
-    public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
-
     // Nothing is simulated: particleCount is always 0.
     public sealed class ParticleSystem : Component
     {
@@ -251,7 +249,7 @@ namespace UnityEngine
         public int particleCount => 0;
 
         public void Play(bool withChildren = true) { }
-        public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting) { }
+        public void Stop() { }
         public void Clear(bool withChildren = true) { }
         public void Emit(int count) { }
     }
