@@ -78,7 +78,6 @@ public class AudioManager : MonoBehaviour
 
     public static void Play(AudioClip workingAudioClip, GameObject workingGameObject)
     {
-        audioSources[sourceIndex].SetLink(workingGameObject);
         sourceIndex++;
 
         if (sourceIndex >= audioSources.Length)
@@ -86,6 +85,7 @@ public class AudioManager : MonoBehaviour
             sourceIndex = 0;
         }
 
+        audioSources[sourceIndex].SetLink(workingGameObject);
         audioSources[sourceIndex].SetClip(workingAudioClip);
         audioSources[sourceIndex].PitchBend = nextPitchbend;
         audioSources[sourceIndex].ignoreDeltaTime = false;

@@ -72,7 +72,7 @@ public class AudioSourceAdvanced : MonoBehaviour
                 return; // no doppler adjustments for silent nains
             }
 
-            dopplerAngleCheckA = (Vector2)(dopplerNain.velocity - dopplerNain.transform.position);
+            dopplerAngleCheckA = (Vector2)dopplerNain.velocity;
             dopplerAngleCheckB = (Vector2)(Main.audioListenerPosition - dopplerNain.transform.position);
             coreAudioSource.pitch = (((1f + pitchBend) * Time.timeScale * speed) * (speedOfSound / (speedOfSound - dopplerNain.velocity.magnitude * Mathf.Cos(0.017453292f * Vector2.Angle(dopplerAngleCheckA, dopplerAngleCheckB)))));
 

@@ -68,7 +68,7 @@ public class Ball : MonoBehaviour {
 	public float wiggleFactor = 0f;
 	public float ballWiggle = 0f;
 	private bool warpBackToPaddle = false;
-	private readonly static Color ballWarpRechargeColor = new Color(0f, 255f, 255f);
+	private readonly static Color ballWarpRechargeColor = new Color(0f, 1f, 1f);
 	public bool followMouse = false;
 
 	private float xRotation = 0.0f;
@@ -1026,7 +1026,7 @@ public class Ball : MonoBehaviour {
 					if(velocity.y < 0)
 						reflectionFactors[1] += 2f;
 					else
-						reflectionFactors[1] += 2f;
+						reflectionFactors[0] += 2f;
 				} else {
 					if(velocity.x < 0)
 						reflectionFactors[0] += 2f;

@@ -523,8 +523,8 @@ public class Brick : MonoBehaviour {
 			mid = min + ((max - min) / 2);
 		}
 		log = log + mid + ",";
-		for(; mid < xMin.Length; mid++) {
-			xMin[mid].collisionTestCount += 1;
+		for(; mid < xMax.Length; mid++) {
+			xMax[mid].collisionTestCount += 1;
 		}
 
 		//Check intersection range on Y
@@ -547,7 +547,7 @@ public class Brick : MonoBehaviour {
 		min = 0;
 		max = yMax.Length;
 		while (min < mid && mid < max) {
-			if (yMax[mid].workingBounds.max.y > boundsToTest.max.y) {
+			if (yMax[mid].workingBounds.max.y > boundsToTest.min.y) {
 				max = mid;
 			} else {
 				min = mid;
@@ -724,6 +724,9 @@ public class Brick : MonoBehaviour {
 		var newBounds = new Bounds();
 		for (int i = 0; i < pool.Length; i++) {
 			if(pool[i].gameObject.activeSelf) {
+				if (newBounds.size == Vector3.zero) {
+					newBounds = pool[i].workingBounds;
+				}
 				newBounds.Encapsulate(pool[i].workingBounds);
 			}
 		}
@@ -907,7 +910,7 @@ public class Brick : MonoBehaviour {
     	if (Main.gameRunning) {
     		Main.ModifyScore(pointValue);
     		hp = 0;
-			if (unlockPitchbend > 0) {
+			if (unlockPitchbend >= 0) {
 				AudioManager.SetNextPitchbend(unlockPitchbend);
 				AudioManager.Play(unlockSounds);
 			}
@@ -1070,7 +1073,7 @@ public class Brick : MonoBehaviour {
 			damageParticlesPersistent.Play();
 		}
 		for(int i = 0; i < 10; i++){
-			int randomDamageOn = UnityEngine.Random.Range(0, damageSprites.Length - 1);
+			int randomDamageOn = UnityEngine.Random.Range(0, damageSprites.Length);
 			if (!damageSprites[randomDamageOn].enabled){
 				damageSprites[randomDamageOn].enabled = true;
 				break;
@@ -1256,7 +1259,7 @@ public class Brick : MonoBehaviour {
 			damageSprites[i].transform.position = new Vector3(0, 0, 0);
 			damageSprites[i].size = new Vector2(scaleX, scaleY * 0.5f);
 			damageSprites[i].transform.Rotate (0, 0, 0);
-			damageSpriteID[i] = UnityEngine.Random.Range(0, damageSpriteCount - 1);
+			damageSpriteID[i] = UnityEngine.Random.Range(0, damageSpriteCount);
 		}
 		for(int i = 0; i < brickSprites.Length; i++) {
 			for(int j = 0; j < damageSprites.Length; j++) {
@@ -1583,10 +1586,10 @@ public class Brick : MonoBehaviour {
 	public string DataForEditorSave(bool extendedData) {
     	string dataString = "{";
     	dataString += JsonHelper.JsonSerialize ("brickName", brickName, "String");
-    	dataString += JsonHelper.JsonSerialize ("x", x.ToString(), "float");
-    	dataString += JsonHelper.JsonSerialize ("y", y.ToString(), "float");
-    	dataString += JsonHelper.JsonSerialize ("scaleX", scaleX.ToString(), "float");
-    	dataString += JsonHelper.JsonSerialize ("scaleY", scaleY.ToString(), "float");
+    	dataString += JsonHelper.JsonSerialize ("x", x.ToString(CultureInfo.InvariantCulture), "float");
+    	dataString += JsonHelper.JsonSerialize ("y", y.ToString(CultureInfo.InvariantCulture), "float");
+    	dataString += JsonHelper.JsonSerialize ("scaleX", scaleX.ToString(CultureInfo.InvariantCulture), "float");
+    	dataString += JsonHelper.JsonSerialize ("scaleY", scaleY.ToString(CultureInfo.InvariantCulture), "float");
     	if (extendedData) {
 	    	dataString += JsonHelper.JsonSerialize ("innerColor", innerColor, "String");
 	    	dataString += JsonHelper.JsonSerialize ("middleColor", middleColor, "String");

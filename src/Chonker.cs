@@ -83,8 +83,9 @@ public class Chonker : MonoBehaviour
 					Main.globalMain.AddShake(1f, 0.5f);
 				}
 			}
-			catch (Exception)
+			catch (Exception e)
 			{
+				Debug.Log("Safely handled: exception in Chonker hitting a brick: " + e.ToString());
 			}
 		}
 	}

@@ -64,7 +64,6 @@ public class DigitCounter : MonoBehaviour
 				this.verticalDrift = 0f;
 			}
 		}
-		this.gameObject.transform.position = Utility.ShiftVectorY(this.gameObject.transform.position, this.verticalDrift * Time.deltaTime * 50f);
 		if (!Utility.FloatEqual(this.ttl, -1f))
 		{
 			this.ttl -= Time.deltaTime;

@@ -27,6 +27,7 @@ public class Editor : MonoBehaviour
     public static String workingPackName = "";
     public static String workingLevelName = "";
     public static String activeTextEntry = "";
+    public static String changedBrickProperty = ""; // set by the editor menu, applied to selected bricks by the Select tool
 
     public static String currentTool = "Add";
     public static string toolStyle = "brush";
@@ -412,7 +413,8 @@ public class Editor : MonoBehaviour
     {
         Color activeColor = Color.HSVToRGB(0, 0, 0);
 
-        String toolHelpText = "";
+        String toolHelpText = changedBrickProperty;
+        changedBrickProperty = "";
         bool levelChanged = false;
 
         Vector3 cameraPosition = activeCamera.ScreenToWorldPoint(Input.mousePosition);

@@ -43,7 +43,6 @@ public class Explosion : MonoBehaviour {
       blastRadius += blastRadius * Time.deltaTime * 50;
       workingBounds.extents = new Vector3(1, 1, 1) * blastRadius;
       blastForce -= 50 * Time.deltaTime;
-      blastForce = 0;
     } else {
       if (workingParticleSystem.particleCount == 0) {
         blastForce = 0;

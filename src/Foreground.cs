@@ -69,7 +69,7 @@ public class Foreground : MonoBehaviour {
     if (showGameWindow == activeForeground.workingMask.gameObject.activeSelf) {
       activeForeground.lerpHalfwayColor = Color32.Lerp(activeForeground.lerpStartColorBG, activeForeground.lerpEndColorBG, 0.5f);
     } else {
-      activeForeground.lerpHalfwayColor = new Color32(0, 0, 0, 1);
+      activeForeground.lerpHalfwayColor = new Color32(0, 0, 0, 255);
     }
     if (Main.activeGameStat != null) {
       Main.activeGameStat.gameObject.SetActive(showGameWindow);

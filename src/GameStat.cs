@@ -26,7 +26,7 @@ public class GameStat : MonoBehaviour {
   /// letters will be deleted starting at the end of the string.</param>
   /// <param name="showBurst">Triggers a burst of particles to show when a letter is added/removed.</param>
   void SetTextWithBurst(TextMeshPro workingText, string newText, bool showBurst) {
-    if (workingText.text.Length == newText.Length) {
+    if (workingText.text == newText) {
       return; // Early exit when we have no changes to make.
     }
     if (workingText.text.Length < newText.Length) {
@@ -158,6 +158,7 @@ public class GameStat : MonoBehaviour {
       displayScore += (targetScore - displayScore) * 0.12f;
       if (Mathf.Abs(displayScore - targetScore) <= 0.5f) {
         displayScore = targetScore;
+        activeScore.text = "◆" + Mathf.Ceil(displayScore).ToString("N0");
       }
     }
     if (scoreColorLerp > 0) {

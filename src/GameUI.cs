@@ -578,7 +578,7 @@ public class GameUI: MonoBehaviour {
           if (fadeMe != null) {
             Color newColor = fadeMe.color;
             newColor.a =
-              Mathf.Clamp(exitLerpValue, maxAlphaFactor, 0);
+              Mathf.Clamp(1 - exitLerpValue, 0, maxAlphaFactor);
             fadeMe.color = newColor;
           }
           uiTransform.anchoredPosition = corePosition;
@@ -1100,7 +1100,7 @@ public class GameUI: MonoBehaviour {
         } else {
           progressBarTargetValue = (int) Level.elapsedTime;
           progressBarFullValue = (int) Level.timeForAward;
-          progressBarBestValue = Level.GetLevelBestCash(Level.currentLevelPackName, Level.levelNames[Level.currentLevelIndex]);
+          progressBarBestValue = Level.GetLevelBestTime(Level.currentLevelPackName, Level.levelNames[Level.currentLevelIndex]);
           if (progressBarBestValue < progressBarFullValue)
             progressBarBestValue = progressBarFullValue;
         }
@@ -1322,7 +1322,7 @@ public class GameUI: MonoBehaviour {
         }
         if (gameUI.name == "allTimeScore") {
           tmpr = gameUI.GetComponent<TMPro.TextMeshProUGUI>();
-          tmpr.text = Mathf.Ceil((float)Main.allTimeScore).ToString("N0");
+          tmpr.text = Main.allTimeScore.ToString("N0");
         }
         if (gameUI.name == "nainsPopped") {
           tmpr = gameUI.GetComponent<TMPro.TextMeshProUGUI>();
@@ -1463,7 +1463,7 @@ public class GameUI: MonoBehaviour {
         if (Main.mouseExists) {
             controlGameObject.gameObject.SetActive(false);
         }
-        controlGameObject.gameObject.SetActive(Main.joystickExists);
+        controlGameObject.gameObject.SetActive(Main.joystickExists && !Main.touchExists && !Main.mouseExists);
       }
       if (controlGameObject.gameObject.name == "keyControls") {
         controlGameObject.gameObject.SetActive(Main.keyboardExists);
@@ -1623,6 +1623,7 @@ public class GameUI: MonoBehaviour {
           if (gui.name == "xScale") {
             if (float.TryParse(gui.textInput.text, out ps)) {
               Editor.activeBrickScaleX = ps.ToString();
+              Editor.changedBrickProperty = "scaleX";
             }
           }
         }
@@ -1632,6 +1633,7 @@ public class GameUI: MonoBehaviour {
           if (gui.name == "yScale") {
             if (float.TryParse(gui.textInput.text, out ps)) {
               Editor.activeBrickScaleY = ps.ToString();
+              Editor.changedBrickProperty = "scaleY";
             }
           }
         }
@@ -1733,6 +1735,7 @@ public class GameUI: MonoBehaviour {
         if (innerColorButton != null && innerColorButton.activeDropdown != null) {
           Editor.selectedBrickIndex = innerColorButton.activeDropdown.value;
           Editor.cursorBrick.CloneFromTemplate (Brick.templates [Editor.selectedBrickIndex]);
+          Editor.changedBrickProperty = "brickType";
         }
         break;
       case 22:  // shiftLevelUp
@@ -1828,6 +1831,7 @@ public class GameUI: MonoBehaviour {
         Editor.activeBrickBorderColor = ColorUtility.ToHtmlStringRGB(colorToSet);
         break;
     }
+    Editor.changedBrickProperty = editorBrickColorSelected;
     if (buttonToSet != null) {
       buttonToSet.GetComponent<Image>().color = colorToSet;
       if (textToSet.textInput != null) {
@@ -2333,7 +2337,7 @@ public class GameUI: MonoBehaviour {
   }
 
   public bool BreadcrumbsContain(string menuToCheckFor) {
-    for (int b = 0; b < breadcrumbs.Length - 1; b++) {
+    for (int b = 0; b < breadcrumbs.Length; b++) {
       if (menuToCheckFor == breadcrumbs[b]) {
         return true;
       }
@@ -2344,7 +2348,7 @@ public class GameUI: MonoBehaviour {
   /* Given some trigger action, eat all the menu steps up to and including that point. */
   public bool EatBreadcrumbsIncluding(string lastCrumbToEat) {
     bool contains = false;
-    for (int b = 0; b < breadcrumbs.Length - 1; b++) {
+    for (int b = 0; b < breadcrumbs.Length; b++) {
       if (lastCrumbToEat == breadcrumbs[b]) {
         contains = true;
       }
@@ -2405,7 +2409,7 @@ public class GameUI: MonoBehaviour {
     postClickAction = newPostClickAction;
     modalMessageCurrentString = messageText;
     modalTitleCurrentString = messageTitle;
-    nextModalPostClickAction = newPostClickAction;
+    modalCurrentPostClickAction = newPostClickAction;
     foreach (TMPro.TextMeshProUGUI tmpr in modalMessageMenu.GetComponentsInChildren<TMPro.TextMeshProUGUI>(true)) {
       if (tmpr.gameObject.name == "titleText") {
         tmpr.text = Settings.GetTranslation(messageTitle);

@@ -248,7 +248,7 @@ public class Level : MonoBehaviour
 
             string returnValue =
                 "{" +
-                JsonHelper.JsonSerialize("nainOdds", nainOdds.ToString(), "float") +
+                JsonHelper.JsonSerialize("nainOdds", nainOdds.ToString(CultureInfo.InvariantCulture), "float") +
                 JsonHelper.JsonSerialize("nainRarity", nainRarity, "string") +
                 JsonHelper.JsonSerialize("nainNames", nainNames, "string") +
                 JsonHelper.JsonSerialize("ballStartSound", ballStartSound, "string") +
@@ -259,10 +259,10 @@ public class Level : MonoBehaviour
                 JsonHelper.JsonSerialize("paddleStartSound", paddleStartSound, "string") +
                 JsonHelper.JsonSerialize("tutorial", tutorial, "string") +
                 JsonHelper.JsonSerialize("brickCount", Brick.activeCount.ToString(), "int") +
-                JsonHelper.JsonSerialize("brickBoundsX", bricksBounds.center.x.ToString(), "float") +
-                JsonHelper.JsonSerialize("brickBoundsY", bricksBounds.center.y.ToString(), "float") +
-                JsonHelper.JsonSerialize("brickBoundsW", bricksBounds.extents.x.ToString(), "float") +
-                JsonHelper.JsonSerialize("brickBoundsH", bricksBounds.extents.y.ToString(), "float", "") +
+                JsonHelper.JsonSerialize("brickBoundsX", bricksBounds.center.x.ToString(CultureInfo.InvariantCulture), "float") +
+                JsonHelper.JsonSerialize("brickBoundsY", bricksBounds.center.y.ToString(CultureInfo.InvariantCulture), "float") +
+                JsonHelper.JsonSerialize("brickBoundsW", bricksBounds.extents.x.ToString(CultureInfo.InvariantCulture), "float") +
+                JsonHelper.JsonSerialize("brickBoundsH", bricksBounds.extents.y.ToString(CultureInfo.InvariantCulture), "float", "") +
             "}";
         return returnValue;
     }
@@ -331,7 +331,7 @@ public class Level : MonoBehaviour
         string loadJson;
         if (currentLevelPackName == "procedural")
         {
-            loadJson = File.ReadAllText(Editor.filePath + "/" + Editor.editorDirectoryName + "/" + currentLevelPackName + "/levels/" + levelNames[UnityEngine.Random.Range(0, levelNames.Length - 1)] + "/level.txt");
+            loadJson = File.ReadAllText(Editor.filePath + "/" + Editor.editorDirectoryName + "/" + currentLevelPackName + "/levels/" + levelNames[UnityEngine.Random.Range(0, levelNames.Length)] + "/level.txt");
         }
         else
         {

@@ -166,6 +166,7 @@ public class Main : MonoBehaviour
     {
         int storePromptCount = SecurePrefs.GetInt("storePromptCount", 70);
         storePromptCount--;
+        SecurePrefs.SetInt("storePromptCount", storePromptCount);
         Debug.Log("user feedback request! "+storePromptCount);
         if (displayedRatingScreenThisSession)
         {
@@ -208,7 +209,7 @@ public class Main : MonoBehaviour
             }
         }
         
-        allTimeScore = (long) SecurePrefs.GetFloat("allTimeScore",0);
+        allTimeScore = (long) Convert.ToDouble(SecurePrefs.GetString("allTimeScore", "0"), System.Globalization.CultureInfo.InvariantCulture);
         timeForeverLost=SecurePrefs.GetFloat("timeForeverLost",0);
         nainsPopped = SecurePrefs.GetInt("nainsPopped", 0);
         totalLevels = SecurePrefs.GetInt("totalLevels", 0);
@@ -695,7 +696,7 @@ public class Main : MonoBehaviour
             
             if (startLevelZoom > 0f)
             {
-                SetCameraOrthographicSize(gameScaleFactor*(workingCameras[0].orthographicSize + (Main.cameraMaxBound - workingCameras[0].orthographicSize*0.07f)));
+                SetCameraOrthographicSize(gameScaleFactor*(workingCameras[0].orthographicSize + (Main.cameraMaxBound - workingCameras[0].orthographicSize)*0.07f));
             }
             else
             {
@@ -915,7 +916,7 @@ public class Main : MonoBehaviour
         {
             allTimeScore=0;
         }
-        SecurePrefs.SetFloat("allTimeScore", allTimeScore);
+        SecurePrefs.SetString("allTimeScore", allTimeScore.ToString());
         SecurePrefs.SetFloat("timeForeverLost",timeForeverLost);
     }
 
@@ -1078,21 +1079,27 @@ public class Main : MonoBehaviour
                 MusicInfo.templates = new MusicInfo[stringsSplitByTilde.Length];
                 break;
             case "powerup":
+                Utility.DestroyPool(Powerup.templates);
                 Powerup.templates = new Powerup[stringsSplitByTilde.Length];
                 break;
             case "weapon":
+                Utility.DestroyPool(Weapon.templates);
                 Weapon.templates = new Weapon[stringsSplitByTilde.Length];
                 break;
             case "ball":
+                Utility.DestroyPool(Ball.templates);
                 Ball.templates = new Ball[stringsSplitByTilde.Length];
                 break;
             case "nain":
+                Utility.DestroyPool(Nain.templates);
                 Nain.templates = new Nain[stringsSplitByTilde.Length];
                 break;
             case "projectile":
+                Utility.DestroyPool(Projectile.templates);
                 Projectile.templates = new Projectile[stringsSplitByTilde.Length];
                 break;
             case "brick":
+                Utility.DestroyPool(Brick.templates);
                 Brick.templates = new Brick[stringsSplitByTilde.Length];
                 brickTemplateNames = new string[stringsSplitByTilde.Length];
                 break;

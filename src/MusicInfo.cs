@@ -95,5 +95,6 @@ public class MusicInfo
         }
         //Play music randomly
         current = Utility.ChooseRandomFromArray(currentSongs);
+        currentMusicIndex = System.Array.IndexOf(currentSongs, current);
     }
 }

@@ -203,8 +203,8 @@ public class Nain: MonoBehaviour
 	void Start()
     {
 		activeBrick = null;
-		transform.localScale.Set (scale, scale, scale);
-		workingBounds.extents.Set (0.25f * scale, 0.35f * scale, 1.0f);
+		transform.localScale = new Vector3 (scale, scale, scale);
+		workingBounds.extents = new Vector3 (0.25f * scale, 0.35f * scale, 1.0f);
     }
 
 	void Update ()
@@ -781,8 +781,10 @@ public class Nain: MonoBehaviour
 
 	public void SetStatusFromBall (Ball ballInQuestion)
 	{
-		if (ballInQuestion.isExplosive != 0 && Settings.screenshake > 0.25f) {
-			workingBurningTrail.Play ();
+		if (ballInQuestion.isExplosive != 0) {
+			if (Settings.screenshake > 0.25f) {
+				workingBurningTrail.Play ();
+			}
 			SetFrozenStatus (false);
 		}
 		if (ballInQuestion.isFrozen != 0) {
@@ -1170,10 +1172,10 @@ public class Nain: MonoBehaviour
 	{
 		InstantiateGameObject ();
 
+		JsonUtility.FromJsonOverwrite (incomingJson, this);
+
 		string [] sps = validProjectileString.Split (","[0]);
 		validProjectiles = new Projectile [sps.Length];
-
-		JsonUtility.FromJsonOverwrite (incomingJson, this);
 
 		//bounceCountMax stuff
 		if (bounceCountMaxBaseline < 0) {

@@ -225,22 +225,16 @@ public class ProceduralLevel : MonoBehaviour
 
             if (UnityEngine.Random.value < 0.5f)
             {
-                for (int b = 0; b < Brick.pool.Length; b++)
+                for (int b = 0; b < bricks[a].Length; b++)
                 {
-                    if (Brick.pool[b].gameObject.activeSelf)
-                    {
-                        Brick.pool[b].x = -Brick.pool[b].x;
-                    }
+                    bricks[a][b].x = -bricks[a][b].x;
                 }
             }
             if (UnityEngine.Random.value < 0.5f)
             {
-                for (int b = 0; b < Brick.pool.Length; b++)
+                for (int b = 0; b < bricks[a].Length; b++)
                 {
-                    if (Brick.pool[b].gameObject.activeSelf)
-                    {
-                        Brick.pool[b].y = -Brick.pool[b].y;
-                    }
+                    bricks[a][b].y = -bricks[a][b].y;
                 }
             }
         }

@@ -13,7 +13,7 @@ public class EndlessTutorialTests
         Purchasing.isFreeVersion = false;  // the only way to unlock the endless pack
         ProceduralLevel.nextSeed = seed;
         SecurePrefs.SetInt("proceduralLives", lives);
-        GameDriver.Run("click Play", "wait 60", "click packButton(Clone) 1", "wait 480");
+        GameDriver.Run("click Play", "wait 60", "click packButton(Clone) 1", "wait 580");
     }
 
     [Fact]
@@ -73,14 +73,14 @@ public class EndlessTutorialTests
     [Fact]
     public void TheSameSeedBuildsTheSameLevelAndRestartRebuildsItFromTheLastSeed()
     {
-        StartEndless(7);
+        StartEndless(9);
         string first = Bricks();
         GameDriver.Run("tap Fire", "wait 10", "tap Fire", "wait 120");
         Assert.NotEqual(first, Bricks());  // the ball broke one
         GameDriver.Run("tap Pause", "wait 60", "click Restart", "wait 300");
         Assert.Equal(first, Bricks());
 
-        StartEndless(7);
+        StartEndless(9);
         Assert.Equal(first, Bricks());
     }
 

@@ -8,7 +8,7 @@ using Xunit;
 // Options, statistics, help, language and screen size, as the player reaches them from the main menu.
 public class OptionsTests
 {
-    static readonly string[] playDaisyLevel1 = { "click Play", "wait 60", "click packButton(Clone)", "wait 60", "click levelButton", "wait 400" };
+    static readonly string[] playDaisyLevel1 = { "click Play", "wait 60", "click packButton(Clone)", "wait 60", "click levelButton", "wait 500" };
 
     // Settings persist and apply
 

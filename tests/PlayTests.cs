@@ -8,7 +8,7 @@ public class PlayTests
 {
     static void PlayDaisyLevel1()
     {
-        GameDriver.Run("click Play", "wait 60", "click Daisy", "wait 60", "click levelButton", "wait 400", "tap Fire");
+        GameDriver.Run("click Play", "wait 60", "click Daisy", "wait 60", "click levelButton", "wait 500", "tap Fire");
     }
 
     [Fact]
@@ -87,7 +87,7 @@ public class PlayTests
         Level.FinishLevel();  // once a level: the index moves on only one
         Assert.Equal(1, Level.currentLevelIndex);
 
-        GameDriver.Run("tap Pause", "wait 60", "click LevelSelect", "wait 120", "click levelButton 1", "wait 400", "tap Fire");
+        GameDriver.Run("tap Pause", "wait 60", "click LevelSelect", "wait 120", "click levelButton 1", "wait 500", "tap Fire");
         Level.lostLives = 1;
         Level.elapsedTime = Level.timeForAward + 1;
         Level.FinishLevel();

@@ -150,7 +150,7 @@ public class PowerupTests
         Send(ball, -0.5f, 1.5f, 6f);
         GameDriver.Run("wait 30");
 
-        Assert.Contains("Brick x1: (1.5,3)", GameDriver.Screen());
+        Assert.DoesNotContain("Brick x", GameDriver.Screen());  // the blast grows: the brick two away goes too
     }
 
     [Fact]

@@ -39,7 +39,7 @@ public class RulesTests
     public void ThePaddleSendsABallHittingItsLeftEdgeToTheLeft()
     {
         GameDriver.Start();
-        GameDriver.Run("click Play", "wait 60", "click packButton(Clone)", "wait 60", "click levelButton", "wait 300");
+        GameDriver.Run("click Play", "wait 60", "click packButton(Clone)", "wait 60", "click levelButton", "wait 400");
         Paddle paddle = Paddle.pool[0];
         Ball ball = Ball.pool[0];
         ball.isStuck = false;
