@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -102,6 +103,42 @@ public class EditorTests
         ClickAt(640, 360);
         GameDriver.Run("tap up", "wait 2");
         Assert.Contains("\"y\":0.03125", Assert.Single(Bricks("daisy", "fresh")));
+    }
+
+    [Fact]
+    public void TheSelectToolGivesANewScaleToTheSelectedBricksOnly()
+    {
+        GameDriver.Start();
+        OpenNewLevel("mine", "first");
+        ClickAt(640, 360);
+        ClickAt(700, 360);
+        GameDriver.Run("tap s");
+        ClickAt(640, 360);
+        GameDriver.Run("type xScale 1", "wait 2");
+        string[] bricks = Bricks("mine", "first");
+        Assert.Contains("\"scaleX\":1,", bricks[0]);
+        Assert.Contains("\"scaleX\":0.5,", bricks[1]);
+    }
+
+    [Fact]
+    public void ALevelSavedWhereTheDecimalMarkIsACommaKeepsItsNumbers()
+    {
+        GameDriver.Start();
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        try
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            OpenDaisy();
+            GameDriver.Run("tap e");
+            ClickAt(602, 585);
+            GameDriver.Run("type newLevelName fresh", "click NewLevel", "wait 5");
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+        Assert.Contains("\"x\":-1.5,", Bricks("daisy", "level01")[0]);
+        Assert.Contains("\"brickBoundsH\":0.25}", File.ReadAllText(PackFile("daisy", "levels/fresh/level.txt")));
     }
 
     [Fact]

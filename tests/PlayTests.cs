@@ -1,5 +1,6 @@
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -35,6 +36,22 @@ public class PlayTests
         Assert.Equal(3, GameUI.activeMenuObject.GetComponentsInChildren<GameUI>().Count(g => g.isProgressBar));
         foreach (string button in new[] { "Next", "Replay", "LevelSelect", "MainMenu" })
             Assert.Contains("button " + button, screen);
+    }
+
+    [Fact]
+    public void ABricksHitSoundPlaysWhereThatBrickIs()
+    {
+        GameDriver.Start();
+        PlayDaisyLevel1();
+        Brick hit = null;
+        for (int f = 0; f < 300 && hit == null; f++)
+        {
+            GameDriver.Run("wait 1");
+            hit = Brick.pool.FirstOrDefault(b => b.ttHit > 0);
+        }
+        var sources = (AudioSourceAdvanced[])typeof(AudioManager).GetField("audioSources", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        AudioSourceAdvanced playing = Assert.Single(sources, s => s.coreAudioSource.isPlaying && hit.hitSounds.Contains(s.coreAudioSource.clip));
+        Assert.Equal(hit.transform.position, playing.transform.position);
     }
 
     [Fact]
