@@ -107,4 +107,22 @@ public class NainTests
         Assert.False(nain.gameObject.activeSelf);
         Assert.Equal(popped, Main.nainsPopped);
     }
+
+    [Fact]
+    public void AScreamingNainFlyingAwaySoundsLower()
+    {
+        Nain nain = StartLevelWithNain();
+        // Blasts beside the nain until one sends it flying up, screaming.
+        for (int blast = 0; blast < 50 && !nain.isScreaming; blast++)
+        {
+            Explosion.firePool.First(e => !e.gameObject.activeSelf).StartExplosion(nain.transform, 40);
+            GameDriver.Run("wait 5");
+        }
+        // Near the top of its flight: far above the listener and still rising away from it.
+        WaitUntil(() => nain.velocity.y < 5f, 300);
+        Assert.True(nain.isScreaming && nain.velocity.y > 0f);
+        var scream = (AudioSourceAdvanced)typeof(Nain).GetField("nainAudio", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(nain);
+        Assert.True(scream.IsPlaying());
+        Assert.True(scream.coreAudioSource.pitch < 1f + scream.PitchBend, $"pitch {scream.coreAudioSource.pitch} vs un-bent {1f + scream.PitchBend}");
+    }
 }
