@@ -94,6 +94,22 @@ public class PlayTests
     }
 
     [Fact]
+    public void ABallGoingUpIntoABricksTopRightCornerBouncesBackSideways()
+    {
+        GameDriver.Start();
+        PlayDaisyLevel1();
+        GameDriver.Run("wait 30");
+        Ball ball = Ball.pool[0];
+        // Just above-right of the right-hand brick's top-right corner (2, 3.25), going up and to the left.
+        ball.Reposition(2.08f, 3.3f);
+        ball.velocity = new Vector2(-3f, 1f);
+        GameDriver.Run("wait 10");
+        Assert.Contains("Brick x3", GameDriver.Screen());
+        Assert.True(ball.velocity.x > 0f && ball.velocity.y > 0f);
+        Assert.True(ball.transform.position.x > 2.08f);
+    }
+
+    [Fact]
     public void FinishLevelSavesTheLevelAndTheGoalsMetAndOpensTheNextOne()
     {
         GameDriver.Start();
