@@ -1488,7 +1488,7 @@ public class Brick : MonoBehaviour {
 			}
 		}
 	    workingBounds.center = gameObject.transform.position;
-	    workingBounds.extents.Set(newX/2, newY/2, 1);
+	    workingBounds.extents = new Vector3(newX/2, newY/4, 1);
 		SetCornerPoints();
 	}
 	

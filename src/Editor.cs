@@ -19,8 +19,8 @@ public class Editor : MonoBehaviour
     public static int selectedBrickIndex;
 
     public static float snapToGrid = 4f;
-    public static String activeBrickScaleX = "0.5";
-    public static String activeBrickScaleY = "0.5";
+    public static String activeBrickScaleX = 0.5f.ToString();
+    public static String activeBrickScaleY = 0.5f.ToString();
     public static String activeBrickInnerColor = "#F00";
     public static String activeBrickMiddleColor = "#F90";
     public static String activeBrickBorderColor = "#00F";
@@ -600,8 +600,8 @@ public class Editor : MonoBehaviour
         }
         catch
         {
-            activeBrickScaleX = "0.5";
-            activeBrickScaleY = "0.5";
+            activeBrickScaleX = 0.5f.ToString();
+            activeBrickScaleY = 0.5f.ToString();
 
             cursorBrick.SetScale(float.Parse(activeBrickScaleX), float.Parse(activeBrickScaleY));
         }
