@@ -1459,11 +1459,11 @@ public class GameUI: MonoBehaviour {
       if (controlGameObject.gameObject.name == "gamepadControls") {
         if (Main.touchExists){
           controlGameObject.gameObject.SetActive(false);
-        }
-        if (Main.mouseExists) {
+        } else if (Main.mouseExists) {
             controlGameObject.gameObject.SetActive(false);
+        } else {
+          controlGameObject.gameObject.SetActive(Main.joystickExists);
         }
-        controlGameObject.gameObject.SetActive(Main.joystickExists && !Main.touchExists && !Main.mouseExists);
       }
       if (controlGameObject.gameObject.name == "keyControls") {
         controlGameObject.gameObject.SetActive(Main.keyboardExists);
