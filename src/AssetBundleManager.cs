@@ -52,8 +52,8 @@ public class AssetBundleManager : MonoBehaviour
 
         foreach (string loadedBundleName in bundleNames)
         {
-            string[] dependencies = manifest.GetAllDependencies (loadedBundleName);
-            foreach (string dependency in dependencies)
+            string[] bundleDependencies = manifest.GetAllDependencies (loadedBundleName);
+            foreach (string dependency in bundleDependencies)
             {
                 SetDependency (loadedBundleName, dependency);
             }

@@ -21,11 +21,11 @@ public class AudioManager : MonoBehaviour
 
         int workArrayIndex = 0;
 
-        foreach (AudioClip audioSource in audioClipSources)
+        foreach (AudioClip clip in audioClipSources)
         {
-            if (Utility.ArrayContains (names, audioSource.name) == true)
+            if (Utility.ArrayContains (names, clip.name) == true)
             {
-                workArray[workArrayIndex] = audioSource;
+                workArray[workArrayIndex] = clip;
                 workArrayIndex ++;
             }
         }

@@ -83,7 +83,7 @@ public class Ball : MonoBehaviour {
 			UnityEngine.Object.Destroy(someBall);
 		}
 		Ball source = PrefabManager.GetPrefab<Ball>("Ball");
-		Ball[] initializedpool = new Ball[newSize];
+		Ball[] initializedPool = new Ball[newSize];
 		mainBallMaterial = null;
 		foreach(Material someMaterial in Main.allMaterials) {
 			if(someMaterial.name == "ballMaterial") {
@@ -92,24 +92,24 @@ public class Ball : MonoBehaviour {
 			}
 		}
 		for(int i = 0; i < newSize; i++) {
-			initializedpool[i] = Instantiate(source, new Vector3(0f, -20f, 0f), Quaternion.identity);
-			initializedpool[i].workingBounds.center = initializedpool[i].transform.position;
-			initializedpool[i].ballId = i;
-			initializedpool[i].activeRenderers = initializedpool[i].GetComponentsInChildren<Renderer>();
-			Vector3 bottomBoundsTransform = initializedpool[i].gameObject.transform.position;
-			bottomBoundsTransform.y = Main.bottomGameboundRecoveryZone;
-			initializedpool[i].gameObject.transform.SetPositionAndRotation(bottomBoundsTransform, initializedpool[i].gameObject.transform.rotation);
-			initializedpool[i].SetDefaults();
+			initializedPool[i] = Instantiate(source, new Vector3(0f, -20f, 0f), Quaternion.identity);
+			initializedPool[i].workingBounds.center = initializedPool[i].transform.position;
+			initializedPool[i].ballId = i;
+			initializedPool[i].activeRenderers = initializedPool[i].GetComponentsInChildren<Renderer>();
+			Vector3 bottomPosition = initializedPool[i].gameObject.transform.position;
+			bottomPosition.y = Main.bottomGameboundRecoveryZone;
+			initializedPool[i].gameObject.transform.SetPositionAndRotation(bottomPosition, initializedPool[i].gameObject.transform.rotation);
+			initializedPool[i].SetDefaults();
 			activeCount--;
-			initializedpool[i].gameObject.SetActive(false);
-			initializedpool[i].collidingWithBricks = new Brick[8];
-			initializedpool[i].brickCollisionCount = new int[Brick.pool.Length];
-			initializedpool[i].ResetBrickCollisionCount();
-			foreach(Renderer childRenderer in initializedpool[i].activeRenderers) {
+			initializedPool[i].gameObject.SetActive(false);
+			initializedPool[i].collidingWithBricks = new Brick[8];
+			initializedPool[i].brickCollisionCount = new int[Brick.pool.Length];
+			initializedPool[i].ResetBrickCollisionCount();
+			foreach(Renderer childRenderer in initializedPool[i].activeRenderers) {
 				childRenderer.material = mainBallMaterial;
 			}
 		}
-		pool = initializedpool;
+		pool = initializedPool;
 	}
 
 	public static void UpdateBallScale() {
@@ -880,20 +880,18 @@ public class Ball : MonoBehaviour {
 	}
 
 	public void CollideWithOtherBall(Ball otherBall) {
-		Vector2 dist = this.transform.position - otherBall.transform.position;
-		float distAsFloat = dist.magnitude;
-		if(Utility.FloatEqual(distAsFloat, 0f)) {
-			dist.x = 1;
-			dist.y = 0f;
-			distAsFloat = 1f;
+		Vector2 normal = this.transform.position - otherBall.transform.position;
+		float distance = normal.magnitude;
+		if(Utility.FloatEqual(distance, 0f)) {
+			normal.x = 1;
+			normal.y = 0f;
+			distance = 1f;
 		}
-		dist /= distAsFloat;
-		float fA = Vector2.Dot(this.velocity, dist);
-		float fB = Vector2.Dot(otherBall.velocity, dist);
-		var optimizedP = fB;
-		var optimizedP2 = fA;
-		this.velocity += (optimizedP - fA) * dist;
-    	otherBall.velocity += (optimizedP2 - fB) * dist;
+		normal /= distance;
+		float speedAlongNormal = Vector2.Dot(this.velocity, normal);
+		float otherSpeedAlongNormal = Vector2.Dot(otherBall.velocity, normal);
+		this.velocity += (otherSpeedAlongNormal - speedAlongNormal) * normal;
+    	otherBall.velocity += (speedAlongNormal - otherSpeedAlongNormal) * normal;
 	}
 
 	// This is the math that causes collisions to work the way they work

@@ -326,14 +326,14 @@ public class Brick : MonoBehaviour {
 		if (startPoint >= pool.Length / 2) {
 			startPoint = (pool.Length / 2) - 1;
 		}
-		int starPointInverse = startPoint + 1;
+		int mirrorIndex = startPoint + 1;
 		for(int i = 0; i <= startPoint; i++) {
 			if (pool[i].gameObject.activeSelf) {
-				pool[starPointInverse].CloneFromTemplate(pool[i]);
-				pool[starPointInverse].gameObject.SetActive(true);
-				pool[starPointInverse].x = -pool[starPointInverse].x;
-				pool[starPointInverse].UpdateTransform();
-				starPointInverse++;
+				pool[mirrorIndex].CloneFromTemplate(pool[i]);
+				pool[mirrorIndex].gameObject.SetActive(true);
+				pool[mirrorIndex].x = -pool[mirrorIndex].x;
+				pool[mirrorIndex].UpdateTransform();
+				mirrorIndex++;
 			}
 		}
 	}
@@ -393,31 +393,31 @@ public class Brick : MonoBehaviour {
 	
 	public static void BuildCollisionArrays() {
 		//First clear the active list
-		int activeCount = 0;
+		int activeBrickCount = 0;
 		firstActive = null;
 		for(int i = 0; i < pool.Length; i++) {
 			pool[i].nextActive = null;
 			if(pool[i].gameObject.activeSelf) {
-				activeCount++;
+				activeBrickCount++;
 				pool[i].nextActive = firstActive;
 				firstActive = pool[i];
 			}
 		}
 		//Instantiate and size the collision arrays to only the number necessary
-		xMin = new Brick[activeCount];
-		yMin = new Brick[activeCount];
-		xMax = new Brick[activeCount];
-		yMax = new Brick[activeCount];
-		activeCount = 0;
+		xMin = new Brick[activeBrickCount];
+		yMin = new Brick[activeBrickCount];
+		xMax = new Brick[activeBrickCount];
+		yMax = new Brick[activeBrickCount];
+		activeBrickCount = 0;
 		for(int i = 0; i < pool.Length; i++) {
 			if(pool[i].gameObject.activeSelf) {
-				if (activeCount < xMin.Length) {
-					xMin[activeCount] = pool[i];
-					xMax[activeCount] = pool[i];
-					yMin[activeCount] = pool[i];
-					yMax[activeCount] = pool[i];
+				if (activeBrickCount < xMin.Length) {
+					xMin[activeBrickCount] = pool[i];
+					xMax[activeBrickCount] = pool[i];
+					yMin[activeBrickCount] = pool[i];
+					yMax[activeBrickCount] = pool[i];
 				}
-				activeCount++;
+				activeBrickCount++;
 			}
 		}
 		//Sort them based on min/max bounds so they can be binary searched later
@@ -788,18 +788,18 @@ public class Brick : MonoBehaviour {
     	if (pool == null) {
     		return;
     	}
-    	int limit = 0;
+    	int teleporterCount = 0;
     	for(int i = 0; i < pool.Length; i++) {
     		if (pool[i].isTeleporter && pool[i].gameObject.activeSelf && pool[i].transform.position.y > -5){
-    			limit++;
+    			teleporterCount++;
     		}
     	}
-    	teleporters = new Brick[limit];
-    	limit = 0;
+    	teleporters = new Brick[teleporterCount];
+    	teleporterCount = 0;
     	for(int i = 0; i < pool.Length; i++) {
     		if (pool[i].gameObject.activeSelf && pool[i].transform.position.y > -5 && pool[i].isTeleporter){
-    			teleporters[limit] = pool[i];
-    			limit++;
+    			teleporters[teleporterCount] = pool[i];
+    			teleporterCount++;
     		}
     	}
     }
@@ -807,7 +807,7 @@ public class Brick : MonoBehaviour {
     public void FreezeBrick() {
     	FreezeBrick(true);
     }
-    public void FreezeBrick(bool propogate) {
+    public void FreezeBrick(bool propagate) {
     	if (!gameObject.activeSelf || hp == 0) {
     		return;
     	}
@@ -824,7 +824,7 @@ public class Brick : MonoBehaviour {
     		borderOffset = Vector3.zero;
     		return;
     	}
-    	if (propogate) {
+    	if (propagate) {
     		SpreadFreeze(0.05f);
     	}
     	TakeHit(-1);
@@ -891,14 +891,14 @@ public class Brick : MonoBehaviour {
 
 	private static void DestroyLocks(int indexToDestroy) {
 		float fuseTime = 0.5f;
-		float indexDelay = 0;
+		float pitchbend = 0;
 		for (int i = 0; i < pool.Length; i++) {
 			if(pool[i].gameObject.activeSelf && pool[i].lockIndex == indexToDestroy) {
 				if (Main.gameRunning) {
 					pool[i].ttl = fuseTime;
 					fuseTime += 0.04f;
-					pool[i].unlockPitchbend = indexDelay;
-					indexDelay += 0.15f;
+					pool[i].unlockPitchbend = pitchbend;
+					pitchbend += 0.15f;
 				} else {
 					pool[i].EndBrick();
 				}

@@ -5,24 +5,24 @@ public class DropdownFontSelector : MonoBehaviour
 {
 	private void Awake()
 	{
-		TMPro.TMP_Text component = base.gameObject.GetComponent<TMP_Text>();
-		if (component == null)
+		TMPro.TMP_Text label = base.gameObject.GetComponent<TMP_Text>();
+		if (label == null)
 		{
 			Debug.Log(base.name + ": no TMPro Text found.");
 			return;
 		}
-		component.font = Settings.GetCurrentLanguageFontByLanguageName(component.text);
-		if (component.font == null)
+		label.font = Settings.GetCurrentLanguageFontByLanguageName(label.text);
+		if (label.font == null)
 		{
-			Debug.Log("could not find font for '" + component.text + "'!");
+			Debug.Log("could not find font for '" + label.text + "'!");
 			return;
 		}
 		Debug.Log(string.Concat(new string[]
 		{
 			"found font for '",
-			component.text,
+			label.text,
 			"': ",
-			component.font.name
+			label.font.name
 		}));
 	}
 }

@@ -101,12 +101,12 @@ public class Editor : MonoBehaviour
 
     static void CopyStreamingAssets(string destinationFolder)
     {
-        foreach (var i in BetterStreamingAssets.GetFiles("/editorfiles", "*", SearchOption.AllDirectories))
+        foreach (var assetPath in BetterStreamingAssets.GetFiles("/editorfiles", "*", SearchOption.AllDirectories))
         {
-            if (i.EndsWith(".DS_Store")) continue;
-            var bytes = BetterStreamingAssets.ReadAllBytes(i);
-            Directory.CreateDirectory(new FileInfo(destinationFolder + i).Directory.FullName);
-            File.WriteAllBytes(destinationFolder + i, bytes);
+            if (assetPath.EndsWith(".DS_Store")) continue;
+            var bytes = BetterStreamingAssets.ReadAllBytes(assetPath);
+            Directory.CreateDirectory(new FileInfo(destinationFolder + assetPath).Directory.FullName);
+            File.WriteAllBytes(destinationFolder + assetPath, bytes);
         }
     }
 
@@ -413,13 +413,13 @@ public class Editor : MonoBehaviour
     {
         Color activeColor = Color.HSVToRGB(0, 0, 0);
 
-        String toolHelpText = changedBrickProperty;
+        String changedProperty = changedBrickProperty;
         changedBrickProperty = "";
         bool levelChanged = false;
 
-        Vector3 cameraPosition = activeCamera.ScreenToWorldPoint(Input.mousePosition);
-        float mousePositionX = cameraPosition.x;
-        float mousePositionY = cameraPosition.y;
+        Vector3 mouseWorldPosition = activeCamera.ScreenToWorldPoint(Input.mousePosition);
+        float mousePositionX = mouseWorldPosition.x;
+        float mousePositionY = mouseWorldPosition.y;
 
         if ((Mathf.Abs(mousePositionX) > 5.1f) ||
             (Mathf.Abs(mousePositionY) > 5.1f))
@@ -776,7 +776,7 @@ public class Editor : MonoBehaviour
                     float oldX = Brick.pool[brickId].gameObject.transform.position.x;
                     float oldY = Brick.pool[brickId].gameObject.transform.position.y;
 
-                    switch (toolHelpText)
+                    switch (changedProperty)
                     {
                         case "scaleX":
                             Brick.pool[brickId].SetScale(float.Parse(activeBrickScaleX), Brick.pool[brickId].scaleY);

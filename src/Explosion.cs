@@ -63,9 +63,9 @@ public class Explosion : MonoBehaviour {
   /// <param name= "rendererToAdjust">SpriteRenderer to change.</param>
   public static void SetFreezeColor(SpriteRenderer rendererToAdjust) {
     Color freezeColor = rendererToAdjust.material.GetColor("_Color");
-    float undulateValue = 0.2126f * freezeColor.r + 0.7152f * freezeColor.g + 0.0722f * freezeColor.b;
-    freezeColor.g = undulateValue / 3f;
-    freezeColor.r = undulateValue / 3f;
+    float luminance = 0.2126f * freezeColor.r + 0.7152f * freezeColor.g + 0.0722f * freezeColor.b;
+    freezeColor.g = luminance / 3f;
+    freezeColor.r = luminance / 3f;
     freezeColor.b = 1f;
     rendererToAdjust.color = freezeColor;
   }

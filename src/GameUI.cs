@@ -533,14 +533,14 @@ public class GameUI: MonoBehaviour {
     if (normalizedVerticalTarget >= 0 && !hasInteracted) {
       try {
         if (activeMenuObject.name == "levelSelectMenu") {
-          float vn = activeMenuObject.GetComponentInChildren<ScrollRect>().verticalNormalizedPosition;
-          if (Mathf.Abs(vn - normalizedVerticalTarget) < 0.001f) {
-            vn = normalizedVerticalTarget;
+          float scrollPosition = activeMenuObject.GetComponentInChildren<ScrollRect>().verticalNormalizedPosition;
+          if (Mathf.Abs(scrollPosition - normalizedVerticalTarget) < 0.001f) {
+            scrollPosition = normalizedVerticalTarget;
             normalizedVerticalTarget = -1;
           } else {
-            vn += 0.15f * (normalizedVerticalTarget - vn);
+            scrollPosition += 0.15f * (normalizedVerticalTarget - scrollPosition);
           }
-          activeMenuObject.GetComponentInChildren<ScrollRect>().verticalNormalizedPosition = vn;
+          activeMenuObject.GetComponentInChildren<ScrollRect>().verticalNormalizedPosition = scrollPosition;
         }
       } catch (Exception) {
         // not finished building yet? it's fine.
@@ -654,17 +654,17 @@ public class GameUI: MonoBehaviour {
 
     if (activeDropdown != null) {
       if (activeDropdown.transform.childCount == 4 && Input.anyKey && !Input.GetMouseButton(0) && Input.touchCount == 0) {
-        float i;
+        float hoveredIndex;
 
         // scroll to match hovered element
         RectTransform list = activeDropdown.transform.GetChild(3).GetChild(0).GetChild(0).GetComponent<RectTransform>();       // dropdownItemList
         float itemHeight = activeDropdown.transform.GetChild(3).GetComponent<RectTransform>().rect.height; // dropdownItemTemplate
         try {
-          i = float.Parse(EventSystem.current.currentSelectedGameObject.name.Split(' ')[1].Split(':')[0]);
+          hoveredIndex = float.Parse(EventSystem.current.currentSelectedGameObject.name.Split(' ')[1].Split(':')[0]);
         } catch(Exception) {
-          i = 0;
+          hoveredIndex = 0;
         }
-        list.anchoredPosition = new Vector2(list.anchoredPosition.x, (i-2) * 30);
+        list.anchoredPosition = new Vector2(list.anchoredPosition.x, (hoveredIndex-2) * 30);
       }
     }
     
@@ -719,12 +719,12 @@ public class GameUI: MonoBehaviour {
       }
 
       // no matter what, turn off the other menus after things have unfolded
-      foreach (Canvas cn in menuObjects) {
-        if (cn != activeMenuObject) {
-          if (cn.gameObject.name != "mainMenu") {
-            cn.gameObject.SetActive(false);
+      foreach (Canvas menuCanvas in menuObjects) {
+        if (menuCanvas != activeMenuObject) {
+          if (menuCanvas.gameObject.name != "mainMenu") {
+            menuCanvas.gameObject.SetActive(false);
           } else if (breadcrumbs[1] != "") {
-            cn.gameObject.SetActive(false);
+            menuCanvas.gameObject.SetActive(false);
           }
         }
       }
@@ -1445,28 +1445,28 @@ public class GameUI: MonoBehaviour {
   public static void ShowTutorial(string tutorialToShow) {
     DrawGUI(tutorialToShow);
     Main.PauseGame(true);
-    foreach(Transform controlGameObject in activeMenuObject.GetComponentsInChildren<Transform>()) {
-      if (controlGameObject.gameObject.name == "mouseControls") {
+    foreach(Transform controlTransform in activeMenuObject.GetComponentsInChildren<Transform>()) {
+      if (controlTransform.gameObject.name == "mouseControls") {
         if (Main.touchExists) {
-          controlGameObject.gameObject.SetActive(false);
+          controlTransform.gameObject.SetActive(false);
         } else {
-          controlGameObject.gameObject.SetActive(Main.mouseExists);
+          controlTransform.gameObject.SetActive(Main.mouseExists);
         }
       }
-      if (controlGameObject.gameObject.name == "fingerControls") {
-        controlGameObject.gameObject.SetActive(Main.touchExists);
+      if (controlTransform.gameObject.name == "fingerControls") {
+        controlTransform.gameObject.SetActive(Main.touchExists);
       }
-      if (controlGameObject.gameObject.name == "gamepadControls") {
+      if (controlTransform.gameObject.name == "gamepadControls") {
         if (Main.touchExists){
-          controlGameObject.gameObject.SetActive(false);
+          controlTransform.gameObject.SetActive(false);
         } else if (Main.mouseExists) {
-            controlGameObject.gameObject.SetActive(false);
+            controlTransform.gameObject.SetActive(false);
         } else {
-          controlGameObject.gameObject.SetActive(Main.joystickExists);
+          controlTransform.gameObject.SetActive(Main.joystickExists);
         }
       }
-      if (controlGameObject.gameObject.name == "keyControls") {
-        controlGameObject.gameObject.SetActive(Main.keyboardExists);
+      if (controlTransform.gameObject.name == "keyControls") {
+        controlTransform.gameObject.SetActive(Main.keyboardExists);
       }
     }
   }
@@ -1574,28 +1574,28 @@ public class GameUI: MonoBehaviour {
 
   public static void ResetEditorScale() {
     foreach (GameUI gui in activeMenuObject.GetComponentsInChildren<GameUI>()) {
-      float ps;
+      float parsedValue;
       if (gui.name == "xScale") {
-        if (float.TryParse(Editor.activeBrickScaleX, out ps))
-          gui.textInput.text = ps.ToString();
+        if (float.TryParse(Editor.activeBrickScaleX, out parsedValue))
+          gui.textInput.text = parsedValue.ToString();
       }
       if (gui.name == "yScale") {
-        if (float.TryParse(Editor.activeBrickScaleY, out ps))
-          gui.textInput.text = ps.ToString();
+        if (float.TryParse(Editor.activeBrickScaleY, out parsedValue))
+          gui.textInput.text = parsedValue.ToString();
       }
     }
   }
   public void EditorAction(int action) {
-    GameUI innerColorButton = null;
-    GameUI innerColorText = null;
+    GameUI selectedColorButton = null;
+    GameUI selectedColorText = null;
 
     Color newColor = default(Color);
 
     foreach (GameUI gui in activeMenuObject.GetComponentsInChildren<GameUI>()) {
       if (gui.name == editorBrickColorSelected)
-        innerColorButton = gui;
+        selectedColorButton = gui;
       if (gui.name == editorBrickColorSelected + "Text")
-        innerColorText = gui;
+        selectedColorText = gui;
     }
 
     switch (action) {
@@ -1618,11 +1618,11 @@ public class GameUI: MonoBehaviour {
         editorActionSelected = "Duplicate";
         break;
       case 6:
-        float ps;
+        float parsedValue;
         foreach (GameUI gui in activeMenuObject.GetComponentsInChildren<GameUI>()) {
           if (gui.name == "xScale") {
-            if (float.TryParse(gui.textInput.text, out ps)) {
-              Editor.activeBrickScaleX = ps.ToString();
+            if (float.TryParse(gui.textInput.text, out parsedValue)) {
+              Editor.activeBrickScaleX = parsedValue.ToString();
               Editor.changedBrickProperty = "scaleX";
             }
           }
@@ -1631,8 +1631,8 @@ public class GameUI: MonoBehaviour {
       case 7:  // yScale
         foreach (GameUI gui in activeMenuObject.GetComponentsInChildren<GameUI>()) {
           if (gui.name == "yScale") {
-            if (float.TryParse(gui.textInput.text, out ps)) {
-              Editor.activeBrickScaleY = ps.ToString();
+            if (float.TryParse(gui.textInput.text, out parsedValue)) {
+              Editor.activeBrickScaleY = parsedValue.ToString();
               Editor.changedBrickProperty = "scaleY";
             }
           }
@@ -1649,18 +1649,18 @@ public class GameUI: MonoBehaviour {
       case 9:
         foreach (GameUI gui in activeMenuObject.GetComponentsInChildren<GameUI>()) {
           if (gui.name == "colorPicker") {
-            Image pc = gui.GetComponentInChildren<Image>();
-            if (pc != null) {
-              Vector3[] segments = new Vector3[4];
-              Texture2D picker = pc.mainTexture as Texture2D;
-              gui.uiTransform.GetWorldCorners(segments);
-              int x = (int) ((float) picker.width * Mathf.InverseLerp(segments[0].x, segments[2].x, Camera.main.ScreenToWorldPoint(Input.mousePosition).x));
-              int y = (int) ((float) picker.height * Mathf.InverseLerp(segments[0].y, segments[2].y, Camera.main.ScreenToWorldPoint(Input.mousePosition).y));
+            Image pickerImage = gui.GetComponentInChildren<Image>();
+            if (pickerImage != null) {
+              Vector3[] corners = new Vector3[4];
+              Texture2D picker = pickerImage.mainTexture as Texture2D;
+              gui.uiTransform.GetWorldCorners(corners);
+              int x = (int) ((float) picker.width * Mathf.InverseLerp(corners[0].x, corners[2].x, Camera.main.ScreenToWorldPoint(Input.mousePosition).x));
+              int y = (int) ((float) picker.height * Mathf.InverseLerp(corners[0].y, corners[2].y, Camera.main.ScreenToWorldPoint(Input.mousePosition).y));
               newColor = picker.GetPixel(x,y);
             }
           }
         }
-        EditorSetButtonColor(newColor, innerColorButton, innerColorText);
+        EditorSetButtonColor(newColor, selectedColorButton, selectedColorText);
         break;
       case 10:
         if (Editor.ListLevelPacks()[editorPackSelect.value] == "[Create new...]") {
@@ -1720,20 +1720,20 @@ public class GameUI: MonoBehaviour {
       case 17:
       case 18:
       case 19:
-        if (ColorUtility.TryParseHtmlString("#" + innerColorText.textInput.text, out newColor)) {  //presume it's a hex without #
-          EditorSetButtonColor(newColor, innerColorButton, innerColorText);
-        } else if (ColorUtility.TryParseHtmlString(innerColorText.textInput.text, out newColor)) {  //presume it has hash or is a css name
-          EditorSetButtonColor(newColor, innerColorButton, innerColorText); 
+        if (ColorUtility.TryParseHtmlString("#" + selectedColorText.textInput.text, out newColor)) {  //presume it's a hex without #
+          EditorSetButtonColor(newColor, selectedColorButton, selectedColorText);
+        } else if (ColorUtility.TryParseHtmlString(selectedColorText.textInput.text, out newColor)) {  //presume it has hash or is a css name
+          EditorSetButtonColor(newColor, selectedColorButton, selectedColorText); 
         }
         break;
       case 20:
         foreach (GameUI dropdownGameUI in activeMenuObject.GetComponentsInChildren<GameUI>()) {
           if (dropdownGameUI.name == "selectedBrick") {
-            innerColorButton = dropdownGameUI;
+            selectedColorButton = dropdownGameUI;
           }
         }
-        if (innerColorButton != null && innerColorButton.activeDropdown != null) {
-          Editor.selectedBrickIndex = innerColorButton.activeDropdown.value;
+        if (selectedColorButton != null && selectedColorButton.activeDropdown != null) {
+          Editor.selectedBrickIndex = selectedColorButton.activeDropdown.value;
           Editor.cursorBrick.CloneFromTemplate (Brick.templates [Editor.selectedBrickIndex]);
           Editor.changedBrickProperty = "brickType";
         }
@@ -1748,18 +1748,18 @@ public class GameUI: MonoBehaviour {
         break;
       case 24:  // change toolStyle
         Editor.SwitchToolStyle();
-        foreach (GameUI iteratorGS in activeMenuObject.GetComponentsInChildren<GameUI>()) {
-          if (iteratorGS.name == "toolStyle") {
-            iteratorGS.textItems[0].text = "Tool: " + Editor.toolStyle;
+        foreach (GameUI toolStyleGUI in activeMenuObject.GetComponentsInChildren<GameUI>()) {
+          if (toolStyleGUI.name == "toolStyle") {
+            toolStyleGUI.textItems[0].text = "Tool: " + Editor.toolStyle;
             break;
           }
         }
         break;
       case 25:  // snap to grid
-        foreach (GameUI mm in activeMenuObject.GetComponentsInChildren<GameUI>()) {
-          if (mm.name == "snapFactor") {
-            if (float.TryParse(mm.textInput.text, out ps)) {
-              Editor.snapToGrid = ps;
+        foreach (GameUI snapFactorGUI in activeMenuObject.GetComponentsInChildren<GameUI>()) {
+          if (snapFactorGUI.name == "snapFactor") {
+            if (float.TryParse(snapFactorGUI.textInput.text, out parsedValue)) {
+              Editor.snapToGrid = parsedValue;
               if (Editor.snapToGrid < 0)
                 Editor.snapToGrid = 0;
             }
@@ -1999,25 +1999,25 @@ public class GameUI: MonoBehaviour {
     if (activeMenuObject == null)
       return;
 
-    GridLayoutGroup packGridGameUI = packSelectMenu.GetComponentInChildren<GridLayoutGroup>();
-    RectTransform scrollContent = packGridGameUI.transform.parent.parent.parent.GetComponent<RectTransform>();
-    packGridGameUI.constraintCount = Mathf.FloorToInt(480 * (scrollContent.rect.height/scrollContent.rect.width) / 170);
-    if (packGridGameUI.constraintCount < 2)
-      packGridGameUI.constraintCount = 2;
-    packGridGameUI.constraintCount = Mathf.FloorToInt(480 * (scrollContent.rect.width/scrollContent.rect.height) / 170);
-    if (packGridGameUI.constraintCount < 2)
-      packGridGameUI.constraintCount = 2;
-    GameUI[] buttonPool = packGridGameUI.GetComponentsInChildren<GameUI>();
+    GridLayoutGroup packGrid = packSelectMenu.GetComponentInChildren<GridLayoutGroup>();
+    RectTransform scrollContent = packGrid.transform.parent.parent.parent.GetComponent<RectTransform>();
+    packGrid.constraintCount = Mathf.FloorToInt(480 * (scrollContent.rect.height/scrollContent.rect.width) / 170);
+    if (packGrid.constraintCount < 2)
+      packGrid.constraintCount = 2;
+    packGrid.constraintCount = Mathf.FloorToInt(480 * (scrollContent.rect.width/scrollContent.rect.height) / 170);
+    if (packGrid.constraintCount < 2)
+      packGrid.constraintCount = 2;
+    GameUI[] buttonPool = packGrid.GetComponentsInChildren<GameUI>();
     int poolExtent = 0;
     foreach (GameUI button in buttonPool) {
-      if (button.transform.parent == packGridGameUI.transform) {
+      if (button.transform.parent == packGrid.transform) {
         poolExtent++;
       }
     }
     GameUI[] existingButtons = new GameUI[poolExtent];
     poolExtent = 0;
     foreach (GameUI button in buttonPool) {
-      if (button.transform.parent == packGridGameUI.transform) {
+      if (button.transform.parent == packGrid.transform) {
         existingButtons[poolExtent] = button;
         poolExtent++;
       }
@@ -2038,7 +2038,7 @@ public class GameUI: MonoBehaviour {
     for (int i = 0; i < packsToShow.Length - 1; i++) {
       if (i > existingButtons.Length - 1) {
         lastCreatedButton = Instantiate(existingButtons[0]);
-        lastCreatedButton.transform.SetParent(packGridGameUI.transform, false);
+        lastCreatedButton.transform.SetParent(packGrid.transform, false);
         lastCreatedButton.transform.localScale = Vector3.one;
       } else {
         lastCreatedButton = existingButtons[i];
@@ -2124,13 +2124,13 @@ public class GameUI: MonoBehaviour {
 
     foreach (GameUI gui in packSelectMenu.GetComponentsInChildren<GameUI>()) {
       if (gui.name == "GoBack") {
-        BuildMenuNavigation(packGridGameUI.constraintCount, existingButtons, gui);
+        BuildMenuNavigation(packGrid.constraintCount, existingButtons, gui);
         break;
       }
     }
 
     // Align to current
-    LayoutRebuilder.ForceRebuildLayoutImmediate(packGridGameUI.transform as RectTransform);
+    LayoutRebuilder.ForceRebuildLayoutImmediate(packGrid.transform as RectTransform);
     hasInteracted = false;
 
 
@@ -2143,19 +2143,19 @@ public class GameUI: MonoBehaviour {
     if (activeMenuObject == null)
       return;
 
-    GridLayoutGroup levelGridGameUI = levelSelectMenu.GetComponentInChildren<GridLayoutGroup>();
-    GameUI[] buttonPoolWithGrid = levelGridGameUI.GetComponentsInChildren<GameUI>();
+    GridLayoutGroup levelGrid = levelSelectMenu.GetComponentInChildren<GridLayoutGroup>();
+    GameUI[] buttonPoolWithGrid = levelGrid.GetComponentsInChildren<GameUI>();
     GameUI[] buttonPool = new GameUI[buttonPoolWithGrid.Length - 1];  // less the grid
     for (int i = 1; i < buttonPoolWithGrid.Length; i++) {
       buttonPool[i-1] = buttonPoolWithGrid[i];
     }
-    RectTransform scrollContent = levelGridGameUI.transform.parent.parent.parent.GetComponent<RectTransform>();
-    levelGridGameUI.constraintCount = Mathf.FloorToInt(480 * (scrollContent.rect.height/scrollContent.rect.width) / 120);
-    if (levelGridGameUI.constraintCount < 4)
-      levelGridGameUI.constraintCount = 4;
-    levelGridGameUI.constraintCount = Mathf.FloorToInt(480 * (scrollContent.rect.width/scrollContent.rect.height) / 120);
-    if (levelGridGameUI.constraintCount < 4)
-      levelGridGameUI.constraintCount = 4;
+    RectTransform scrollContent = levelGrid.transform.parent.parent.parent.GetComponent<RectTransform>();
+    levelGrid.constraintCount = Mathf.FloorToInt(480 * (scrollContent.rect.height/scrollContent.rect.width) / 120);
+    if (levelGrid.constraintCount < 4)
+      levelGrid.constraintCount = 4;
+    levelGrid.constraintCount = Mathf.FloorToInt(480 * (scrollContent.rect.width/scrollContent.rect.height) / 120);
+    if (levelGrid.constraintCount < 4)
+      levelGrid.constraintCount = 4;
 
     string[] levelsToShow = Editor.ListPackLevels(packName);
     int levelCount = levelsToShow.Length;
@@ -2191,7 +2191,7 @@ public class GameUI: MonoBehaviour {
       if (i > buttonPool.Length - 1) {
         lastCreatedButton = Instantiate(buttonPool[0]);
         lastCreatedButton.name = "levelButton";
-        lastCreatedButton.transform.SetParent(levelGridGameUI.transform, false);
+        lastCreatedButton.transform.SetParent(levelGrid.transform, false);
         lastCreatedButton.transform.localScale = Vector3.one;
       } else {
         lastCreatedButton = buttonPool[i];
@@ -2320,15 +2320,15 @@ public class GameUI: MonoBehaviour {
 
     foreach (GameUI gui in levelSelectMenu.GetComponentsInChildren<GameUI>()) {
       if (gui.name == "GoBackPack") {
-        buttonPoolWithGrid = levelGridGameUI.GetComponentsInChildren<GameUI>();
-        BuildMenuNavigation(levelGridGameUI.constraintCount, buttonPoolWithGrid, gui);
+        buttonPoolWithGrid = levelGrid.GetComponentsInChildren<GameUI>();
+        BuildMenuNavigation(levelGrid.constraintCount, buttonPoolWithGrid, gui);
         break;
       }
     }
     hasInteracted = false;
 
     // Align to current level
-    LayoutRebuilder.ForceRebuildLayoutImmediate(levelGridGameUI.transform as RectTransform);
+    LayoutRebuilder.ForceRebuildLayoutImmediate(levelGrid.transform as RectTransform);
     AutoScrollButtonGrid();
   }
 

@@ -410,12 +410,12 @@ public class Level : MonoBehaviour
                 seedSource = levelNames[currentLevelIndex];
             }
 
-            int rr = 0;
-            foreach (var rc in seedSource)
+            int seedSum = 0;
+            foreach (var seedChar in seedSource)
             {
-                rr += Convert.ToInt32(rc);
+                seedSum += Convert.ToInt32(seedChar);
             }
-            UnityEngine.Random.InitState(rr);
+            UnityEngine.Random.InitState(seedSum);
 
             colorRGB = Utility.AssignRandomColor(160, 255, 100);// let's not generate grey, so store it for a sec here so we can shuffle +
             accentDark = new Color32();//+ it back into the unused RGB space below for greyscale in some cases
@@ -493,7 +493,7 @@ public class Level : MonoBehaviour
         nainNameArray = nainNames.Split(',');
 
         string[] nRarityArray = nainRarity.Split(',');
-        int offset = 0;
+        int discardedNainCount = 0;
 
 
         for (int i = 0; i < nainNameArray.Length; i++)
@@ -506,7 +506,7 @@ public class Level : MonoBehaviour
                     {
                         nainNameArray[i] = "";
                         nRarityArray[i] = "-1";
-                        offset++;//this keeps track of any nains that are being discarded,
+                        discardedNainCount++;//this keeps track of any nains that are being discarded,
                                     //so that the rarity array can be built the correct size
                         break;
                     }
@@ -514,7 +514,7 @@ public class Level : MonoBehaviour
             }
         }
 
-        nainRarityArray = new int[nRarityArray.Length - (offset)];
+        nainRarityArray = new int[nRarityArray.Length - (discardedNainCount)];
 
         nainMaxRarity = 0;
         int k = 0;
@@ -531,16 +531,16 @@ public class Level : MonoBehaviour
         }
 
         k = 0;
-        string[] nts = new string[nainRarityArray.Length];
+        string[] keptNainNames = new string[nainRarityArray.Length];
         for (int i = 0; i < nainNameArray.Length; i++)//new array without the nains marked for deletion
         {
             if (nainNameArray[i] != "")
             {
-                nts[k] = nainNameArray[i];
+                keptNainNames[k] = nainNameArray[i];
                 k++;
             }
         }
-        nainNameArray = nts;
+        nainNameArray = keptNainNames;
         
         Nain.ResetPool();
         Projectile.ResetPool();

@@ -83,7 +83,7 @@ public class Main : MonoBehaviour
     public static AudioClip[] allAudioClips;
     public static AudioClip[] allMusic;
 
-    private Resolution screenResoultion;
+    private Resolution screenResolution;
     private float lastScreenWidth, lastScreenHeight;
     private float fpsTime, totalTicks;
 
@@ -403,7 +403,7 @@ public class Main : MonoBehaviour
 
         ResizeScreen();
         
-        var gomain=Instantiate(PrefabManager.GetPrefab("Foreground"));
+        Instantiate(PrefabManager.GetPrefab("Foreground"));
         Foreground.SetForeground(new Color32(0,0,0,255),new Color32(0,0,0,255),"1","0",false);
 
         startupDelay = 0.1f;
@@ -836,7 +836,7 @@ public class Main : MonoBehaviour
         activeGameStat.gameObject.SetActive(wasVisible);
         
 		
-        screenResoultion = Screen.currentResolution;
+        screenResolution = Screen.currentResolution;
 
         lastScreenWidth = Screen.safeArea.width;
         lastScreenHeight = Screen.safeArea.height;
@@ -1002,15 +1002,15 @@ public class Main : MonoBehaviour
 
         Sprite[] newSprites = new Sprite[spriteCountForArray];
 
-        int spriteIndex2 = 0;
+        int spriteIndex = 0;
         for (int i = 0; i < allSprites.Length; i++)
         {
             if (allSprites[i].name.Length >= nameOfObject.Length)
             {
                 if (allSprites[i].name.Substring(0, nameOfObject.Length) == nameOfObject)
                 {
-                    newSprites[spriteIndex2] = allSprites[i];
-                    spriteIndex2++;
+                    newSprites[spriteIndex] = allSprites[i];
+                    spriteIndex++;
                 }
             }
         }
@@ -2125,8 +2125,8 @@ public class Main : MonoBehaviour
 
         if (Powerup.pool[powerupIndex].ballType != "" && levelWon < -100)
         {
-            string[] balltypes = Powerup.pool[powerupIndex].ballType.Split(","[0]);
-            string selectedBallType = Utility.ChooseRandomFromArray(balltypes);
+            string[] ballTypes = Powerup.pool[powerupIndex].ballType.Split(","[0]);
+            string selectedBallType = Utility.ChooseRandomFromArray(ballTypes);
             for (int i = 0; i < ballMax; i++)
             {
                 if (Ball.pool[i].isLive && Ball.pool[i].survivalCount == -1)
@@ -2141,7 +2141,7 @@ public class Main : MonoBehaviour
                         }
                     }
 
-                    selectedBallType = Utility.ChooseRandomFromArray(balltypes);
+                    selectedBallType = Utility.ChooseRandomFromArray(ballTypes);
                 }
             }
         }
@@ -2428,45 +2428,45 @@ public class Main : MonoBehaviour
                 }
                 else 
                 {
-                    float newPowerupIndex;
+                    float powerupRoll;
                     if (Brick.activeCount > 0 && (sourceNain == null || sourceNain.powerupOverrideNames == ""))
                     {
-                        newPowerupIndex = UnityEngine.Random.value * powerupTotalOdds;
+                        powerupRoll = UnityEngine.Random.value * powerupTotalOdds;
                         for(int j = 0; j < Powerup.templates.Length; j++)
                         {
-                            if (newPowerupIndex <= Powerup.templates[j].powerupOdds)
+                            if (powerupRoll <= Powerup.templates[j].powerupOdds)
                             {
                                 Powerup.pool[i].CloneFromTemplate(Powerup.templates[j]);
                                 break;
                             }
                             else
                             {
-                                newPowerupIndex -= Powerup.templates[j].powerupOdds;
+                                powerupRoll -= Powerup.templates[j].powerupOdds;
                             }                        
                         }  
                     }
                     else if (Brick.activeCount <= 0)
                     {
-                        newPowerupIndex = UnityEngine.Random.value * powerupPostTotalOdds;
+                        powerupRoll = UnityEngine.Random.value * powerupPostTotalOdds;
                         for (int j = 0; j < Powerup.templates.Length; j++)
                         {
-                            if (newPowerupIndex <= Powerup.templates[j].postPlayOdds)
+                            if (powerupRoll <= Powerup.templates[j].postPlayOdds)
                             {
                                 Powerup.pool[i].CloneFromTemplate(Powerup.templates[j]);
                                 break;
                             }
                             else
                             {
-                                newPowerupIndex -= Powerup.templates[j].postPlayOdds;
+                                powerupRoll -= Powerup.templates[j].postPlayOdds;
                             }
                         }
                     }
                     else
                     {
-                        newPowerupIndex = UnityEngine.Random.value * sourceNain.powerupOverrideOddsArray[sourceNain.powerupOverrideOddsArray.Length-1];
+                        powerupRoll = UnityEngine.Random.value * sourceNain.powerupOverrideOddsArray[sourceNain.powerupOverrideOddsArray.Length-1];
                         for (int j = 0; j < sourceNain.powerupOverrideOddsArray.Length; j++)
                         {
-                            if (newPowerupIndex <= sourceNain.powerupOverrideOddsArray[j])
+                            if (powerupRoll <= sourceNain.powerupOverrideOddsArray[j])
                             {
                                 Powerup.pool[i].CloneFromName(sourceNain.powerupOverrideNamesArray[j]);
                                 break;

@@ -165,31 +165,31 @@ public class Nain: MonoBehaviour
 		Level.nainOdds = UnityEngine.Random.Range (0.04f, 0.08f);
 
 		Level.nainRarity = "";
-		foreach (Nain i in templates) {
+		foreach (Nain template in templates) {
 			//changed v1.7: levels will now generate both kinds of Nains
 
 			//common
-			if (i.classification == 0) {
-				Level.nainNames += i.nainName + ",";
+			if (template.classification == 0) {
+				Level.nainNames += template.nainName + ",";
 				Level.nainRarity += UnityEngine.Random.Range (8, 24) + ",";
 			}
 
 			//uncommon
 			else if (UnityEngine.Random.value < 0.3f && 
-					 i.classification == 1)
+					 template.classification == 1)
 			{
 				if (Purchasing.isFreeVersion == false || Purchasing.purchasingModeAddedFeatures == true) {
-					Level.nainNames += i.nainName + ",";
+					Level.nainNames += template.nainName + ",";
 					Level.nainRarity += UnityEngine.Random.Range (2, 8) + ",";
 				}
 			}
 
 			//rare
 			else if (UnityEngine.Random.value < 0.05f && 
-					 i.classification == 2)
+					 template.classification == 2)
 			{
 				if (Purchasing.isFreeVersion == false || Purchasing.purchasingModeAddedFeatures == true) {
-					Level.nainNames += i.nainName + ",";
+					Level.nainNames += template.nainName + ",";
 					Level.nainRarity += UnityEngine.Random.Range (1, 2) + ",";
 				}
 			}
@@ -1174,8 +1174,8 @@ public class Nain: MonoBehaviour
 
 		JsonUtility.FromJsonOverwrite (incomingJson, this);
 
-		string [] sps = validProjectileString.Split (","[0]);
-		validProjectiles = new Projectile [sps.Length];
+		string [] projectileNames = validProjectileString.Split (","[0]);
+		validProjectiles = new Projectile [projectileNames.Length];
 
 		//bounceCountMax stuff
 		if (bounceCountMaxBaseline < 0) {
@@ -1210,9 +1210,9 @@ public class Nain: MonoBehaviour
 
 
 		//assign valid projectiles
-		for (int i = 0; i < sps.Length; i++) {
+		for (int i = 0; i < projectileNames.Length; i++) {
 			for (int j = 0; j < Projectile.templates.Length; j++) {
-				if (sps [i] == Projectile.templates [j].projectileName) {
+				if (projectileNames [i] == Projectile.templates [j].projectileName) {
 					validProjectiles [i] = Projectile.templates [j];
 				}
 			}
@@ -1522,11 +1522,11 @@ public class Nain: MonoBehaviour
 	public bool CloneFromTemplate ()
 	{
 		string selectedNain = "";
-		int newNain = (int)Mathf.Floor (UnityEngine.Random.value * (Level.nainMaxRarity - 0.000001f));
+		int rarityRoll = (int)Mathf.Floor (UnityEngine.Random.value * (Level.nainMaxRarity - 0.000001f));
 		for (int i = 0; i < Level.nainRarityArray.Length; i++) {
-			newNain -= Level.nainRarityArray [i];
+			rarityRoll -= Level.nainRarityArray [i];
 			selectedNain = Level.nainNameArray [i];
-			if (newNain < 0) {
+			if (rarityRoll < 0) {
 				break;
 			}
 		}

@@ -92,7 +92,7 @@ public class ProceduralLevel : MonoBehaviour
         string lockNumChar = "1";
 
         string levelJson;
-        int brickCount;
+        int pieceCount;
         int foundCount;
 
         int usedPools = 0;
@@ -123,14 +123,14 @@ public class ProceduralLevel : MonoBehaviour
         minY = -2.0f;
         maxY = 3.0f;
 
-        brickCount = UnityEngine.Random.Range(5, 10);
+        pieceCount = UnityEngine.Random.Range(5, 10);
 
-        bricks = new Brick[brickCount][];
-        brickBounds = new Bounds[brickCount];
+        bricks = new Brick[pieceCount][];
+        brickBounds = new Bounds[pieceCount];
 
         ResetPool();
 
-        for (int a = 0; a < brickCount; a++)
+        for (int a = 0; a < pieceCount; a++)
         {
             Brick.ResetPool();
 
@@ -239,7 +239,7 @@ public class ProceduralLevel : MonoBehaviour
             }
         }
 
-        for (int a = 0; a < brickCount; a++)
+        for (int a = 0; a < pieceCount; a++)
         {
             ShiftPosition(bricks[a], UnityEngine.Random.Range((int)minX * 4, (int)maxX * 4) / 4.0f, UnityEngine.Random.Range((int)minY * 4, (int)maxY * 4) / 4.0f);
         }
@@ -249,7 +249,7 @@ public class ProceduralLevel : MonoBehaviour
         Brick.ResetPool();
 
         foundCount = 0;
-        for (int a = 0; a < brickCount; a++)
+        for (int a = 0; a < pieceCount; a++)
         {
             for (int b = 0; b < bricks[a].Length; b++)
             {
