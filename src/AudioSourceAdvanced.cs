@@ -72,8 +72,8 @@ public class AudioSourceAdvanced : MonoBehaviour
                 return; // no doppler adjustments for silent nains
             }
 
-            dopplerAngleCheckA = (Vector2)dopplerNain.velocity;
-            dopplerAngleCheckB = (Vector2)(Main.audioListenerPosition - dopplerNain.transform.position);
+            dopplerAngleCheckA = dopplerNain.velocity;
+            dopplerAngleCheckB = Main.audioListenerPosition - dopplerNain.transform.position;
             coreAudioSource.pitch = (((1f + pitchBend) * Time.timeScale * speed) * (speedOfSound / (speedOfSound - dopplerNain.velocity.magnitude * Mathf.Cos(0.017453292f * Vector2.Angle(dopplerAngleCheckA, dopplerAngleCheckB)))));
 
             float distance = Mathf.Abs ((dopplerNain.transform.position - Main.audioListenerPosition).magnitude);

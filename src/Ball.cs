@@ -818,10 +818,8 @@ public class Ball : MonoBehaviour {
 			activeTrail.gameObject.transform.localScale = new Vector3(scale, scale, scale);
 		if(closingTrail != null)
 			closingTrail.gameObject.transform.localScale = new Vector3(scale, scale, scale);
-		Renderer[] activeRenderers = GetComponentsInChildren<Renderer>();
-		foreach(Renderer childRenderer in activeRenderers) {
-			Color ballColorStart = Utility.ParseHTMLColor(ballLightColor);
-			childRenderer.material.color = ballColorStart;
+		foreach(Renderer childRenderer in GetComponentsInChildren<Renderer>()) {
+			childRenderer.material.color = Utility.ParseHTMLColor(ballLightColor);
 		}
 		ActivateRenderers();
 	}

@@ -642,8 +642,7 @@ public class Brick : MonoBehaviour {
 						gradientPoint = ((- ((levelBounds.max.x - pool[i].x) / (levelBounds.max.x - levelBounds.min.x)) + ((levelBounds.max.y - pool[i].y) / (levelBounds.max.y - levelBounds.min.y))) / 2f);
 					break;
 					case "radial" :
-						float yawPoint = 0f;
-						gradientPoint = yawPoint;
+						gradientPoint = 0f;
 					break;
 					default : 
 						gradientPoint = 1f;
@@ -1168,13 +1167,11 @@ public class Brick : MonoBehaviour {
 		if (incomingColorString == "") {
 			return null;
 		}
-		Color colorRead;
 		Color32[] returnColorCycle;
 		string[] colorStrings = incomingColorString.Split(',');
 		returnColorCycle = new Color32[colorStrings.Length];
 		for(int i = 0; i < colorStrings.Length; i++) {
-			colorRead = Utility.ParseHTMLColor(colorStrings[i]);
-			returnColorCycle[i] = colorRead;
+			returnColorCycle[i] = Utility.ParseHTMLColor(colorStrings[i]);
 		}
 		return returnColorCycle;
 	}
@@ -1381,8 +1378,7 @@ public class Brick : MonoBehaviour {
 		}
 		int count = 0;
 		foreach (Transform child in transform) {
-			string objName = child.name;
-			if (objName == "damageBlock") {
+			if (child.name == "damageBlock") {
 	 			damageSprites[count] = child.gameObject.GetComponent<SpriteRenderer>();
 	 			damageSprites[count].enabled = false;
 				count++;

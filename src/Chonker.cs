@@ -77,9 +77,9 @@ public class Chonker : MonoBehaviour
 					brick.isExplosive = true;
 					brick.TakeHit(-1);
 					Chonker.theChonker.velocity.y = Chonker.bounceAmount;
-					AudioManager.Play((Utility.ChooseRandomFromArray<string>(Chonker.chonkerHonks)));
-					AudioManager.Play((Utility.ChooseRandomFromArray<string>(Chonker.chonkerHonks)));
-					AudioManager.Play((Utility.ChooseRandomFromArray<string>(Chonker.chonkerHonks)));
+					AudioManager.Play(Utility.ChooseRandomFromArray<string>(Chonker.chonkerHonks));
+					AudioManager.Play(Utility.ChooseRandomFromArray<string>(Chonker.chonkerHonks));
+					AudioManager.Play(Utility.ChooseRandomFromArray<string>(Chonker.chonkerHonks));
 					Main.globalMain.AddShake(1f, 0.5f);
 				}
 			}

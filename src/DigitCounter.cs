@@ -127,8 +127,7 @@ public class DigitCounter : MonoBehaviour
 		this.flashColor = newFlashColor;
 		this.textObject.color = this.baseColor;
 		this.style = newStyle;
-		string currentStyle = this.style;
-		if (currentStyle == "bounce")
+		if (this.style == "bounce")
 		{
 			this.gameObject.transform.localScale = Vector3.one * DigitCounter.scaleModifier;
 			this.verticalDrift = 0.05f;

@@ -52,8 +52,6 @@ public class Editor : MonoBehaviour
     {
         DirectoryInfo directoryBuilder = new DirectoryInfo(filePath);
 
-        directoryBuilder = new DirectoryInfo(filePath);
-
         if (directoryBuilder.GetDirectories(editorDirectoryName).Length == 0 ||
             Settings.GetParameterString("hasAcceptedTerms") != Main.versionNumber ||
             SecurePrefs.GetString("lastLevelCopyVersion", "NOW") == "NOW")
@@ -150,8 +148,7 @@ public class Editor : MonoBehaviour
 
     public static String[] ListLevelPacks()
     {
-        String[] levelPacks = File.ReadAllText(filePath + "/" + editorDirectoryName + "/packorder.txt").Split(","[0]);
-        return levelPacks;
+        return File.ReadAllText(filePath + "/" + editorDirectoryName + "/packorder.txt").Split(","[0]);
     }
 
     public static Sprite LoadPackIcon(String packIconToGet)
@@ -411,8 +408,6 @@ public class Editor : MonoBehaviour
 
     public static int DrawLevelEditor(String[] brickNameTemplates, Camera activeCamera)
     {
-        Color activeColor = Color.HSVToRGB(0, 0, 0);
-
         String changedProperty = changedBrickProperty;
         changedBrickProperty = "";
         bool levelChanged = false;

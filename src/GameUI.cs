@@ -518,8 +518,7 @@ public class GameUI: MonoBehaviour {
 
     if (currentActivateCountdown > -0.5f) {
       currentActivateCountdown -= Time.unscaledDeltaTime;
-      int counter = Mathf.CeilToInt(currentActivateCountdown);
-      UpdateTranslation(counter.ToString());
+      UpdateTranslation(Mathf.CeilToInt(currentActivateCountdown).ToString());
       if (currentActivateCountdown < 0) {
         if(gameObject.GetComponent<Button>() != null) 
         {
@@ -1654,8 +1653,8 @@ public class GameUI: MonoBehaviour {
               Vector3[] corners = new Vector3[4];
               Texture2D picker = pickerImage.mainTexture as Texture2D;
               gui.uiTransform.GetWorldCorners(corners);
-              int x = (int) ((float) picker.width * Mathf.InverseLerp(corners[0].x, corners[2].x, Camera.main.ScreenToWorldPoint(Input.mousePosition).x));
-              int y = (int) ((float) picker.height * Mathf.InverseLerp(corners[0].y, corners[2].y, Camera.main.ScreenToWorldPoint(Input.mousePosition).y));
+              int x = (int) (picker.width * Mathf.InverseLerp(corners[0].x, corners[2].x, Camera.main.ScreenToWorldPoint(Input.mousePosition).x));
+              int y = (int) (picker.height * Mathf.InverseLerp(corners[0].y, corners[2].y, Camera.main.ScreenToWorldPoint(Input.mousePosition).y));
               newColor = picker.GetPixel(x,y);
             }
           }
@@ -1970,8 +1969,7 @@ public class GameUI: MonoBehaviour {
 
     float mostTopButtonPos = 8675309;
     float mostBottomButtonPos = -8675309;
-    Button[] navigableButtons = scrollGrid.GetComponentsInChildren<Button>();
-    foreach (Button button in navigableButtons) {
+    foreach (Button button in scrollGrid.GetComponentsInChildren<Button>()) {
       if (button.gameObject.activeSelf) {
         RectTransform rt = button.gameObject.GetComponent<RectTransform>();
         if (rt.anchoredPosition.y < mostTopButtonPos) {
@@ -2169,8 +2167,7 @@ public class GameUI: MonoBehaviour {
         if (iteratorTransform.gameObject.name == "badges") {
           iteratorTransform.gameObject.SetActive(false);
         }
-        TMPro.TextMeshProUGUI[] dumpTMPPotential = iteratorTransform.gameObject.GetComponentsInChildren<TMPro.TextMeshProUGUI>();
-        foreach (TMPro.TextMeshProUGUI tmp in dumpTMPPotential) {
+        foreach (TMPro.TextMeshProUGUI tmp in iteratorTransform.gameObject.GetComponentsInChildren<TMPro.TextMeshProUGUI>()) {
           tmp.text = "";
         }
       }

@@ -244,9 +244,8 @@ public class Level : MonoBehaviour
     public static string SaveLevelJson()
     {
         Bounds bricksBounds = Brick.GetBounds();
-        LevelLoadData newJsonData = new LevelLoadData();
 
-            string returnValue =
+            return
                 "{" +
                 JsonHelper.JsonSerialize("nainOdds", nainOdds.ToString(CultureInfo.InvariantCulture), "float") +
                 JsonHelper.JsonSerialize("nainRarity", nainRarity, "string") +
@@ -264,7 +263,6 @@ public class Level : MonoBehaviour
                 JsonHelper.JsonSerialize("brickBoundsW", bricksBounds.extents.x.ToString(CultureInfo.InvariantCulture), "float") +
                 JsonHelper.JsonSerialize("brickBoundsH", bricksBounds.extents.y.ToString(CultureInfo.InvariantCulture), "float", "") +
             "}";
-        return returnValue;
     }
 
     public static void ReplayLevel()
@@ -275,8 +273,7 @@ public class Level : MonoBehaviour
 
     public static void LoadNextLevel ()
 	{
-        System.DateTime todaysDate = System.DateTime.Now;
-        int todaysDayOfYear = todaysDate.DayOfYear;
+        int todaysDayOfYear = System.DateTime.Now.DayOfYear;
 
         HasLevelBeenCleared = false;
 

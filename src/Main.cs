@@ -824,7 +824,7 @@ public class Main : MonoBehaviour
         cameraOffset.x -= shiftAmountX;
         cameraOffset.y -= shiftAmountY;
         
-        if ((yAspectCompensation > xAspectCompensation))
+        if (yAspectCompensation > xAspectCompensation)
         {
             cameraMaxBound*=yAspectCompensation;
         }
@@ -1111,7 +1111,7 @@ public class Main : MonoBehaviour
             switch (thingToLoad)
             {
                 case "powerup":
-                    newGameObject = Instantiate((GameObject)PrefabManager.GetPrefab("Powerup"), Vector3.zero,
+                    newGameObject = Instantiate(PrefabManager.GetPrefab("Powerup"), Vector3.zero,
                         Quaternion.identity);
                     Powerup.templates[i] = newGameObject.GetComponent<Powerup>();
                     Powerup.templates[i].SetFromJson(stringsSplitByTilde[i]);
@@ -1139,33 +1139,33 @@ public class Main : MonoBehaviour
                     break;
                 
                 case "weapon":
-                    newGameObject = Instantiate((GameObject)PrefabManager.GetPrefab("Weapon"), Vector3.zero,
+                    newGameObject = Instantiate(PrefabManager.GetPrefab("Weapon"), Vector3.zero,
                         Quaternion.identity);
                     Weapon.templates[i] = newGameObject.GetComponent<Weapon>();
                     Weapon.templates[i].SetFromJson(stringsSplitByTilde[i]);
                     break;
 
                 case "ball":
-                    newGameObject = Instantiate((GameObject)PrefabManager.GetPrefab("Ball"), Vector3.zero,
+                    newGameObject = Instantiate(PrefabManager.GetPrefab("Ball"), Vector3.zero,
                         Quaternion.identity);
                     Ball.templates[i] = newGameObject.GetComponent<Ball>();
                     Ball.templates[i].SetFromJson(stringsSplitByTilde[i]);
                     break;
                 case "projectile":
-                    newGameObject = Instantiate((GameObject)PrefabManager.GetPrefab("Projectile"), Vector3.zero,
+                    newGameObject = Instantiate(PrefabManager.GetPrefab("Projectile"), Vector3.zero,
                         Quaternion.identity);
                     Projectile.templates[i] = newGameObject.GetComponent<Projectile>();
                     Projectile.templates[i].SetFromJson(stringsSplitByTilde[i]);
                     break;
                 case "nain":
-                    newGameObject = Instantiate((GameObject)PrefabManager.GetPrefab("Nain"), Vector3.zero,
+                    newGameObject = Instantiate(PrefabManager.GetPrefab("Nain"), Vector3.zero,
                         Quaternion.identity);
                     Nain.templates[i] = newGameObject.GetComponent<Nain>();
                     Nain.templates[i].SetFromJson(stringsSplitByTilde[i]);
                     break;
 
                 case "brick":
-                    newGameObject = Instantiate((GameObject)PrefabManager.GetPrefab("Brick2D"), Vector3.zero,
+                    newGameObject = Instantiate(PrefabManager.GetPrefab("Brick2D"), Vector3.zero,
                         Quaternion.identity);
                     Brick.templates[i] = newGameObject.GetComponent<Brick>();
                     Brick.templates[i].SetFromJson(stringsSplitByTilde[i]);
@@ -1363,7 +1363,6 @@ public class Main : MonoBehaviour
         float gameInput = 0f;
         float chordInput = 0f;
         int chord = 0;
-        float paddleX;
         gameInput = 0;
 
 
@@ -1413,16 +1412,16 @@ public class Main : MonoBehaviour
         
 
 
-        if (Input.GetButtonDown("Chord0")) { chord = chord + 1; paddleX = 0; chordInput += paddleX; }
-        if (Input.GetButtonDown("Chord1")) { chord = chord + 1; paddleX = 0.111111f; chordInput += paddleX; }
-        if (Input.GetButtonDown("Chord2")) { chord = chord + 1; paddleX = 0.222222f; chordInput += paddleX; }
-        if (Input.GetButtonDown("Chord3")) { chord = chord + 1; paddleX = 0.333333f; chordInput += paddleX; }
-        if (Input.GetButtonDown("Chord4")) { chord = chord + 1; paddleX = 0.444444f; chordInput += paddleX; }
-        if (Input.GetButtonDown("Chord5")) { chord = chord + 1; paddleX = 0.555555f; chordInput += paddleX; }
-        if (Input.GetButtonDown("Chord6")) { chord = chord + 1; paddleX = 0.666666f; chordInput += paddleX; }
-        if (Input.GetButtonDown("Chord7")) { chord = chord + 1; paddleX = 0.777777f; chordInput += paddleX; }
-        if (Input.GetButtonDown("Chord8")) { chord = chord + 1; paddleX = 0.888888f; chordInput += paddleX; }
-        if (Input.GetButtonDown("Chord9")) { chord = chord + 1; paddleX = 1; chordInput += paddleX; }
+        if (Input.GetButtonDown("Chord0")) { chord = chord + 1; }
+        if (Input.GetButtonDown("Chord1")) { chord = chord + 1; chordInput += 0.111111f; }
+        if (Input.GetButtonDown("Chord2")) { chord = chord + 1; chordInput += 0.222222f; }
+        if (Input.GetButtonDown("Chord3")) { chord = chord + 1; chordInput += 0.333333f; }
+        if (Input.GetButtonDown("Chord4")) { chord = chord + 1; chordInput += 0.444444f; }
+        if (Input.GetButtonDown("Chord5")) { chord = chord + 1; chordInput += 0.555555f; }
+        if (Input.GetButtonDown("Chord6")) { chord = chord + 1; chordInput += 0.666666f; }
+        if (Input.GetButtonDown("Chord7")) { chord = chord + 1; chordInput += 0.777777f; }
+        if (Input.GetButtonDown("Chord8")) { chord = chord + 1; chordInput += 0.888888f; }
+        if (Input.GetButtonDown("Chord9")) { chord = chord + 1; chordInput += 1; }
 
         if(chord > 0)
         {

@@ -468,7 +468,7 @@ public class Nain: MonoBehaviour
 
 		if (bounceCount >= bounceCountMax && !isFrozen) {
 			judderDistance = 1.0f;
-			if ((nainAudio.IsPlaying () == false)) {
+			if (nainAudio.IsPlaying () == false) {
 				nainAudio.Play (validAudioBabble);
 				nainAudio.Loop ();
 			}
@@ -1300,7 +1300,7 @@ public class Nain: MonoBehaviour
 			return;
 		}
 
-		string newSprite = validTorsos [(int)Mathf.Floor (UnityEngine.Random.value * ((float)validTorsos.Length - 0.000001f))];
+		string newSprite = validTorsos [(int)Mathf.Floor (UnityEngine.Random.value * (validTorsos.Length - 0.000001f))];
 		for (int i = 0; i < Nain.nainSprites.Length; i++) {
 			if (Nain.nainSprites [i].name == ("nainTorsos_" + newSprite)) {
 				torso.GetComponent<SpriteRenderer> ().sprite = Nain.nainSprites [i];
@@ -1313,7 +1313,7 @@ public class Nain: MonoBehaviour
 		if (validBelts == null) {
 			return;
 		}
-		newSprite = validBelts [(int)Mathf.Floor (UnityEngine.Random.value * ((float)validBelts.Length - 0.000001f))];
+		newSprite = validBelts [(int)Mathf.Floor (UnityEngine.Random.value * (validBelts.Length - 0.000001f))];
 		for (int i = 0; i < Nain.nainSprites.Length; i++) {
 			if (Nain.nainSprites [i].name == ("nainBelts_" + newSprite)) {
 				belt.GetComponent<SpriteRenderer> ().sprite = Nain.nainSprites [i];
@@ -1326,7 +1326,7 @@ public class Nain: MonoBehaviour
 		if (validPants == null) {
 			return;
 		}
-		newSprite = validPants [(int)Mathf.Floor (UnityEngine.Random.value * ((float)validPants.Length - 0.000001f))];
+		newSprite = validPants [(int)Mathf.Floor (UnityEngine.Random.value * (validPants.Length - 0.000001f))];
 		for (int i = 0; i < Nain.nainSprites.Length; i++) {
 			if (Nain.nainSprites [i].name == ("nainPants_" + newSprite)) {
 				pants.GetComponent<SpriteRenderer> ().sprite = Nain.nainSprites [i];
@@ -1340,7 +1340,7 @@ public class Nain: MonoBehaviour
 		if (validBeards == null) {
 			return;
 		}
-		newSprite = validBeards [(int)Mathf.Floor (UnityEngine.Random.value * ((float)validBeards.Length - 0.000001f))];
+		newSprite = validBeards [(int)Mathf.Floor (UnityEngine.Random.value * (validBeards.Length - 0.000001f))];
 		for (int i = 0; i < Nain.nainSprites.Length; i++) {
 			if (Nain.nainSprites [i].name == ("nainBeards_" + newSprite)) {
 				beard.GetComponent<SpriteRenderer> ().sprite = Nain.nainSprites [i];
@@ -1354,7 +1354,7 @@ public class Nain: MonoBehaviour
 		if (validHats == null) {
 			return;
 		}
-		newSprite = validHats [(int)Mathf.Floor (UnityEngine.Random.value * ((float)validHats.Length - 0.000001f))];
+		newSprite = validHats [(int)Mathf.Floor (UnityEngine.Random.value * (validHats.Length - 0.000001f))];
 		for (int i = 0; i < Nain.nainSprites.Length; i++) {
 			if (Nain.nainSprites [i].name == ("nainHats_" + newSprite)) {
 				hat.GetComponent<SpriteRenderer> ().sprite = Nain.nainSprites [i];
@@ -1368,7 +1368,7 @@ public class Nain: MonoBehaviour
 		if (validNoses == null) {
 			return;
 		}
-		newSprite = validNoses [(int)Mathf.Floor (UnityEngine.Random.value * ((float)validNoses.Length - 0.000001f))];
+		newSprite = validNoses [(int)Mathf.Floor (UnityEngine.Random.value * (validNoses.Length - 0.000001f))];
 		for (int i = 0; i < Nain.nainSprites.Length; i++) {
 			if (Nain.nainSprites [i].name == ("nainNoses_" + newSprite)) {
 				nose.GetComponent<SpriteRenderer> ().sprite = Nain.nainSprites [i];
@@ -1381,7 +1381,7 @@ public class Nain: MonoBehaviour
 		if (validShoes == null) {
 			return;
 		}
-		newSprite = validShoes [(int)Mathf.Floor (UnityEngine.Random.value * ((float)validShoes.Length - 0.000001f))];
+		newSprite = validShoes [(int)Mathf.Floor (UnityEngine.Random.value * (validShoes.Length - 0.000001f))];
 		for (int i = 0; i < Nain.nainSprites.Length; i++) {
 			if (Nain.nainSprites [i].name == ("nainShoes_" + newSprite)) {
 				leftFoot.GetComponent<SpriteRenderer> ().sprite = Nain.nainSprites [i];
@@ -1400,7 +1400,7 @@ public class Nain: MonoBehaviour
 			return;
 		}
 		validActiveSkintone = new string[1];
-		validActiveSkintone [0] = validSkintones [(int)Mathf.Floor (UnityEngine.Random.value * ((float)validSkintones.Length - 0.000001f))];
+		validActiveSkintone [0] = validSkintones [(int)Mathf.Floor (UnityEngine.Random.value * (validSkintones.Length - 0.000001f))];
 		for (int i = 0; i < Nain.nainSprites.Length; i++) {
 			if (Nain.nainSprites [i].name == "nainHands_" + validActiveSkintone [0]) {
 				leftHand.GetComponent<SpriteRenderer> ().sprite = Nain.nainSprites [i];
@@ -1420,7 +1420,7 @@ public class Nain: MonoBehaviour
 		if (validEyeballs == null) {
 			return;
 		}
-		newSprite = validEyeballs [(int)Mathf.Floor (UnityEngine.Random.value * ((float)validEyeballs.Length - 0.000001f))];
+		newSprite = validEyeballs [(int)Mathf.Floor (UnityEngine.Random.value * (validEyeballs.Length - 0.000001f))];
 		for (int i = 0; i < Nain.nainSprites.Length; i++) {
 			if (Nain.nainSprites [i].name == "nainEyeballs_" + newSprite) {
 				leftEye.GetComponent<SpriteRenderer> ().sprite = Nain.nainSprites [i];
@@ -1436,7 +1436,7 @@ public class Nain: MonoBehaviour
 		if (validEyebrows == null) {
 			return;
 		}
-		newSprite = validEyebrows [(int)Mathf.Floor (UnityEngine.Random.value * ((float)validEyebrows.Length - 0.000001f))];
+		newSprite = validEyebrows [(int)Mathf.Floor (UnityEngine.Random.value * (validEyebrows.Length - 0.000001f))];
 		for (int i = 0; i < Nain.nainSprites.Length; i++) {
 			if (Nain.nainSprites [i].name == "nainEyebrows_" + newSprite) {
 				leftEyebrow.GetComponent<SpriteRenderer> ().sprite = Nain.nainSprites [i];
@@ -1452,7 +1452,7 @@ public class Nain: MonoBehaviour
 		if (validRetinas == null) {
 			return;
 		}
-		newSprite = validRetinas [(int)Mathf.Floor (UnityEngine.Random.value * ((float)validRetinas.Length - 0.000001f))];
+		newSprite = validRetinas [(int)Mathf.Floor (UnityEngine.Random.value * (validRetinas.Length - 0.000001f))];
 		for (int i = 0; i < Nain.nainSprites.Length; i++) {
 			if (Nain.nainSprites [i].name == "nainRetinas_" + newSprite) {
 				leftRetina.GetComponent<SpriteRenderer> ().sprite = Nain.nainSprites [i];

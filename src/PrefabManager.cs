@@ -53,7 +53,7 @@ public class PrefabManager : MonoBehaviour
             Debug.LogError(contents);
             return default(T);
         }
-        return (T)(object)thingToGet.GetComponent<T>();
+        return thingToGet.GetComponent<T>();
     }
     public static T InstantiatePrefab<T>(string nameToGet) where T : class
     {
@@ -66,6 +66,6 @@ public class PrefabManager : MonoBehaviour
                 break;
             }
         }
-        return (T)(object)thingToInstantiate.GetComponent<T>();
+        return thingToInstantiate.GetComponent<T>();
     }
 }
