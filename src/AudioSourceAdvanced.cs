@@ -74,7 +74,7 @@ public class AudioSourceAdvanced : MonoBehaviour
 
             dopplerAngleCheckA = dopplerNain.velocity;
             dopplerAngleCheckB = Main.audioListenerPosition - dopplerNain.transform.position;
-            coreAudioSource.pitch = (((1f + pitchBend) * Time.timeScale * speed) * (speedOfSound / (speedOfSound - dopplerNain.velocity.magnitude * Mathf.Cos(0.017453292f * Vector2.Angle(dopplerAngleCheckA, dopplerAngleCheckB)))));
+            coreAudioSource.pitch = (((1f + pitchBend) * Time.timeScale * speed) * (speedOfSound / (speedOfSound - dopplerNain.velocity.magnitude * Mathf.Cos(Mathf.Deg2Rad * Vector2.Angle(dopplerAngleCheckA, dopplerAngleCheckB)))));
 
             float distance = Mathf.Abs ((dopplerNain.transform.position - Main.audioListenerPosition).magnitude);
 

@@ -41,7 +41,7 @@ public class Explosion : MonoBehaviour {
         }
       }
       blastRadius += blastRadius * Time.deltaTime * 50;
-      workingBounds.extents = new Vector3(1, 1, 1) * blastRadius;
+      workingBounds.extents = Vector3.one * blastRadius;
       blastForce -= 50 * Time.deltaTime;
     } else {
       if (workingParticleSystem.particleCount == 0) {
@@ -131,7 +131,7 @@ public class Explosion : MonoBehaviour {
     }
     transform.position = Utility.SetVectorXY(transform.position, targetTransform.position.x, targetTransform.position.y);
     workingParticleSystem.Emit((int)(particlesToEmit * Settings.screenshake));
-    workingBounds.extents = new Vector3(1, 1, 1) * blastRadius;
+    workingBounds.extents = Vector3.one * blastRadius;
     workingBounds.center = targetTransform.position;
     if (explosionSound != null) {
       explosionSound.Play();

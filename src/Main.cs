@@ -445,7 +445,7 @@ public class Main : MonoBehaviour
         	debugTextObject.text = debugNotice;
         }
         
-        if (this.gameState == 0)
+        if (this.gameState == GameStates.playing)
         {
             ShowCursor(false, true);
         }
@@ -509,7 +509,7 @@ public class Main : MonoBehaviour
             case 1: //new game
                 GameUI.ClearGUI();
 
-                gameState = 0;
+                gameState = GameStates.playing;
                 GameUI.SetRootMenu("pauseMenu");
                 activeGameStat.gameObject.SetActive(true);
 
@@ -532,7 +532,7 @@ public class Main : MonoBehaviour
                 GameUI.ClearGUI();
                 GameUI.EndTransition();
                 StartNextLevel();
-                gameState = 0;
+                gameState = GameStates.playing;
                 break;
             case 5: //replay the current level from the start
                 GameUI.ClearGUI();
@@ -547,7 +547,7 @@ public class Main : MonoBehaviour
                 activeGameStat.ResetLives(false);
                 GameUI.SetRootMenu("pauseMenu");
                 StartNextLevel(true);
-                gameState = 0;
+                gameState = GameStates.playing;
                 isPaused = false;
                 break;
             case 6: //try to play next level in level pack; or go to main menu
@@ -659,7 +659,7 @@ public class Main : MonoBehaviour
         else if (gameState == 2)
         {
             GameUI.ClearGUI();
-            gameState = 0;
+            gameState = GameStates.playing;
             
             targetTimeScale = unpauseTimeScale;
             isPaused = false;
@@ -713,7 +713,7 @@ public class Main : MonoBehaviour
 
         CameraShakeUpdate();
 
-        if (gameState == 0 || gameState == 5)
+        if (gameState == GameStates.playing || gameState == 5)
         {
             if (Level.ReadyToPlay())
             {
@@ -1669,7 +1669,7 @@ public class Main : MonoBehaviour
                 levelWon = 0;
                 if (!Nain.NainsFalling() && !Powerup.PowerupsFalling())
                 {
-                    gameState = 6;
+                    gameState = GameStates.levelTimerOver;
 
                     if (Purchasing.isFreeVersion && Purchasing.purchasingModeAddedFeatures)
                     {
@@ -1947,7 +1947,7 @@ public class Main : MonoBehaviour
         }
 
 
-        if (gameState != 6)
+        if (gameState != GameStates.levelTimerOver)
         {
             for (int i = 0; i < projectileMax; i++)
             {

@@ -85,7 +85,7 @@ public class ProceduralLevel : MonoBehaviour
         {
             UnityEngine.Random.InitState(randomSeed);
             lastSeed = nextSeed;
-            nextSeed = (int)(((Time.time % 1.0f) + UnityEngine.Random.value - 1.0f) * 2147483647.0f);
+            nextSeed = (int)(((Time.time % 1.0f) + UnityEngine.Random.value - 1.0f) * int.MaxValue);
         }
 
         string lockChar = "A";
