@@ -33,33 +33,33 @@ public class Chonker : MonoBehaviour
 
 	private void Update()
 	{
-		Chonker.theChonker.velocity.y = Chonker.theChonker.velocity.y - Settings.gravity * Settings.gameSpeed * Time.deltaTime * 12f;
-		Chonker.theChonker.gameObject.transform.position += Chonker.theChonker.velocity * Time.deltaTime;
-		Chonker.NoChonkerWhatAreYouDoing();
-		if (Chonker.theChonker.gameObject.transform.position.y < -20f)
+		theChonker.velocity.y = theChonker.velocity.y - Settings.gravity * Settings.gameSpeed * Time.deltaTime * 12f;
+		theChonker.gameObject.transform.position += theChonker.velocity * Time.deltaTime;
+		NoChonkerWhatAreYouDoing();
+		if (theChonker.gameObject.transform.position.y < -20f)
 		{
-			Chonker.theChonker.gameObject.SetActive(false);
+			theChonker.gameObject.SetActive(false);
 		}
 	}
 
 	public static void Initialize()
 	{
-		Chonker.theChonker = UnityEngine.Object.Instantiate<Chonker>(PrefabManager.GetPrefab<Chonker>("Chonker"));
-		Chonker.theChonker.gameObject.SetActive(false);
-		Chonker.theChonker.colliders = Chonker.theChonker.gameObject.GetComponents<BoxCollider2D>();
-		Chonker.theChonker.velocity = Vector2.zero;
+		theChonker = UnityEngine.Object.Instantiate<Chonker>(PrefabManager.GetPrefab<Chonker>("Chonker"));
+		theChonker.gameObject.SetActive(false);
+		theChonker.colliders = theChonker.gameObject.GetComponents<BoxCollider2D>();
+		theChonker.velocity = Vector2.zero;
 	}
 
 	public static bool CanWeSummonTheChonkerNow()
 	{
-		return !Chonker.theChonker.gameObject.activeSelf;
+		return !theChonker.gameObject.activeSelf;
 	}
 
 	public static void SummonTheChonkerNowPlease()
 	{
-		Chonker.theChonker.gameObject.transform.position = new Vector3(Paddle.pool[0].gameObject.transform.position.x, 6f, 0f);
-		Chonker.theChonker.velocity.y = 0f;
-		Chonker.theChonker.gameObject.SetActive(true);
+		theChonker.gameObject.transform.position = new Vector3(Paddle.pool[0].gameObject.transform.position.x, 6f, 0f);
+		theChonker.velocity.y = 0f;
+		theChonker.gameObject.SetActive(true);
 	}
 
 	private static void NoChonkerWhatAreYouDoing()
@@ -72,14 +72,14 @@ public class Chonker : MonoBehaviour
 		{
 			try
 			{
-				if (brick.gameObject.activeSelf && Chonker.theChonker.colliders[0].bounds.Intersects(brick.workingBounds))
+				if (brick.gameObject.activeSelf && theChonker.colliders[0].bounds.Intersects(brick.workingBounds))
 				{
 					brick.isExplosive = true;
 					brick.TakeHit(-1);
-					Chonker.theChonker.velocity.y = Chonker.bounceAmount;
-					AudioManager.Play(Utility.ChooseRandomFromArray<string>(Chonker.chonkerHonks));
-					AudioManager.Play(Utility.ChooseRandomFromArray<string>(Chonker.chonkerHonks));
-					AudioManager.Play(Utility.ChooseRandomFromArray<string>(Chonker.chonkerHonks));
+					theChonker.velocity.y = bounceAmount;
+					AudioManager.Play(Utility.ChooseRandomFromArray<string>(chonkerHonks));
+					AudioManager.Play(Utility.ChooseRandomFromArray<string>(chonkerHonks));
+					AudioManager.Play(Utility.ChooseRandomFromArray<string>(chonkerHonks));
 					Main.globalMain.AddShake(1f, 0.5f);
 				}
 			}

@@ -5,10 +5,10 @@ public class DropdownFontSelector : MonoBehaviour
 {
 	private void Awake()
 	{
-		TMPro.TMP_Text label = base.gameObject.GetComponent<TMP_Text>();
+		TMP_Text label = gameObject.GetComponent<TMP_Text>();
 		if (label == null)
 		{
-			Debug.Log(base.name + ": no TMPro Text found.");
+			Debug.Log(name + ": no TMPro Text found.");
 			return;
 		}
 		label.font = Settings.GetCurrentLanguageFontByLanguageName(label.text);
@@ -17,12 +17,6 @@ public class DropdownFontSelector : MonoBehaviour
 			Debug.Log("could not find font for '" + label.text + "'!");
 			return;
 		}
-		Debug.Log(string.Concat(new string[]
-		{
-			"found font for '",
-			label.text,
-			"': ",
-			label.font.name
-		}));
+		Debug.Log("found font for '" + label.text + "': " + label.font.name);
 	}
 }
